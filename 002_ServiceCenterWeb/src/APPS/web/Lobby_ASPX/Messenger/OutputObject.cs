@@ -1,0 +1,10 @@
+namespace ServiceCenter_Web.Messenger
+{
+    public class OutputObject
+    {
+        public Messenger.ResponseObject Response { get; set; }
+        public object Data { get; set; }
+
+
+    }
+}

@@ -1,0 +1,8 @@
+namespace ServiceCenter_Web.Messenger
+{
+    public class ResponseObject
+    {
+        public int ErrorValue { get; set; }
+        public string Error { get; set; }
+    }
+}

@@ -1,0 +1,16 @@
+using System;
+using System.Web.Script.Serialization;
+using System.Net.Mail;
+using log4net;
+using Ical.Net;
+
+namespace GalsaRel.LobbyCentral
+{
+    [Serializable]
+    public class Envelope
+    {
+
+        public string Email { get; set; }
+        public string Message { get; set; }
+    }
+}

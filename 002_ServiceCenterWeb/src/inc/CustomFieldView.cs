@@ -1,0 +1,11 @@
+using System;
+
+namespace ServiceCenter_Web
+{
+    [Serializable]
+    public class CustomFieldView
+    {
+        public int FieldID { get; set; }
+        public GalsaRel.LobbyCentral.ScreenTypeID ScreenID { get; set; }
+    }
+}

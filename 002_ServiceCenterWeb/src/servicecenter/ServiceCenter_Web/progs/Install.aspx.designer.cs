@@ -1,0 +1,7 @@
+namespace ServiceCenter_Web.progs
+{
+    public partial class Install
+    {
+        protected global::System.Web.UI.WebControls.Label servername;
+    }
+}
