@@ -1,0 +1,105 @@
+using System;
+using System.Data;
+using System.Data.Common;
+using MySqlConnector;
+
+namespace GalsaRel.DatabaseManager
+{
+    /// <summary>
+    /// Runs SQL against the LobbyCentral database (MariaDB through MySqlConnector).
+    /// </summary>
+    public class DBFactory
+    {
+        public static string ConnectionString { get; set; }
+
+        public static int CommandTimeout { get; set; }
+
+        /// <summary>
+        /// Keeps the connection-string keys MySqlConnector knows (Data Source, database, UID, PWD...) and drops the
+        /// SQL Server ones it refuses, such as trusted_connection.
+        /// </summary>
+        public static string ToMySqlConnectionString(string connectionString)
+        {
+            DbConnectionStringBuilder source = new DbConnectionStringBuilder() { ConnectionString = connectionString ?? "" };
+            MySqlConnectionStringBuilder target = new MySqlConnectionStringBuilder();
+            foreach (string key in source.Keys)
+            {
+                if (target.ContainsKey(key) && !key.Equals("trusted_connection", StringComparison.OrdinalIgnoreCase))
+                {
+                    target[key] = source[key];
+                }
+            }
+            target.AllowUserVariables = true;
+            target.ConvertZeroDateTime = true;
+            return target.ConnectionString;
+        }
+
+        MySqlCommand CreateCommand(MySqlConnection connection, string sql, CommandType commandType, ParamHash paramHash)
+        {
+            MySqlCommand command = new MySqlCommand(sql, connection) { CommandType = commandType };
+            if (CommandTimeout > 0)
+            {
+                command.CommandTimeout = CommandTimeout;
+            }
+            if (paramHash != null)
+            {
+                foreach (ParamHash.Param param in paramHash)
+                {
+                    command.Parameters.Add(new MySqlParameter(param.Name, param.Value) { DbType = param.Type });
+                }
+            }
+            return command;
+        }
+
+        MySqlConnection Open(string connectionString)
+        {
+            MySqlConnection connection = new MySqlConnection(ToMySqlConnectionString(string.IsNullOrEmpty(connectionString) ? ConnectionString : connectionString));
+            connection.Open();
+            return connection;
+        }
+
+        public DataSet ExecuteQueryForDataset(string sql, CommandType commandType, ParamHash paramHash, string connectionString)
+        {
+            using (MySqlConnection connection = Open(connectionString))
+            using (MySqlCommand command = CreateCommand(connection, sql, commandType, paramHash))
+            using (MySqlDataAdapter adapter = new MySqlDataAdapter(command))
+            {
+                DataSet ds = new DataSet();
+                adapter.Fill(ds);
+                return ds;
+            }
+        }
+
+        public DataTable ExecuteQuery(string sql, CommandType commandType, ParamHash paramHash, string connectionString)
+        {
+            DataSet ds = ExecuteQueryForDataset(sql, commandType, paramHash, connectionString);
+            return ds.Tables.Count > 0 ? ds.Tables[0] : new DataTable();
+        }
+
+        public object ExecuteQueryForSingleColumn(string sql, CommandType commandType, ParamHash paramHash, string fieldName, string connectionString)
+        {
+            DataTable dt = ExecuteQuery(sql, commandType, paramHash, connectionString);
+            return dt.Rows.Count > 0 ? dt.Rows[0][fieldName] : null;
+        }
+
+        public int ExecuteQueryForWrite(string sql, CommandType commandType, ParamHash paramHash, string connectionString)
+        {
+            object id;
+            return ExecuteQueryForWrite(sql, commandType, paramHash, connectionString, out id);
+        }
+
+        /// <summary>
+        /// Runs an insert, update or delete; id is the AUTO_INCREMENT value of an insert.
+        /// </summary>
+        public int ExecuteQueryForWrite(string sql, CommandType commandType, ParamHash paramHash, string connectionString, out object id)
+        {
+            using (MySqlConnection connection = Open(connectionString))
+            using (MySqlCommand command = CreateCommand(connection, sql, commandType, paramHash))
+            {
+                int recs = command.ExecuteNonQuery();
+                id = (int)command.LastInsertedId;
+                return recs;
+            }
+        }
+    }
+}

@@ -1,0 +1,2 @@
+-- LobbyCentral database schema (MariaDB, loaded by scripts/start-db.sh).
+-- Only the tables and columns the code reads or writes, and the seed rows a fresh install needs.
