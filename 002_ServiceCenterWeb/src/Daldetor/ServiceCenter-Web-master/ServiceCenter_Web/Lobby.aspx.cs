@@ -21,12 +21,6 @@ namespace ServiceCenter_Web
 {
     public partial class Lobby : PageBase_LoggedIn
     {
-        private int currentQueueID;
-        private bool noCrossell = false;
-        private bool noReferred = false;
-
-        private ServiceCenter_Web.ActiveRequest activeRequest;
-
         #region In Service/Complete Request Points
 
         protected void lstWorkedServices_RowDataBound(object sender, GridViewRowEventArgs e)

@@ -18,8 +18,6 @@ namespace ServiceCenter_Web
 {
     public partial class Lobby : PageBase_LoggedIn
     {
-        private ActiveRequest activeRequest;
-
         protected void lstWorkedServices_RowCreated(object sender, GridViewRowEventArgs e)
         {
             try
