@@ -391,6 +391,22 @@ namespace ServiceCenter_Web
         }
         #endregion
 
+        /// <summary>
+        /// Opens a modal with the title given.
+        /// </summary>
+        private void OpenModalWithTitle(string title, string divName)
+        {
+            try
+            {
+                RunJQueryScript("setModalTitle", string.Format("'#{0}','{1}'", divName, title.Replace("'", "\\'")));
+                OpenModal(divName);
+            }
+            catch (Exception e)
+            {
+                throw new Exception(string.Format("{0}.{1}: {2}", MethodBase.GetCurrentMethod().DeclaringType.FullName, MethodBase.GetCurrentMethod().Name, e.Message));
+            }
+        }
+
         #region Grid events
         protected void lstPending_RowCommand(object sender, GridViewCommandEventArgs e)
         {

@@ -34,12 +34,14 @@
                 $('[id$=actionHandler]').click();
             }
         }
-        function sendQueueUpdateAlert(queueID, locationID, requestID, customer, reportTo, counter, isReturn, isGlobal, callout, isWorkQueue, action) {
+        function setModalTitle(target, title) { $(target).find('.modal-title').text(title); }
+        function BlockPage() { blockUI(); }
+        if (window.jQuery && !$.blockUI) { $.blockUI = blockUI; $.unblockUI = unblockUI; }
+        // queue notifications (site.js raises them as document events): refresh the lists
+        $(document).on('lc:queueUpdate', function () {
             if (!refreshing) { refreshing = true; $('[id$=RefreshIt]').click(); }
-        }
-        function sendAppointmentCheckInAlert(userID, locationID, requestID, name, notifyType) {
-            $('[id$=RefreshAppointments]').click();
-        }
+        });
+        $(document).on('lc:appointmentCheckIn', function () { $('[id$=RefreshAppointments]').click(); });
     </script>
 </asp:Content>
 
@@ -717,6 +719,7 @@
 
     <%-- Reassign to another queue/service --%>
     <div id="transfer-request" class="modal" style="display:none">
+        <h3 class="modal-title">Reassign Request</h3>
         <asp:UpdatePanel ID="UpdatePanelTransfer" runat="server" UpdateMode="Conditional">
             <ContentTemplate>
                 <asp:Panel ID="assignServicePanel" runat="server" Visible="false">

@@ -1,0 +1,122 @@
+using System;
+using System.Data;
+using System.Reflection;
+using GalsaRel.DatabaseManager;
+using GalsaRel.LobbyCentral.AppServer.Remoting.DataStruct;
+
+namespace GalsaRel.LobbyCentral.AppServer.Remoting
+{
+    /// <summary>
+    /// The queue members the lobby reads and writes: queues, their members (tblUser_Queue) and a user's queues.
+    /// </summary>
+    public partial class RLMQueue : RBase
+    {
+        /// <summary>
+        /// Every queue.
+        /// </summary>
+        public DataTable GetQueues()
+        {
+            try
+            {
+                return GetTable(new ParamHash(), "SELECT * FROM tblQueue");
+            }
+            catch (Exception e)
+            {
+                throw new Exception(string.Format("{0}.{1}: {2}", MethodBase.GetCurrentMethod().DeclaringType.FullName, MethodBase.GetCurrentMethod().Name, e.Message));
+            }
+        }
+
+        /// <summary>
+        /// The queues the user is a member of, whatever their status.
+        /// </summary>
+        public DataTable GetAllUserQueues(int userID)
+        {
+            try
+            {
+                ParamHash p = new ParamHash();
+                p.Add("@userID", userID, DbType.Int32);
+                return GetTable(p, @"SELECT Q.* FROM tblUser_Queue AS UQ JOIN tblQueue AS Q ON Q.queueID = UQ.queueID WHERE UQ.userID = @userID");
+            }
+            catch (Exception e)
+            {
+                throw new Exception(string.Format("{0}.{1}: {2}", MethodBase.GetCurrentMethod().DeclaringType.FullName, MethodBase.GetCurrentMethod().Name, e.Message));
+            }
+        }
+
+        public void WriteUserQueue(int userID, int queueID)
+        {
+            try
+            {
+                ParamHash p = new ParamHash();
+                p.Add("@userID", userID, DbType.Int32);
+                p.Add("@queueID", queueID, DbType.Int32);
+                DeleteSingleRow(p, @"INSERT INTO tblUser_Queue (userID, queueID) SELECT @userID, @queueID FROM DUAL
+                    WHERE NOT EXISTS (SELECT 1 FROM tblUser_Queue WHERE userID = @userID AND queueID = @queueID)");
+            }
+            catch (Exception e)
+            {
+                throw new Exception(string.Format("{0}.{1}: {2}", MethodBase.GetCurrentMethod().DeclaringType.FullName, MethodBase.GetCurrentMethod().Name, e.Message));
+            }
+        }
+
+        public void DeleteUserQueues(int userID, int queueID)
+        {
+            try
+            {
+                ParamHash p = new ParamHash();
+                p.Add("@userID", userID, DbType.Int32);
+                p.Add("@queueID", queueID, DbType.Int32);
+                DeleteSingleRow(p, "DELETE FROM tblUser_Queue WHERE userID = @userID AND queueID = @queueID");
+            }
+            catch (Exception e)
+            {
+                throw new Exception(string.Format("{0}.{1}: {2}", MethodBase.GetCurrentMethod().DeclaringType.FullName, MethodBase.GetCurrentMethod().Name, e.Message));
+            }
+        }
+
+        /// <summary>
+        /// A queue; QueueName is "" when there is none.
+        /// </summary>
+        public LMQueueDS GetQueue(int queueID)
+        {
+            try
+            {
+                ParamHash p = new ParamHash();
+                p.Add("@queueID", queueID, DbType.Int32);
+                DataRow row = GetSingleRow(p, "SELECT * FROM tblQueue WHERE queueID = @queueID");
+                LMQueueDS ds = new LMQueueDS();
+                ds.QueueName = "";
+                if (row != null)
+                {
+                    ds.QueueName = GetDataRowForType<string>(row, "queueName") ?? "";
+                    ds.QueueType = GetDataRowForType<QueueType>(row, "queueType");
+                    ds.QueueStatus = GetDataRowForType<GeneralStatusType>(row, "queueStatus");
+                    ds.LocationID = GetDataRowForType<int>(row, "locationID");
+                }
+                return ds;
+            }
+            catch (Exception e)
+            {
+                throw new Exception(string.Format("{0}.{1}: {2}", MethodBase.GetCurrentMethod().DeclaringType.FullName, MethodBase.GetCurrentMethod().Name, e.Message));
+            }
+        }
+
+        /// <summary>
+        /// The queue's members.
+        /// </summary>
+        public DataTable GetQueueMembers(int queueID)
+        {
+            try
+            {
+                ParamHash p = new ParamHash();
+                p.Add("@queueID", queueID, DbType.Int32);
+                return GetTable(p, @"SELECT U.userID, U.firstName, U.lastName, U.email, U.mobileNumber, U.mobileCarrier, U.userLevel, U.status
+                    FROM tblUser_Queue AS UQ JOIN tblUser AS U ON U.userID = UQ.userID WHERE UQ.queueID = @queueID");
+            }
+            catch (Exception e)
+            {
+                throw new Exception(string.Format("{0}.{1}: {2}", MethodBase.GetCurrentMethod().DeclaringType.FullName, MethodBase.GetCurrentMethod().Name, e.Message));
+            }
+        }
+    }
+}
