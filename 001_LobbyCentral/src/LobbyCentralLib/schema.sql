@@ -253,6 +253,7 @@ CREATE TABLE tblRequest (
     createdBy INT NOT NULL DEFAULT 0,
     ticketNumber INT NOT NULL DEFAULT 0,
     counterID INT NOT NULL DEFAULT 0,
+    counterName VARCHAR(100) NOT NULL DEFAULT '',
     accountID INT NOT NULL DEFAULT 0,
     originatingRequestID INT NOT NULL DEFAULT 0,
     status INT NOT NULL DEFAULT 0,
@@ -377,6 +378,29 @@ CREATE TABLE tblCustomField_Value (
     relationID INT NOT NULL,
     fieldValue TEXT NOT NULL DEFAULT '',
     INDEX ixCustomFieldValue (fieldID, relationID)
+);
+
+-- ---------------------------------------------------------------- lobby: cross-sell answers, restricted individuals
+-- status is a CrossSellStatus value, itemID a tblLUT item (LookupTable.LookupType.MobileCrossSell)
+CREATE TABLE tblCrossSell (
+    crossSellID INT AUTO_INCREMENT PRIMARY KEY,
+    requestID INT NOT NULL,
+    sellDate DATETIME NOT NULL DEFAULT '1900-01-01',
+    userID INT NOT NULL DEFAULT 0,
+    itemID INT NOT NULL DEFAULT 0,
+    status INT NOT NULL DEFAULT 0,
+    comments VARCHAR(500) NOT NULL DEFAULT '',
+    INDEX ixCrossSellRequest (requestID)
+);
+
+CREATE TABLE tblRestrictedAccess (
+    uid INT AUTO_INCREMENT PRIMARY KEY,
+    firstName VARCHAR(100) NOT NULL DEFAULT '',
+    lastName VARCHAR(100) NOT NULL DEFAULT '',
+    instructions TEXT NOT NULL DEFAULT '',
+    comments TEXT NOT NULL DEFAULT '',
+    imageFilename VARCHAR(500) NOT NULL DEFAULT '',
+    INDEX ixRestrictedName (lastName, firstName)
 );
 
 -- ---------------------------------------------------------------- seed rows of a fresh install

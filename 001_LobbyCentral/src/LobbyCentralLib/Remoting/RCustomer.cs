@@ -55,16 +55,16 @@ namespace GalsaRel.LobbyCentral.AppServer.Remoting
                     ds.State = GetDataRowForType<string>(row, "state") ?? "";
                     ds.Postal = GetDataRowForType<string>(row, "postal") ?? "";
                     ds.Country = GetDataRowForType<string>(row, "country") ?? "";
-                    ds.SocialSecurityNumber = GetDataRowForType<string>(row, "ssn") ?? "";
+                    ds.SocialSecurityNumber = GetDataRowForType<string>(row, "socialSecurityNumber") ?? "";
                     ds.Phone = GetDataRowForType<string>(row, "phone") ?? "";
                     ds.Email = GetDataRowForType<string>(row, "email") ?? "";
                     ds.Mobile = GetDataRowForType<string>(row, "mobile") ?? "";
                     ds.MobileProviderID = GetDataRowForType<int>(row, "mobileProviderID");
                     ds.ScanID = GetDataRowForType<string>(row, "scanID") ?? "";
                     ds.InternalCustomerID = GetDataRowForType<string>(row, "internalCustomerID") ?? "";
-                    if (row["dob"] != DBNull.Value)
+                    if (row["dateOfBirth"] != DBNull.Value)
                     {
-                        ds.DateOfBirth = GetDataRowForType<DateTime>(row, "dob");
+                        ds.DateOfBirth = GetDataRowForType<DateTime>(row, "dateOfBirth");
                     }
                     ds.Status = GetDataRowForType<CustomerStatus>(row, "status");
                     ds.NAInternalCustomerID = GetDataRowForType<bool>(row, "naInternalCustomerID");
@@ -112,14 +112,14 @@ namespace GalsaRel.LobbyCentral.AppServer.Remoting
                 p.Add("@state", customerDS.State ?? "", DbType.String);
                 p.Add("@postal", customerDS.Postal ?? "", DbType.String);
                 p.Add("@country", customerDS.Country ?? "", DbType.String);
-                p.Add("@ssn", customerDS.SocialSecurityNumber ?? "", DbType.String);
+                p.Add("@socialSecurityNumber", customerDS.SocialSecurityNumber ?? "", DbType.String);
                 p.Add("@phone", customerDS.Phone ?? "", DbType.String);
                 p.Add("@email", customerDS.Email ?? "", DbType.String);
                 p.Add("@mobile", customerDS.Mobile ?? "", DbType.String);
                 p.Add("@mobileProviderID", customerDS.MobileProviderID, DbType.Int32);
                 p.Add("@scanID", customerDS.ScanID ?? "", DbType.String);
                 p.Add("@internalCustomerID", customerDS.InternalCustomerID ?? "", DbType.String);
-                p.Add("@dob", customerDS.DateOfBirth < new DateTime(1900, 1, 1) ? new DateTime(1900, 1, 1) : customerDS.DateOfBirth, DbType.DateTime);
+                p.Add("@dateOfBirth", customerDS.DateOfBirth < new DateTime(1900, 1, 1) ? new DateTime(1900, 1, 1) : customerDS.DateOfBirth, DbType.DateTime);
                 p.Add("@status", customerDS.CustomerID == 0 ? (int)CustomerStatus.Active : (int)customerDS.Status, DbType.Int32);
                 p.Add("@naInternalCustomerID", customerDS.NAInternalCustomerID, DbType.Boolean);
                 p.Add("@naMiddleName", customerDS.NAMiddleName, DbType.Boolean);
@@ -136,16 +136,16 @@ namespace GalsaRel.LobbyCentral.AppServer.Remoting
 
                 if (customerDS.CustomerID == 0)
                 {
-                    return WriteSingleRow(p, @"INSERT INTO tblCustomer (companyID, firstName, middleName, lastName, address, city, state, postal, country, ssn,
-                            phone, email, mobile, mobileProviderID, scanID, internalCustomerID, dob, status, naInternalCustomerID, naMiddleName, naDOB, naSSN,
+                    return WriteSingleRow(p, @"INSERT INTO tblCustomer (companyID, firstName, middleName, lastName, address, city, state, postal, country, socialSecurityNumber,
+                            phone, email, mobile, mobileProviderID, scanID, internalCustomerID, dateOfBirth, status, naInternalCustomerID, naMiddleName, naDOB, naSSN,
                             naAddress, naCity, naState, naZip, naPhone, naMobile, naEmail, extData)
-                        VALUES (@companyID, @firstName, @middleName, @lastName, @address, @city, @state, @postal, @country, @ssn,
-                            @phone, @email, @mobile, @mobileProviderID, @scanID, @internalCustomerID, @dob, @status, @naInternalCustomerID, @naMiddleName, @naDOB, @naSSN,
+                        VALUES (@companyID, @firstName, @middleName, @lastName, @address, @city, @state, @postal, @country, @socialSecurityNumber,
+                            @phone, @email, @mobile, @mobileProviderID, @scanID, @internalCustomerID, @dateOfBirth, @status, @naInternalCustomerID, @naMiddleName, @naDOB, @naSSN,
                             @naAddress, @naCity, @naState, @naZip, @naPhone, @naMobile, @naEmail, @extData)");
                 }
                 DeleteSingleRow(p, @"UPDATE tblCustomer SET companyID = @companyID, firstName = @firstName, middleName = @middleName, lastName = @lastName,
-                        address = @address, city = @city, state = @state, postal = @postal, country = @country, ssn = @ssn, phone = @phone, email = @email,
-                        mobile = @mobile, mobileProviderID = @mobileProviderID, scanID = @scanID, internalCustomerID = @internalCustomerID, dob = @dob,
+                        address = @address, city = @city, state = @state, postal = @postal, country = @country, socialSecurityNumber = @socialSecurityNumber, phone = @phone, email = @email,
+                        mobile = @mobile, mobileProviderID = @mobileProviderID, scanID = @scanID, internalCustomerID = @internalCustomerID, dateOfBirth = @dateOfBirth,
                         status = @status, naInternalCustomerID = @naInternalCustomerID, naMiddleName = @naMiddleName, naDOB = @naDOB, naSSN = @naSSN,
                         naAddress = @naAddress, naCity = @naCity, naState = @naState, naZip = @naZip, naPhone = @naPhone, naMobile = @naMobile,
                         naEmail = @naEmail, extData = @extData

@@ -7,7 +7,7 @@ using GalsaRel.LobbyCentral.AppServer.Remoting.DataStruct;
 namespace GalsaRel.LobbyCentral.AppServer.Remoting
 {
     /// <summary>
-    /// The queue members the lobby reads and writes: queues, their members (tblUser_Queue) and a user's queues.
+    /// The queue members the lobby reads and writes: queues, their members (tblUserQueue) and a user's queues.
     /// </summary>
     public partial class RLMQueue : RBase
     {
@@ -35,7 +35,7 @@ namespace GalsaRel.LobbyCentral.AppServer.Remoting
             {
                 ParamHash p = new ParamHash();
                 p.Add("@userID", userID, DbType.Int32);
-                return GetTable(p, @"SELECT Q.* FROM tblUser_Queue AS UQ JOIN tblQueue AS Q ON Q.queueID = UQ.queueID WHERE UQ.userID = @userID");
+                return GetTable(p, @"SELECT Q.* FROM tblUserQueue AS UQ JOIN tblQueue AS Q ON Q.queueID = UQ.queueID WHERE UQ.userID = @userID");
             }
             catch (Exception e)
             {
@@ -50,8 +50,8 @@ namespace GalsaRel.LobbyCentral.AppServer.Remoting
                 ParamHash p = new ParamHash();
                 p.Add("@userID", userID, DbType.Int32);
                 p.Add("@queueID", queueID, DbType.Int32);
-                DeleteSingleRow(p, @"INSERT INTO tblUser_Queue (userID, queueID) SELECT @userID, @queueID FROM DUAL
-                    WHERE NOT EXISTS (SELECT 1 FROM tblUser_Queue WHERE userID = @userID AND queueID = @queueID)");
+                DeleteSingleRow(p, @"INSERT INTO tblUserQueue (userID, queueID) SELECT @userID, @queueID FROM DUAL
+                    WHERE NOT EXISTS (SELECT 1 FROM tblUserQueue WHERE userID = @userID AND queueID = @queueID)");
             }
             catch (Exception e)
             {
@@ -66,7 +66,7 @@ namespace GalsaRel.LobbyCentral.AppServer.Remoting
                 ParamHash p = new ParamHash();
                 p.Add("@userID", userID, DbType.Int32);
                 p.Add("@queueID", queueID, DbType.Int32);
-                DeleteSingleRow(p, "DELETE FROM tblUser_Queue WHERE userID = @userID AND queueID = @queueID");
+                DeleteSingleRow(p, "DELETE FROM tblUserQueue WHERE userID = @userID AND queueID = @queueID");
             }
             catch (Exception e)
             {
@@ -111,7 +111,7 @@ namespace GalsaRel.LobbyCentral.AppServer.Remoting
                 ParamHash p = new ParamHash();
                 p.Add("@queueID", queueID, DbType.Int32);
                 return GetTable(p, @"SELECT U.userID, U.firstName, U.lastName, U.email, U.mobileNumber, U.mobileCarrier, U.userLevel, U.status
-                    FROM tblUser_Queue AS UQ JOIN tblUser AS U ON U.userID = UQ.userID WHERE UQ.queueID = @queueID");
+                    FROM tblUserQueue AS UQ JOIN tblUser AS U ON U.userID = UQ.userID WHERE UQ.queueID = @queueID");
             }
             catch (Exception e)
             {

@@ -7,7 +7,7 @@ using GalsaRel.LobbyCentral.AppServer.Remoting.DataStruct;
 namespace GalsaRel.LobbyCentral.AppServer.Remoting
 {
     /// <summary>
-    /// Services (tblService) and the queues offering them (tblQueue_Service).
+    /// Services (tblService) and the queues offering them (tblQueueService).
     /// </summary>
     public partial class RService : RBase
     {
@@ -54,7 +54,7 @@ namespace GalsaRel.LobbyCentral.AppServer.Remoting
                 p.Add("@all", status == GeneralStatusType.All, DbType.Boolean);
                 return GetTable(p, @"SELECT DISTINCT S.serviceID, S.serviceName, S.status
                     FROM tblService AS S
-                    LEFT JOIN tblQueue_Service AS QS ON QS.serviceID = S.serviceID
+                    LEFT JOIN tblQueueService AS QS ON QS.serviceID = S.serviceID
                     WHERE (@queueID = -1 OR QS.queueID = @queueID) AND (@all OR S.status = @status)");
             }
             catch (Exception e)

@@ -184,10 +184,14 @@ namespace GalsaRel.LobbyCentral.AppServer.Remoting
                 }
                 else
                 {
-                    DeleteSingleRow(q, @"INSERT INTO tblRequest_Queue (requestID, queueID, locationID, status, dateIn)
-                        VALUES (@requestID, @queueID, @locationID, @status, @dateIn)
-                        ON DUPLICATE KEY UPDATE queueID = @queueID, locationID = @locationID, status = @status,
-                            dateIn = CASE WHEN @resetQueueTime THEN @dateIn ELSE dateIn END");
+                    if (DeleteSingleRow(q, @"UPDATE tblRequest_Queue SET queueID = @queueID, locationID = @locationID, status = @status,
+                            dateIn = CASE WHEN @resetQueueTime THEN @dateIn ELSE dateIn END
+                        WHERE requestID = @requestID") == 0)
+                    {
+                        DeleteSingleRow(q, @"INSERT INTO tblRequest_Queue (requestID, queueID, locationID, status, dateIn)
+                            SELECT @requestID, @queueID, @locationID, @status, @dateIn FROM DUAL
+                            WHERE NOT EXISTS (SELECT 1 FROM tblRequest_Queue WHERE requestID = @requestID)");
+                    }
                 }
                 return requestID;
             }

@@ -44,7 +44,7 @@ namespace GalsaRel.LobbyCentral.AppServer.Remoting
                 p.Add("@queueID", queueID, DbType.Int32);
                 p.Add("@locationID", 0, DbType.Int32);
                 return GetTable(p, @"SET @locationID = (SELECT locationID FROM tblQueue WHERE queueID = @queueID); " + userStatusSelect +
-                    "WHERE U.status = 1 AND U.userID IN (SELECT userID FROM tblUser_Queue WHERE queueID = @queueID)");
+                    "WHERE U.status = 1 AND U.userID IN (SELECT userID FROM tblUserQueue WHERE queueID = @queueID)");
             }
             catch (Exception e)
             {
@@ -79,7 +79,7 @@ namespace GalsaRel.LobbyCentral.AppServer.Remoting
                 ParamHash p = new ParamHash();
                 p.Add("@queueID", queueID, DbType.Int32);
                 p.Add("@locationID", locationID, DbType.Int32);
-                return GetTable(p, userStatusSelect + "WHERE U.status = 1 AND U.userID IN (SELECT userID FROM tblUser_Queue WHERE queueID = @queueID)");
+                return GetTable(p, userStatusSelect + "WHERE U.status = 1 AND U.userID IN (SELECT userID FROM tblUserQueue WHERE queueID = @queueID)");
             }
             catch (Exception e)
             {
