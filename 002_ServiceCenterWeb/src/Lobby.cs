@@ -13,7 +13,6 @@ using System.Web.Script.Serialization;
 using GalsaRel;
 using GalsaRel.LobbyCentral;
 using GalsaRel.LobbyCentral.AppServer.Remoting;
-using GalsaRel.LobbyCentral.Library;
 using GalsaRel.LobbyCentral.AppServer.Remoting.DataStruct;
 
 namespace ServiceCenter_Web

@@ -15,22 +15,9 @@ using System.Web.Script.Services;
 using System.Reflection;
 
 using GalsaRel.LobbyCentral;
-using GalsaRel.LobbyCentral.NORMERA_SMQCheckin;
 using GalsaRel.LobbyCentral.AppServer.Remoting;
-using ExtensionMethods;
 using GalsaRel.DatabaseManager;
-using GalsaRel.LobbyCentral.AppServer.Remoting.RQueueOps;
 using GalsaRel.LobbyCentral.AppServer.Remoting.DataStruct;
-using GalsaRel.LobbyCentral.AppServer.Remoting.DataSet;
-using GalsaRel.LobbyCentral.AppServer.Remoting.DMT;
-using GalsaRel.LobbyCentral.AppServer.Remoting.Group;
-using GalsaRel.LobbyCentral.AppServer.Remoting.NR;
-using GalsaRel.LobbyCentral.AppServer.Remoting.RAnnoucement;
-using GalsaRel.LobbyCentral.AppServer.Remoting.RMisc;
-using GalsaRel.LobbyCentral.RPublicKioskInterface;
-using GalsaRel.LobbyCentral.AppServer.Remoting.RContent;
-using GalsaRel.LobbyCentral.AppWeb.ASPNet_Service_Center;
-using GalsaRel.LobbyCentral.IT;
 using ServiceCenter_Web;
 
 using FM.Server;

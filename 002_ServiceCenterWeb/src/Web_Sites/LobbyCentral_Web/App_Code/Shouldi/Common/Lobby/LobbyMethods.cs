@@ -11,11 +11,8 @@ using System.Reflection;
 using GalsaRel.LobbyCentral;
 using GalsaRel.LobbyCentral.AppServer.Remoting;
 using GalsaRel.LobbyCentral.AppServer.Remoting.DataStruct;
-using GalsaRel.LobbyCentral.AppServer.Remoting.Util;
-using GalsaRel.Obj;
 using GalsaRel.Utils;
 using System.Threading;
-using GalsaRel.Utils.MessageTemplate;
 
 namespace ServiceCenter_Web
 {
