@@ -262,7 +262,7 @@ namespace ServiceCenter_Web
 
                             if (request.RequestedUserID > 0)
                             {
-                                SendAppointmentCheckInAlert(requestID, sessionUser.LocationID, customerName, ACAtlasDataSets.ACAtlasNotifications.NotifyTypeUsers, request.RequestedUserID);
+                                SendAppointmentCheckInAlert(requestID, sessionUser.LocationID, customerName, (NotifyType)2, request.RequestedUserID);
                             }
                             break;
 
