@@ -404,7 +404,8 @@ CREATE TABLE tblRestrictedAccess (
 );
 
 -- ---------------------------------------------------------------- seed rows of a fresh install
-INSERT INTO tblSystemData (dbSubVersion, companyName, personDescriptor) VALUES ('8.4', 'LobbyCentral', 'Customer');
+-- operationMode 3 = OperationMode.Router: the lobby, where Login sends every user, opens only in that mode
+INSERT INTO tblSystemData (dbSubVersion, companyName, personDescriptor, operationMode) VALUES ('8.4', 'LobbyCentral', 'Customer', 3);
 
 INSERT INTO tblLocation (locationID, locationName, status, timezoneID) VALUES (1, 'Main Branch', 1, 'UTC');
 
