@@ -278,7 +278,7 @@ namespace ServiceCenter_Web
                         bool isGlobalQueue = activeRequest.IsGlobalQueue;
                         ShouldDeleteRequest();
                         QuitWorkRecord(currentQueueID, false, isGlobalQueue, false);
-                        ChangeUserStatus(sessionUser.UserDS.UserID, sessionUser.LocationID, LoginStatus.SIGNED_OUT);
+                        ChangeUserStatus(sessionUser.UserDS.UserID, sessionUser.LocationID, LoginStatus.LoggedIn);
                         break;
                 }
                 SetDropDownListSelection("", moreActions);
