@@ -917,7 +917,7 @@ public partial class Lobby : PageBase_LoggedIn
                 aRemoteRequestObject.PrimaryConnect = dbConnector.GetConnectionString();
 
                 // Gets ALL assigned requests for all consultants at the location
-                DataView activeRequests = aRemoteRequestObject.GetActiveRequestsByLocation(sessionUser.LocationID, GetLocalDateTime().Subtract(new TimeSpan(7, 0, 0, 0)), GetLocalDateTime(), RequestStatusType.Pending);
+                DataView activeRequests = aRemoteRequestObject.GetActiveRequestsByLocation(sessionUser.LocationID, GetLocalDateTime().Subtract(new TimeSpan(7, 0, 0, 0)), GetLocalDateTime(), RequestStatusType.InService);
                 activeRequests.Sort = "timeIn";
 
                 // Hides service requests from queues the user did not select

@@ -8,28 +8,50 @@ using Xunit;
 namespace LobbyCentral.Tests.Lobby
 {
     /// <summary>
-    /// A site with the licensed state in place, two queues at the seed location (services A and B in the first,
-    /// C in the second), a counter and "Other Agent", available at the location. Each test logs in its own agent.
+    /// A site with the licensed state in place, a counter at the seed location and "Other Agent", available there.
     /// </summary>
     public class LobbyFixture : IDisposable
     {
         public readonly SiteHost Host;
         public readonly string Tag = Guid.NewGuid().ToString("N").Substring(0, 6);
-        public readonly int Queue1, Queue2, ServiceA, ServiceB, ServiceC, Counter, OtherAgent;
+        public readonly int Counter, OtherAgent;
 
         public LobbyFixture()
         {
             Db.Exec("UPDATE tblSystemData SET operationMode = 3, usersJoinQueue = 1, useMultiCustomerTicketHandling = 0, breakDownServices = 1");
+            Counter = Db.Exec($"INSERT INTO tblCounter (counterName, locationID, status) VALUES ('Window {Tag}', 1, 1)");
+            OtherAgent = Db.Exec($"INSERT INTO tblUser (userName, password, firstName, lastName, locationID, userLevel, status, pwdChangeDate) VALUES ('other{Tag}', SHA2('pw', 256), 'Other', 'Agent{Tag}', 1, 0, 1, NOW())");
+            Db.Exec($"INSERT INTO tblUserStatus (userID, locationID, statusID, activityTimestamp) VALUES ({OtherAgent}, 1, 1, NOW())");
+            Host = new SiteHost();
+        }
+
+        public void Dispose() => Host.Dispose();
+    }
+
+    /// <summary>
+    /// An agent logged in at the seed location (the client is on Lobby.aspx), member of its own two queues there:
+    /// Tellers (services Deposit and Withdrawal, with Other Agent too) and Loans (Mortgage).
+    /// </summary>
+    public class Agent
+    {
+        public readonly SiteClient C;
+        public readonly string Tag = Guid.NewGuid().ToString("N").Substring(0, 8);
+        public readonly int Me, Queue1, Queue2, ServiceA, ServiceB, ServiceC;
+
+        public Agent(LobbyFixture f)
+        {
             Queue1 = Db.Exec($"INSERT INTO tblQueue (queueName, queueType, queueStatus, locationID) VALUES ('Tellers {Tag}', 0, 1, 1)");
             Queue2 = Db.Exec($"INSERT INTO tblQueue (queueName, queueType, queueStatus, locationID) VALUES ('Loans {Tag}', 0, 1, 1)");
             ServiceA = Service("Deposit", Queue1);
             ServiceB = Service("Withdrawal", Queue1);
             ServiceC = Service("Mortgage", Queue2);
-            Counter = Db.Exec($"INSERT INTO tblCounter (counterName, locationID, status) VALUES ('Window {Tag}', 1, 1)");
-            OtherAgent = Db.Exec($"INSERT INTO tblUser (userName, password, firstName, lastName, locationID, userLevel, status) VALUES ('other{Tag}', SHA2('pw', 256), 'Other', 'Agent{Tag}', 1, 0, 1)");
-            Db.Exec($"INSERT INTO tblUserQueue (userID, queueID) VALUES ({OtherAgent}, {Queue1})");
-            Db.Exec($"INSERT INTO tblUserStatus (userID, locationID, statusID, activityTimestamp) VALUES ({OtherAgent}, 1, 1, NOW())");
-            Host = new SiteHost();
+            Me = Db.Exec($"INSERT INTO tblUser (userName, password, firstName, lastName, locationID, userLevel, status, pwdChangeDate) VALUES ('a{Tag}', SHA2('pw', 256), 'Agent', '{Tag}', 1, 0, 1, NOW())");
+            Db.Exec($"INSERT INTO tblUserLocation (userID, locationID) VALUES ({Me}, 1)");
+            Db.Exec($"INSERT INTO tblUserQueue (userID, queueID) VALUES ({Me}, {Queue1}), ({Me}, {Queue2}), ({f.OtherAgent}, {Queue1})");
+            C = f.Host.NewClient();
+            C.Get("/Login.aspx");
+            C.PostBack("cmdSubmit", new Dictionary<string, string> { { "login_username", "a" + Tag }, { "login_password", "pw" }, { "lstLocations", "1" } });
+            Assert.EndsWith("/Lobby.aspx", C.Location.AbsolutePath);
         }
 
         int Service(string name, int queueID)
@@ -38,22 +60,6 @@ namespace LobbyCentral.Tests.Lobby
             Db.Exec($"INSERT INTO tblQueueService (queueID, serviceID) VALUES ({queueID}, {id})");
             return id;
         }
-
-        /// <summary>A new agent in both queues, logged in at the seed location: the client is on Lobby.aspx</summary>
-        public SiteClient Agent(out int userID)
-        {
-            string name = "agent" + Guid.NewGuid().ToString("N").Substring(0, 8);
-            userID = Db.Exec($"INSERT INTO tblUser (userName, password, firstName, lastName, locationID, userLevel, status) VALUES ('{name}', SHA2('pw', 256), 'Agent', '{name}', 1, 0, 1)");
-            Db.Exec($"INSERT INTO tblUserLocation (userID, locationID) VALUES ({userID}, 1)");
-            Db.Exec($"INSERT INTO tblUserQueue (userID, queueID) VALUES ({userID}, {Queue1}), ({userID}, {Queue2})");
-            SiteClient c = Host.NewClient();
-            c.Get("/Login.aspx");
-            c.PostBack("cmdSubmit", new Dictionary<string, string> { { "login_username", name }, { "login_password", "pw" }, { "lstLocations", "1" } });
-            Assert.EndsWith("/Lobby.aspx", c.Location.AbsolutePath);
-            return c;
-        }
-
-        public void Dispose() => Host.Dispose();
     }
 
     public class LobbyTests : IClassFixture<LobbyFixture>
@@ -77,7 +83,11 @@ namespace LobbyCentral.Tests.Lobby
             return c.PostBack(null, d);
         }
 
-        static void NoError(SiteClient c) => Assert.DoesNotContain("An error has occurred", c.Html);
+        static void NoError(SiteClient c)
+        {
+            string error = Regex.Match(c.Html, "An error has occurred[^\"]*").Value;
+            if (error != "") Assert.Fail(error);
+        }
 
         /// <summary>Checks in a new walk-in through the form; returns the request ID</summary>
         int CheckIn(SiteClient c, string first, string last, int queueID, int serviceID)
@@ -90,8 +100,13 @@ namespace LobbyCentral.Tests.Lobby
             return Convert.ToInt32(Db.Scalar($"SELECT R.requestID FROM tblRequest R JOIN tblCustomer C ON C.customerID = R.customerID WHERE C.lastName = '{last}'"));
         }
 
-        /// <summary>Takes the first waiting customer of the pending list (the row click)</summary>
-        static void Take(SiteClient c) => Event(c, "lstPending", "cmdSelectCustomer$0");
+        /// <summary>Takes the waiting customer of that name from the pending list (the row click)</summary>
+        static void Take(SiteClient c, string name)
+        {
+            string html = c.Html.Substring(0, c.Html.IndexOf(">" + name + "<"));
+            string row = Regex.Match(html, "cmdSelectCustomer\\$(\\d+)", RegexOptions.RightToLeft).Groups[1].Value;
+            Event(c, "lstPending", "cmdSelectCustomer$" + row);
+        }
 
         static int Status(int requestID) => Convert.ToInt32(Db.Scalar($"SELECT status FROM tblRequest WHERE requestID = {requestID}"));
 
@@ -103,10 +118,10 @@ namespace LobbyCentral.Tests.Lobby
         [Fact]
         public void OpenLobbyShowsQueuesCountsListsAndCounter()
         {
-            var c = f.Agent(out int me);
+            var a = new Agent(f); var c = a.C; int me = a.Me;
             NoError(c);
-            Assert.Contains($"Tellers {f.Tag}", c.Html);
-            Assert.Contains($"Loans {f.Tag}", c.Html);
+            Assert.Contains($"Tellers {a.Tag}", c.Html);
+            Assert.Contains($"Loans {a.Tag}", c.Html);
             Assert.Contains("id=\"ctl00_MainContent_lstPending\"", c.Html);
             Assert.Contains("No one is being served", c.Html);
             Assert.Equal("Default Assignment", c.Text("counterName"));
@@ -116,28 +131,28 @@ namespace LobbyCentral.Tests.Lobby
         [Fact]
         public void CheckInWalkInPutsTheRequestInTheQueue()
         {
-            var c = f.Agent(out int me);
+            var a = new Agent(f); var c = a.C; int me = a.Me;
             c.PostBack("cmdCreate");
-            c.PostBack("cmdSearch", F("searchString", "Nobody Here" + f.Tag));
+            c.PostBack("cmdSearch", F("searchString", "Nobody Here" + a.Tag));
             Assert.Contains("No match found", c.Html);
             c.PostBack("cmdSearch", F("searchString", ""));
             Assert.Contains("New Customer", c.Text("lblCustomer"));
             Assert.Contains("ctl00$MainContent$firstName", c.Html);
 
-            string last = "Walkin" + f.Tag;
-            int requestID = CheckIn(c, "Wanda", last, f.Queue2, f.ServiceC);
+            string last = "Walkin" + a.Tag;
+            int requestID = CheckIn(c, "Wanda", last, a.Queue2, a.ServiceC);
             Assert.Equal(0, Status(requestID));
-            Assert.Equal(f.Queue2, Convert.ToInt32(Db.Scalar($"SELECT queueID FROM tblRequest_Queue WHERE requestID = {requestID}")));
+            Assert.Equal(a.Queue2, Convert.ToInt32(Db.Scalar($"SELECT queueID FROM tblRequest_Queue WHERE requestID = {requestID}")));
             Assert.Contains("Wanda " + last, c.Html);
-            Assert.Matches($"Loans {f.Tag}</a></td><td>[1-9]", c.Html);
+            Assert.Matches($"Loans {a.Tag}</a></td><td>[1-9]", c.Html);
 
             // an existing customer is found by name and checked in again
             c.PostBack("cmdCreate");
             c.PostBack("cmdSearch", F("searchString", "Wanda " + last));
             Event(c, "lstCustomers", "selectCustomer$0");
             Assert.Equal("Wanda " + last, c.Text("lblCustomer"));
-            Event(c, "lstQueue", "", "lstQueue", f.Queue1 + "|0");
-            c.PostBack("cmdSubmit", F("lstService", f.ServiceA.ToString()));
+            Event(c, "lstQueue", "", "lstQueue", a.Queue1 + "|0");
+            c.PostBack("cmdSubmit", F("lstService", a.ServiceA.ToString()));
             NoError(c);
             Assert.Equal(2L, Convert.ToInt64(Db.Scalar($"SELECT COUNT(*) FROM tblRequest R JOIN tblCustomer C ON C.customerID = R.customerID WHERE C.lastName = '{last}'")));
         }
@@ -145,16 +160,16 @@ namespace LobbyCentral.Tests.Lobby
         [Fact]
         public void ServeTakesThePendingCustomer()
         {
-            var c = f.Agent(out int me);
-            string last = "Serve" + f.Tag;
-            int requestID = CheckIn(c, "Sam", last, f.Queue1, f.ServiceA);
-            Take(c);
+            var a = new Agent(f); var c = a.C; int me = a.Me;
+            string last = "Serve" + a.Tag;
+            int requestID = CheckIn(c, "Sam", last, a.Queue1, a.ServiceA);
+            Take(c, "Sam " + last);
             NoError(c);
             Assert.Equal(1, Status(requestID));
             Assert.Equal(me.ToString(), LastTicket(requestID, "userID"));
             Assert.True(Convert.ToDateTime(Db.Scalar($"SELECT timeSeen FROM tblRequestTicket WHERE requestID = {requestID}")) > new DateTime(2000, 1, 1));
             Assert.Equal("Sam " + last, c.Text("custName"));
-            Assert.Contains($"Deposit {f.Tag}", c.Html);
+            Assert.Contains($"Deposit {a.Tag}", c.Html);
             Assert.Contains("showWorkRequest", c.Html);
             Assert.Equal(2, AgentStatus(me));
         }
@@ -162,21 +177,22 @@ namespace LobbyCentral.Tests.Lobby
         [Fact]
         public void AddAndChangeAServiceOnTheActiveRequest()
         {
-            var c = f.Agent(out int me);
-            int requestID = CheckIn(c, "Al", "Addservice" + f.Tag, f.Queue1, f.ServiceA);
-            Take(c);
+            var a = new Agent(f); var c = a.C; int me = a.Me;
+            int requestID = CheckIn(c, "Al", "Addservice" + a.Tag, a.Queue1, a.ServiceA);
+            Take(c, "Al Addservice" + a.Tag);
             Event(c, "lnkAddService");
-            Assert.Contains($"Withdrawal {f.Tag}", c.Html);
-            c.PostBack("cmdAddService", F("lstAddServiceList", f.ServiceB.ToString()));
+            Assert.Contains($"Withdrawal {a.Tag}", c.Html);
+            c.PostBack("cmdAddService", F("lstAddServiceList", a.ServiceB.ToString()));
             NoError(c);
             var services = Db.Query($"SELECT serviceID, timeEnd FROM tblRequest_Service WHERE requestID = {requestID} ORDER BY ordinal");
             Assert.Equal(2, services.Rows.Count);
-            Assert.Equal(f.ServiceB, Convert.ToInt32(services.Rows[1]["serviceID"]));
+            Assert.Equal(a.ServiceB, Convert.ToInt32(services.Rows[1]["serviceID"]));
             Assert.True(Convert.ToDateTime(services.Rows[0]["timeEnd"]) > new DateTime(2000, 1, 1));
 
             // change the second service to "Other"
             c.PostBack(null, F("ctl00$MainContent$lstWorkedServices$ctl03$cmdChangeService.x", "1", "ctl00$MainContent$lstWorkedServices$ctl03$cmdChangeService.y", "1"));
-            c.PostBack("cmdAddService", F("lstAddServiceList", "-1", "addServiceOther", "Coins"));
+            Event(c, "lstAddServiceList", "", "lstAddServiceList", "-1");
+            c.PostBack("cmdAddService", F("addServiceOther", "Coins"));
             NoError(c);
             Assert.Equal("Coins", Convert.ToString(Db.Scalar($"SELECT serviceDescOvrd FROM tblRequest_Service WHERE requestID = {requestID} ORDER BY ordinal DESC LIMIT 1")));
         }
@@ -184,10 +200,10 @@ namespace LobbyCentral.Tests.Lobby
         [Fact]
         public void CompleteClosesTheTicketAndFollowUpOpensANewCheckIn()
         {
-            var c = f.Agent(out int me);
-            int requestID = CheckIn(c, "Carl", "Complete" + f.Tag, f.Queue1, f.ServiceA);
-            Take(c);
-            c.PostBack("cmdComplete", F("comments", "All done"));
+            var a = new Agent(f); var c = a.C; int me = a.Me;
+            int requestID = CheckIn(c, "Carl", "Complete" + a.Tag, a.Queue1, a.ServiceA);
+            Take(c, "Carl Complete" + a.Tag);
+            c.PostBack("cmdComplete", F("ctl00$MainContent$comments", "All done"));
             NoError(c);
             Assert.Equal(2, Status(requestID));
             Assert.Equal("All done", LastTicket(requestID, "comments"));
@@ -197,62 +213,62 @@ namespace LobbyCentral.Tests.Lobby
             Assert.Null(Db.Scalar($"SELECT requestID FROM tblRequest_Queue WHERE requestID = {requestID}"));
 
             // complete and open a follow-up (action 2): a new check-in for the same customer
-            string last = "Followup" + f.Tag;
-            int first = CheckIn(c, "Fay", last, f.Queue1, f.ServiceA);
-            Take(c);
-            c.PostBack("actionHandler", F("actionID", "2", "comments", "Sent to loans"));
+            string last = "Followup" + a.Tag;
+            int first = CheckIn(c, "Fay", last, a.Queue1, a.ServiceA);
+            Take(c, "Fay " + last);
+            c.PostBack("actionHandler", F("actionID", "2", "ctl00$MainContent$comments", "Sent to loans"));
             NoError(c);
             Assert.Equal(2, Status(first));
             Assert.Contains("openRequest", c.Html);
             Assert.Equal("Fay " + last, c.Text("lblCustomer"));
-            Event(c, "lstQueue", "", "lstQueue", f.Queue2 + "|0");
-            c.PostBack("cmdSubmit", F("lstService", f.ServiceC.ToString()));
+            Event(c, "lstQueue", "", "lstQueue", a.Queue2 + "|0");
+            c.PostBack("cmdSubmit", F("lstService", a.ServiceC.ToString()));
             NoError(c);
             var follow = Db.Query($"SELECT R.requestID, R.queueID, R.originatingRequestID, R.status FROM tblRequest R JOIN tblCustomer C ON C.customerID = R.customerID WHERE C.lastName = '{last}' AND R.requestID <> {first}");
             Assert.Equal(1, follow.Rows.Count);
             Assert.Equal(first, Convert.ToInt32(follow.Rows[0]["originatingRequestID"]));
-            Assert.Equal(f.Queue2, Convert.ToInt32(follow.Rows[0]["queueID"]));
+            Assert.Equal(a.Queue2, Convert.ToInt32(follow.Rows[0]["queueID"]));
         }
 
         [Fact]
         public void AbandonReassignReturnHandOverAndDelete()
         {
-            var c = f.Agent(out int me);
+            var a = new Agent(f); var c = a.C; int me = a.Me;
 
-            int abandon = CheckIn(c, "Abe", "Abandon" + f.Tag, f.Queue1, f.ServiceA);
-            Take(c);
+            int abandon = CheckIn(c, "Abe", "Abandon" + a.Tag, a.Queue1, a.ServiceA);
+            Take(c, "Abe Abandon" + a.Tag);
             c.PostBack("actionHandler", F("actionID", "1"));
             Assert.Contains("abandon-request", c.Html);
-            c.PostBack("submitAbandon", F("abandonReasonComment", "Left the branch"));
+            c.PostBack("submitAbandon", F("ctl00$MainContent$abandonReasonComment", "Left the branch"));
             NoError(c);
             Assert.Equal(3, Status(abandon));
             Assert.Equal("4", LastTicket(abandon, "ticketAction"));
             Assert.Equal("Left the branch", LastTicket(abandon, "comments"));
 
-            int reassign = CheckIn(c, "Rita", "Reassign" + f.Tag, f.Queue1, f.ServiceA);
-            Take(c);
+            int reassign = CheckIn(c, "Rita", "Reassign" + a.Tag, a.Queue1, a.ServiceA);
+            Take(c, "Rita Reassign" + a.Tag);
             c.PostBack("actionHandler", F("actionID", "3"));
             // the same queue and service is refused with the page's message
-            Event(c, "lstTransferQueue", "", "lstTransferQueue", f.Queue1 + "|0");
-            c.PostBack("cmdTransferRequest", F("lstTransferService", f.ServiceA.ToString()));
+            Event(c, "lstTransferQueue", "", "lstTransferQueue", a.Queue1 + "|0");
+            c.PostBack("cmdTransferRequest", F("lstTransferService", a.ServiceA.ToString()));
             Assert.Contains("The queue and/or service must be different than the original", c.Html);
             Assert.Equal(1, Status(reassign));
-            Event(c, "lstTransferQueue", "", "lstTransferQueue", f.Queue2 + "|0");
-            c.PostBack("cmdTransferRequest", F("lstTransferService", f.ServiceC.ToString()));
+            Event(c, "lstTransferQueue", "", "lstTransferQueue", a.Queue2 + "|0");
+            c.PostBack("cmdTransferRequest", F("lstTransferService", a.ServiceC.ToString()));
             NoError(c);
             Assert.Equal(0, Status(reassign));
-            Assert.Equal(f.Queue2, Convert.ToInt32(Db.Scalar($"SELECT queueID FROM tblRequest WHERE requestID = {reassign}")));
+            Assert.Equal(a.Queue2, Convert.ToInt32(Db.Scalar($"SELECT queueID FROM tblRequest WHERE requestID = {reassign}")));
             Assert.Equal("2", LastTicket(reassign, "ticketAction"));
 
-            int back = CheckIn(c, "Ben", "Return" + f.Tag, f.Queue1, f.ServiceA);
-            Take(c);
+            int back = CheckIn(c, "Ben", "Return" + a.Tag, a.Queue1, a.ServiceA);
+            Take(c, "Ben Return" + a.Tag);
             c.PostBack("actionHandler", F("actionID", "4"));
             NoError(c);
             Assert.Equal(0, Status(back));
             Assert.Equal("3", LastTicket(back, "ticketAction"));
 
-            int hand = CheckIn(c, "Hal", "Handover" + f.Tag, f.Queue1, f.ServiceA);
-            Take(c);
+            int hand = CheckIn(c, "Hal", "Handover" + a.Tag, a.Queue1, a.ServiceA);
+            Take(c, "Hal Handover" + a.Tag);
             c.PostBack("actionHandler", F("actionID", "5"));
             Assert.Contains("Agent" + f.Tag, c.Html);
             c.PostBack("transferToAgent", F("lstTransferAgent", f.OtherAgent.ToString()));
@@ -260,8 +276,8 @@ namespace LobbyCentral.Tests.Lobby
             Assert.Equal(f.OtherAgent.ToString(), LastTicket(hand, "userID"));
             Assert.Equal("7", LastTicket(hand, "ticketAction"));
 
-            int delete = CheckIn(c, "Dee", "Delete" + f.Tag, f.Queue1, f.ServiceA);
-            Take(c);
+            int delete = CheckIn(c, "Dee", "Delete" + a.Tag, a.Queue1, a.ServiceA);
+            Take(c, "Dee Delete" + a.Tag);
             c.PostBack("actionHandler", F("actionID", "6"));
             NoError(c);
             Assert.Null(Db.Scalar($"SELECT requestID FROM tblRequest WHERE requestID = {delete}"));
@@ -271,12 +287,12 @@ namespace LobbyCentral.Tests.Lobby
         [Fact]
         public void StatusCounterAndQueueMembership()
         {
-            var c = f.Agent(out int me);
+            var a = new Agent(f); var c = a.C; int me = a.Me;
             c.PostBack("cmdSubmitStatus", F("status", "2", "statusMsg", "Back at 3"));
             NoError(c);
             Assert.Equal(6, AgentStatus(me));
             Assert.Equal("Back at 3", Db.Scalar($"SELECT customStatus FROM tblUserStatus WHERE userID = {me}"));
-            c.PostBack("cmdClearStatus", F("status", "0"));
+            Event(c, "cmdClearStatus", "", "status", "0");
             Assert.Equal(1, AgentStatus(me));
             Assert.Equal("", Db.Scalar($"SELECT customStatus FROM tblUserStatus WHERE userID = {me}"));
 
@@ -286,11 +302,11 @@ namespace LobbyCentral.Tests.Lobby
             // leave the second queue (row 1, Loans: "All" is row 0), then join it again
             Event(c, "lstQueues", "leaveQueue$1");
             Assert.Contains("You have left the", c.Html);
-            Assert.Null(Db.Scalar($"SELECT userID FROM tblUserQueue WHERE userID = {me} AND queueID = {f.Queue2}"));
+            Assert.Null(Db.Scalar($"SELECT userID FROM tblUserQueue WHERE userID = {me} AND queueID = {a.Queue2}"));
             Event(c, "lnkJoinQueue");
-            c.PostBack("joinQueue", F("joinQueueList", f.Queue2.ToString()));
+            c.PostBack("joinQueue", F("joinQueueList", a.Queue2.ToString()));
             Assert.Contains("You are now joined", c.Html);
-            Assert.NotNull(Db.Scalar($"SELECT userID FROM tblUserQueue WHERE userID = {me} AND queueID = {f.Queue2}"));
+            Assert.NotNull(Db.Scalar($"SELECT userID FROM tblUserQueue WHERE userID = {me} AND queueID = {a.Queue2}"));
         }
     }
 }

@@ -14,7 +14,7 @@ namespace GalsaRel.LobbyCentral.AppServer.Remoting
         const string userStatusSelect = @"SELECT U.userID, U.firstName, U.lastName, U.status, U.userLevel,
                 IFNULL(US.statusID, 0) AS loginStatus, IFNULL(US.statusID, 0) AS statusID, IFNULL(US.customStatus, '') AS customStatus
             FROM tblUser AS U
-            LEFT JOIN tblUserStatus AS US ON US.userID = U.userID AND US.locationID = @locationID ";
+            LEFT JOIN tblUserStatus AS US ON US.userID = U.userID AND US.locationID = {0} ";
 
         /// <summary>
         /// The users assigned to a location.
@@ -42,8 +42,7 @@ namespace GalsaRel.LobbyCentral.AppServer.Remoting
             {
                 ParamHash p = new ParamHash();
                 p.Add("@queueID", queueID, DbType.Int32);
-                p.Add("@locationID", 0, DbType.Int32);
-                return GetTable(p, @"SET @locationID = (SELECT locationID FROM tblQueue WHERE queueID = @queueID); " + userStatusSelect +
+                return GetTable(p, string.Format(userStatusSelect, "(SELECT locationID FROM tblQueue WHERE queueID = @queueID)") +
                     "WHERE U.status = 1 AND U.userID IN (SELECT userID FROM tblUserQueue WHERE queueID = @queueID)");
             }
             catch (Exception e)
@@ -61,7 +60,7 @@ namespace GalsaRel.LobbyCentral.AppServer.Remoting
             {
                 ParamHash p = new ParamHash();
                 p.Add("@locationID", locationID, DbType.Int32);
-                return GetTable(p, userStatusSelect + "WHERE U.status = 1 AND U.locationID = @locationID").DefaultView;
+                return GetTable(p, string.Format(userStatusSelect, "@locationID") + "WHERE U.status = 1 AND U.locationID = @locationID").DefaultView;
             }
             catch (Exception e)
             {
@@ -79,7 +78,7 @@ namespace GalsaRel.LobbyCentral.AppServer.Remoting
                 ParamHash p = new ParamHash();
                 p.Add("@queueID", queueID, DbType.Int32);
                 p.Add("@locationID", locationID, DbType.Int32);
-                return GetTable(p, userStatusSelect + "WHERE U.status = 1 AND U.userID IN (SELECT userID FROM tblUserQueue WHERE queueID = @queueID)");
+                return GetTable(p, string.Format(userStatusSelect, "@locationID") + "WHERE U.status = 1 AND U.userID IN (SELECT userID FROM tblUserQueue WHERE queueID = @queueID)");
             }
             catch (Exception e)
             {
@@ -96,7 +95,7 @@ namespace GalsaRel.LobbyCentral.AppServer.Remoting
             {
                 ParamHash p = new ParamHash();
                 p.Add("@locationID", locationID, DbType.Int32);
-                return GetTable(p, userStatusSelect + "WHERE U.status = 1 AND US.userID IS NOT NULL");
+                return GetTable(p, string.Format(userStatusSelect, "@locationID") + "WHERE U.status = 1 AND US.userID IS NOT NULL");
             }
             catch (Exception e)
             {
