@@ -12,12 +12,9 @@ using GalsaRel.LobbyCentral.AppServer.Remoting;
 using GalsaRel.LobbyCentral.AppServer.Remoting.DataStruct;
 using Twilio;
 using System.Security.Cryptography;
-using GalsaRel.QueueNotification;
 using System.Web.Script.Serialization;
 
 using FM.WebSync;
-using Ical.Net;
-using GalsaRel.SenHaive;
 
 
 namespace ServiceCenter_Web

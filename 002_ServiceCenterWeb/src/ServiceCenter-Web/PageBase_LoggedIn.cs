@@ -18,12 +18,9 @@ using GalsaRel.LobbyCentral.AppServer.Remoting.DataStruct;
 using System.IO;
 using Twilio;
 using System.Security.Cryptography;
-using GalsaRel.QueueNotification;
 using System.Web.Script.Serialization;
 
 using FM.WebSync;
-using Ical.Net;
-using GalsaRel.SenHaive;
 
 
 namespace ServiceCenter_Web

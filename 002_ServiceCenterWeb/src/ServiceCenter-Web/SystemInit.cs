@@ -469,7 +469,7 @@ namespace ServiceCenter_Web
             }
             catch (Exception ex)
             {
-                throw new Exception(string.Format("{0}.{1}:{2} {3}", System.Reflection.MethodBase.GetCurrentMethod().DeclaringType.FullName, System.Reflection.MethodBase.GetCurrentMethod().Name, ex.Message, ex.StackTrace));
+                return ex.Message;
             }
         }
     }

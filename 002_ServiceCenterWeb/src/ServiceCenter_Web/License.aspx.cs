@@ -5,8 +5,6 @@ using System.Reflection;
 
 using GalsaRel.LobbyCentral.AppServer.Remoting;
 using GalsaRel.LobbyCentral.AppServer.Remoting.DataStruct;
-using GalsaRel.LobbyCentral.Common.Helpers;
-using GalsaRel.LobbyCentral.Web;
 using System.Web.UI;
 using System.Web.UI.WebControls;
 
@@ -358,7 +356,7 @@ namespace ServiceCenter_Web
         {
             try
             {
-                isExpired = false;
+                isExpired = GetQueryStringValue("action").Equals("expired");
                 RSystemData rs = new RSystemData();
                 rs.PrimaryConnect = dbConnector.GetConnectionString();
                 DataTable dt =  rs.GetKeys();

@@ -10,7 +10,6 @@ using Utils;
 using GalsaRel.LobbyCentral.AppServer.Remoting;
 using GalsaRel.LobbyCentral.AppServer.Remoting.DataStruct;
 using System.Data.Sql;
-using GalsaRel.LobbyCentral.Common;
 using System.IO.MemoryMappedFiles;
 using System.Xml.Serialization;
 

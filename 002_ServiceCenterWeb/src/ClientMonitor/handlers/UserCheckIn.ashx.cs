@@ -2,7 +2,6 @@ using GalsaRel.LobbyCentral;
 using GalsaRel.LobbyCentral.AppServer.Remoting;
 using log4net;
 using log4net.Config;
-using ServiceCenter_Web.admin;
 using System;
 using System.Web;
 using System.Diagnostics;

@@ -1,0 +1,1 @@
+<%@ Application Language="C#" Inherits="ServiceCenter_Web.Global" %>
