@@ -85,7 +85,7 @@ namespace ServiceCenter_Web {
                 }
                 else {
                     log.Debug("Checking Application level for license");
-                    if (Application["hasLicense"] == null) {
+                    if (Application["hasLicense"] == null || !Convert.ToBoolean(Application["hasLicense"])) {
                         checkLicense = false;
                         Response.Redirect("~/License.aspx", false);
                     }

@@ -8,6 +8,7 @@ using System.Net.Http;
 using System.Net.Sockets;
 using System.Text.RegularExpressions;
 using System.Xml.Linq;
+using Xunit;
 
 namespace LobbyCentral.Tests.Site
 {
@@ -23,8 +24,6 @@ namespace LobbyCentral.Tests.Site
         public string MailDir { get; }
         public int Port { get; }
         public string Url { get; }
-
-        public SiteHost() : this(true, null) { }
 
         /// <param name="customerSettings">edits the copy's CustomerSettings (key -> value) before the start</param>
         public SiteHost(bool licensed, IDictionary<string, string> customerSettings)
@@ -108,6 +107,17 @@ namespace LobbyCentral.Tests.Site
     }
 
     /// <summary>
+    /// The licensed site shared by the tests of the "Site" collection: [Collection("Site")] and a constructor taking it.
+    /// </summary>
+    public class LicensedSite : SiteHost
+    {
+        public LicensedSite() : base(true, null) { }
+    }
+
+    [CollectionDefinition("Site")]
+    public class SiteCollection : ICollectionFixture<LicensedSite> { }
+
+    /// <summary>
     /// A browser without script: GET a page, post its form back (hidden fields such as __VIEWSTATE and
     /// __EVENTVALIDATION, the current field values, the changed fields by control ID, and the button's name).
     /// </summary>
@@ -117,11 +127,13 @@ namespace LobbyCentral.Tests.Site
         readonly string baseUrl;
         public string Html { get; private set; }
         public Uri Location { get; private set; }
+        /// <summary>The paths the last request was redirected to, in order</summary>
+        public List<string> Redirects { get; } = new List<string>();
 
         public SiteClient(string baseUrl)
         {
             this.baseUrl = baseUrl;
-            http = new HttpClient(new HttpClientHandler { CookieContainer = new CookieContainer(), AllowAutoRedirect = true });
+            http = new HttpClient(new HttpClientHandler { CookieContainer = new CookieContainer(), AllowAutoRedirect = false });
         }
 
         public string Get(string path) => Send(new HttpRequestMessage(HttpMethod.Get, baseUrl + path));
@@ -150,7 +162,14 @@ namespace LobbyCentral.Tests.Site
 
         string Send(HttpRequestMessage req)
         {
+            Redirects.Clear();
             var resp = http.SendAsync(req).Result;
+            while ((int)resp.StatusCode >= 300 && (int)resp.StatusCode < 400 && Redirects.Count < 10)
+            {
+                var next = new Uri(resp.RequestMessage.RequestUri, resp.Headers.Location);
+                Redirects.Add(next.PathAndQuery);
+                resp = http.GetAsync(next).Result;
+            }
             Location = resp.RequestMessage.RequestUri;
             Html = resp.Content.ReadAsStringAsync().Result;
             return Html;
