@@ -1,0 +1,1 @@
+<%@ WebService Language="C#" Class="ServiceCenter_Web.admin.ws.User" %>
