@@ -335,7 +335,8 @@ namespace GalsaRel.LobbyCentral
 
     public enum FieldRequirementCondition
     {
-        Entering = 0
+        // 0 is "not required" (RequiredFields writes the literal "0" for a field that is not required)
+        Entering = 1
     }
 
     public enum OperationMode

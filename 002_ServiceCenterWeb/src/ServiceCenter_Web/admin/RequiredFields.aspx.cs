@@ -11,7 +11,6 @@ using GalsaRel.LobbyCentral;
 
 namespace ServiceCenter_Web.admin
 {
-	using Utils = GalsaRel.LobbyCentral.AppServer.Remoting.Utils;
 	public partial class RequiredFields : PageBase_Admin
 	{
 		protected UpdatePanel UpdatePanel1;

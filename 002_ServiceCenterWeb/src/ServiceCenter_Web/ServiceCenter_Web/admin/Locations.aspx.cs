@@ -285,7 +285,9 @@ namespace ServiceCenter_Web.admin
 
 			int gmtOffset = GetServerGMTOffset();
 
-			SetDropDownListSelection(gmtOffset.ToString(), offset);
+			TimeZoneInfo serverZone = TimeZoneInfo.GetSystemTimeZones().FirstOrDefault(z => z.Id == TimeZoneInfo.Local.Id)
+				?? TimeZoneInfo.GetSystemTimeZones().FirstOrDefault(z => z.GetUtcOffset(GetLocalDateTime()).Hours == gmtOffset);
+			SetDropDownListSelection(serverZone == null ? "" : serverZone.Id, offset);
 
             UpdatePanelLocation.Update();
         }

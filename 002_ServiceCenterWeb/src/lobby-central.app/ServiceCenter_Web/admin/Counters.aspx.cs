@@ -113,7 +113,6 @@ namespace ServiceCenter_Web.admin
                     {
                         case "modifyCounter":
                             LoadCounter(primaryKeyValue);
-                            LoadUsers(Convert.ToInt32(counterLocation.SelectedItem.Value));
                             break;
 
                         case "deleteCounter":
@@ -143,6 +142,7 @@ namespace ServiceCenter_Web.admin
 
                     counterName.Text = dataStruct.CounterName;
                     SetDropDownListSelection(dataStruct.LocationID.ToString(), counterLocation);
+                    LoadUsers(dataStruct.LocationID);
                     SetDropDownListSelection(dataStruct.AssignedTo.ToString(), assignedTo);
                     SetDropDownListSelection(string.Format("{0}", (int)dataStruct.Status), status);
 

@@ -236,12 +236,13 @@ namespace ServiceCenter_Web.admin
                     string ddField = ddList.Text.Trim();
                     if (!String.IsNullOrEmpty(ddField))
                     {
-                        fieldValue.FieldValues = ddField.Replace("\n", "|");
+                        fieldValue.FieldValues = ddField.Replace("\r", "").Replace("\n", "|");
                     }
                 }
 
                 if (showIn.Items[0].Selected) fieldValue.ShowInPendingList = true;
                 if (showIn.Items[1].Selected) fieldValue.ShowInService = true;
+                if (showIn.Items[2].Selected) fieldValue.ShowInQMonitor = true;
                 dataStruct.FieldValue = fieldValue; 
 
 
