@@ -112,40 +112,6 @@ namespace GalsaRel.LobbyCentral.AppServer.Remoting
             }
         }
 
-        /// <summary>
-        /// The queue's members (userID, firstName, lastName...).
-        /// </summary>
-        public DataTable GetQueueMembers(int queueID)
-        {
-            try
-            {
-                ParamHash p = new ParamHash();
-                p.Add("@queueID", queueID, DbType.Int32);
-                return GetTable(p, @"SELECT U.userID, U.firstName, U.lastName, U.email, U.mobileNumber, U.mobileCarrier, U.userLevel, U.status
-                    FROM tblUserQueue AS UQ JOIN tblUser AS U ON U.userID = UQ.userID WHERE UQ.queueID = @queueID");
-            }
-            catch (Exception e)
-            {
-                throw new Exception(string.Format("{0}.{1}: {2}", MethodBase.GetCurrentMethod().DeclaringType.FullName, MethodBase.GetCurrentMethod().Name, e.Message));
-            }
-        }
-
-        public void WriteUserQueue(int userID, int queueID)
-        {
-            try
-            {
-                ParamHash p = new ParamHash();
-                p.Add("@userID", userID, DbType.Int32);
-                p.Add("@queueID", queueID, DbType.Int32);
-                DeleteSingleRow(p, @"INSERT INTO tblUserQueue (userID, queueID) SELECT @userID, @queueID FROM DUAL
-                    WHERE NOT EXISTS (SELECT 1 FROM tblUserQueue WHERE userID = @userID AND queueID = @queueID)");
-            }
-            catch (Exception e)
-            {
-                throw new Exception(string.Format("{0}.{1}: {2}", MethodBase.GetCurrentMethod().DeclaringType.FullName, MethodBase.GetCurrentMethod().Name, e.Message));
-            }
-        }
-
         public void DeleteQueueMembers(int queueID)
         {
             try

@@ -12,51 +12,6 @@ namespace GalsaRel.LobbyCentral.AppServer.Remoting
     public partial class RLocation : RBase
     {
         /// <summary>
-        /// Every location (locationID, locationName, status, timezoneID, timezone, maxWaitTime).
-        /// </summary>
-        public DataTable GetLocations()
-        {
-            try
-            {
-                return GetTable(new ParamHash(), "SELECT * FROM tblLocation ORDER BY locationName");
-            }
-            catch (Exception e)
-            {
-                throw new Exception(string.Format("{0}.{1}: {2}", MethodBase.GetCurrentMethod().DeclaringType.FullName, MethodBase.GetCurrentMethod().Name, e.Message));
-            }
-        }
-
-        /// <summary>
-        /// A location; LocationID is 0 when there is none.
-        /// </summary>
-        public LocationDS GetLocation(int locationID)
-        {
-            try
-            {
-                ParamHash p = new ParamHash();
-                p.Add("@locationID", locationID, DbType.Int32);
-                DataRow row = GetSingleRow(p, "SELECT * FROM tblLocation WHERE locationID = @locationID");
-                LocationDS ds = new LocationDS();
-                ds.LocationName = "";
-                ds.TimezoneID = "";
-                if (row != null)
-                {
-                    ds.LocationID = GetDataRowForType<int>(row, "locationID");
-                    ds.LocationName = GetDataRowForType<string>(row, "locationName");
-                    ds.Status = GetDataRowForType<int>(row, "status");
-                    ds.TimezoneID = GetDataRowForType<string>(row, "timezoneID");
-                    ds.Timezone = GetDataRowForType<int>(row, "timezone");
-                    ds.MaxWaitTime = GetDataRowForType<int>(row, "maxWaitTime");
-                }
-                return ds;
-            }
-            catch (Exception e)
-            {
-                throw new Exception(string.Format("{0}.{1}: {2}", MethodBase.GetCurrentMethod().DeclaringType.FullName, MethodBase.GetCurrentMethod().Name, e.Message));
-            }
-        }
-
-        /// <summary>
         /// Inserts the location (LocationID 0) or updates it.
         /// </summary>
         public bool WriteLocation(LocationDS location)

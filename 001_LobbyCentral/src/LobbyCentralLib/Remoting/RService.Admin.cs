@@ -57,28 +57,6 @@ namespace GalsaRel.LobbyCentral.AppServer.Remoting
         }
 
         /// <summary>
-        /// The services of a queue (queueID -1 = every service) with the given status (GeneralStatusType.All = any).
-        /// </summary>
-        public DataTable GetServicesByQueue(int queueID, GeneralStatusType status)
-        {
-            try
-            {
-                ParamHash p = new ParamHash();
-                p.Add("@queueID", queueID, DbType.Int32);
-                p.Add("@status", (int)status, DbType.Int32);
-                p.Add("@all", status == GeneralStatusType.All, DbType.Boolean);
-                return GetTable(p, @"SELECT DISTINCT S.serviceID, S.serviceName, S.status
-                    FROM tblService AS S
-                    LEFT JOIN tblQueueService AS QS ON QS.serviceID = S.serviceID
-                    WHERE (@queueID = -1 OR QS.queueID = @queueID) AND (@all OR S.status = @status)");
-            }
-            catch (Exception e)
-            {
-                throw new Exception(string.Format("{0}.{1}: {2}", MethodBase.GetCurrentMethod().DeclaringType.FullName, MethodBase.GetCurrentMethod().Name, e.Message));
-            }
-        }
-
-        /// <summary>
         /// A service; ServiceID is 0 when there is none.
         /// </summary>
         public ServiceDS GetService(int serviceID)

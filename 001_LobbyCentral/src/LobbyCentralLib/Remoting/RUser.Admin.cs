@@ -11,23 +11,6 @@ namespace GalsaRel.LobbyCentral.AppServer.Remoting
     public partial class RUser : RBase
     {
         /// <summary>
-        /// The users with the given status (userID, firstName, lastName...).
-        /// </summary>
-        public DataTable GetUsers(UserStatusType status)
-        {
-            try
-            {
-                ParamHash p = new ParamHash();
-                p.Add("@status", (int)status, DbType.Int32);
-                return GetTable(p, "SELECT * FROM tblUser WHERE status = @status ORDER BY firstName, lastName");
-            }
-            catch (Exception e)
-            {
-                throw new Exception(string.Format("{0}.{1}: {2}", MethodBase.GetCurrentMethod().DeclaringType.FullName, MethodBase.GetCurrentMethod().Name, e.Message));
-            }
-        }
-
-        /// <summary>
         /// The users assigned to a location (their home location or one of tblUserLocation); inactive ones only when includeInactive.
         /// </summary>
         public DataTable GetUsers(int locationID, bool includeInactive)
