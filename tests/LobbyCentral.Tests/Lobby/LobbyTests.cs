@@ -8,24 +8,22 @@ using Xunit;
 namespace LobbyCentral.Tests.Lobby
 {
     /// <summary>
-    /// A site with the licensed state in place, a counter at the seed location and "Other Agent", available there.
+    /// The lobby's shared data: the system in Router mode with queue joining, a counter at the seed location and
+    /// "Other Agent", available there.
     /// </summary>
-    public class LobbyFixture : IDisposable
+    public static class LobbyData
     {
-        public readonly SiteHost Host;
-        public readonly string Tag = Guid.NewGuid().ToString("N").Substring(0, 6);
-        public readonly int Counter, OtherAgent;
-
-        public LobbyFixture()
+        public static readonly string Tag = Guid.NewGuid().ToString("N").Substring(0, 6);
+        static readonly Lazy<int[]> ids = new Lazy<int[]>(() =>
         {
             Db.Exec("UPDATE tblSystemData SET operationMode = 3, usersJoinQueue = 1, useMultiCustomerTicketHandling = 0, breakDownServices = 1");
-            Counter = Db.Exec($"INSERT INTO tblCounter (counterName, locationID, status) VALUES ('Window {Tag}', 1, 1)");
-            OtherAgent = Db.Exec($"INSERT INTO tblUser (userName, password, firstName, lastName, locationID, userLevel, status, pwdChangeDate) VALUES ('other{Tag}', SHA2('pw', 256), 'Other', 'Agent{Tag}', 1, 0, 1, NOW())");
-            Db.Exec($"INSERT INTO tblUserStatus (userID, locationID, statusID, activityTimestamp) VALUES ({OtherAgent}, 1, 1, NOW())");
-            Host = new SiteHost();
-        }
-
-        public void Dispose() => Host.Dispose();
+            int counter = Db.Exec($"INSERT INTO tblCounter (counterName, locationID, status) VALUES ('Window {Tag}', 1, 1)");
+            int other = Db.Exec($"INSERT INTO tblUser (userName, password, firstName, lastName, locationID, userLevel, status, pwdChangeDate) VALUES ('other{Tag}', SHA2('pw', 256), 'Other', 'Agent{Tag}', 1, 0, 1, NOW())");
+            Db.Exec($"INSERT INTO tblUserStatus (userID, locationID, statusID, activityTimestamp) VALUES ({other}, 1, 1, NOW())");
+            return new[] { counter, other };
+        });
+        public static int Counter => ids.Value[0];
+        public static int OtherAgent => ids.Value[1];
     }
 
     /// <summary>
@@ -38,7 +36,7 @@ namespace LobbyCentral.Tests.Lobby
         public readonly string Tag = Guid.NewGuid().ToString("N").Substring(0, 8);
         public readonly int Me, Queue1, Queue2, ServiceA, ServiceB, ServiceC;
 
-        public Agent(LobbyFixture f)
+        public Agent(SiteHost site)
         {
             Queue1 = Db.Exec($"INSERT INTO tblQueue (queueName, queueType, queueStatus, locationID) VALUES ('Tellers {Tag}', 0, 1, 1)");
             Queue2 = Db.Exec($"INSERT INTO tblQueue (queueName, queueType, queueStatus, locationID) VALUES ('Loans {Tag}', 0, 1, 1)");
@@ -47,8 +45,8 @@ namespace LobbyCentral.Tests.Lobby
             ServiceC = Service("Mortgage", Queue2);
             Me = Db.Exec($"INSERT INTO tblUser (userName, password, firstName, lastName, locationID, userLevel, status, pwdChangeDate) VALUES ('a{Tag}', SHA2('pw', 256), 'Agent', '{Tag}', 1, 0, 1, NOW())");
             Db.Exec($"INSERT INTO tblUserLocation (userID, locationID) VALUES ({Me}, 1)");
-            Db.Exec($"INSERT INTO tblUserQueue (userID, queueID) VALUES ({Me}, {Queue1}), ({Me}, {Queue2}), ({f.OtherAgent}, {Queue1})");
-            C = f.Host.NewClient();
+            Db.Exec($"INSERT INTO tblUserQueue (userID, queueID) VALUES ({Me}, {Queue1}), ({Me}, {Queue2}), ({LobbyData.OtherAgent}, {Queue1})");
+            C = site.NewClient();
             C.Get("/Login.aspx");
             C.PostBack("cmdSubmit", new Dictionary<string, string> { { "login_username", "a" + Tag }, { "login_password", "pw" }, { "lstLocations", "1" } });
             Assert.EndsWith("/Lobby.aspx", C.Location.AbsolutePath);
@@ -62,10 +60,11 @@ namespace LobbyCentral.Tests.Lobby
         }
     }
 
-    public class LobbyTests : IClassFixture<LobbyFixture>
+    [Collection("Site")]
+    public class LobbyTests
     {
-        readonly LobbyFixture f;
-        public LobbyTests(LobbyFixture fixture) { f = fixture; }
+        readonly SiteHost site;
+        public LobbyTests(LicensedSite site) { this.site = site; }
 
         static Dictionary<string, string> F(params string[] kv)
         {
@@ -118,7 +117,7 @@ namespace LobbyCentral.Tests.Lobby
         [Fact]
         public void OpenLobbyShowsQueuesCountsListsAndCounter()
         {
-            var a = new Agent(f); var c = a.C; int me = a.Me;
+            var a = new Agent(site); var c = a.C; int me = a.Me;
             NoError(c);
             Assert.Contains($"Tellers {a.Tag}", c.Html);
             Assert.Contains($"Loans {a.Tag}", c.Html);
@@ -131,7 +130,7 @@ namespace LobbyCentral.Tests.Lobby
         [Fact]
         public void CheckInWalkInPutsTheRequestInTheQueue()
         {
-            var a = new Agent(f); var c = a.C; int me = a.Me;
+            var a = new Agent(site); var c = a.C; int me = a.Me;
             c.PostBack("cmdCreate");
             c.PostBack("cmdSearch", F("searchString", "Nobody Here" + a.Tag));
             Assert.Contains("No match found", c.Html);
@@ -160,7 +159,7 @@ namespace LobbyCentral.Tests.Lobby
         [Fact]
         public void ServeTakesThePendingCustomer()
         {
-            var a = new Agent(f); var c = a.C; int me = a.Me;
+            var a = new Agent(site); var c = a.C; int me = a.Me;
             string last = "Serve" + a.Tag;
             int requestID = CheckIn(c, "Sam", last, a.Queue1, a.ServiceA);
             Take(c, "Sam " + last);
@@ -177,7 +176,7 @@ namespace LobbyCentral.Tests.Lobby
         [Fact]
         public void AddAndChangeAServiceOnTheActiveRequest()
         {
-            var a = new Agent(f); var c = a.C; int me = a.Me;
+            var a = new Agent(site); var c = a.C; int me = a.Me;
             int requestID = CheckIn(c, "Al", "Addservice" + a.Tag, a.Queue1, a.ServiceA);
             Take(c, "Al Addservice" + a.Tag);
             Event(c, "lnkAddService");
@@ -200,7 +199,7 @@ namespace LobbyCentral.Tests.Lobby
         [Fact]
         public void CompleteClosesTheTicketAndFollowUpOpensANewCheckIn()
         {
-            var a = new Agent(f); var c = a.C; int me = a.Me;
+            var a = new Agent(site); var c = a.C; int me = a.Me;
             int requestID = CheckIn(c, "Carl", "Complete" + a.Tag, a.Queue1, a.ServiceA);
             Take(c, "Carl Complete" + a.Tag);
             c.PostBack("cmdComplete", F("ctl00$MainContent$comments", "All done"));
@@ -233,7 +232,7 @@ namespace LobbyCentral.Tests.Lobby
         [Fact]
         public void AbandonReassignReturnHandOverAndDelete()
         {
-            var a = new Agent(f); var c = a.C; int me = a.Me;
+            var a = new Agent(site); var c = a.C; int me = a.Me;
 
             int abandon = CheckIn(c, "Abe", "Abandon" + a.Tag, a.Queue1, a.ServiceA);
             Take(c, "Abe Abandon" + a.Tag);
@@ -270,10 +269,10 @@ namespace LobbyCentral.Tests.Lobby
             int hand = CheckIn(c, "Hal", "Handover" + a.Tag, a.Queue1, a.ServiceA);
             Take(c, "Hal Handover" + a.Tag);
             c.PostBack("actionHandler", F("actionID", "5"));
-            Assert.Contains("Agent" + f.Tag, c.Html);
-            c.PostBack("transferToAgent", F("lstTransferAgent", f.OtherAgent.ToString()));
+            Assert.Contains("Agent" + LobbyData.Tag, c.Html);
+            c.PostBack("transferToAgent", F("lstTransferAgent", LobbyData.OtherAgent.ToString()));
             NoError(c);
-            Assert.Equal(f.OtherAgent.ToString(), LastTicket(hand, "userID"));
+            Assert.Equal(LobbyData.OtherAgent.ToString(), LastTicket(hand, "userID"));
             Assert.Equal("7", LastTicket(hand, "ticketAction"));
 
             int delete = CheckIn(c, "Dee", "Delete" + a.Tag, a.Queue1, a.ServiceA);
@@ -287,7 +286,7 @@ namespace LobbyCentral.Tests.Lobby
         [Fact]
         public void StatusCounterAndQueueMembership()
         {
-            var a = new Agent(f); var c = a.C; int me = a.Me;
+            var a = new Agent(site); var c = a.C; int me = a.Me;
             c.PostBack("cmdSubmitStatus", F("status", "2", "statusMsg", "Back at 3"));
             NoError(c);
             Assert.Equal(6, AgentStatus(me));
@@ -296,8 +295,8 @@ namespace LobbyCentral.Tests.Lobby
             Assert.Equal(1, AgentStatus(me));
             Assert.Equal("", Db.Scalar($"SELECT customStatus FROM tblUserStatus WHERE userID = {me}"));
 
-            c.PostBack("submitCounter", F("lstCounters", f.Counter.ToString()));
-            Assert.Equal($"Window {f.Tag}", c.Text("counterName"));
+            c.PostBack("submitCounter", F("lstCounters", LobbyData.Counter.ToString()));
+            Assert.Equal($"Window {LobbyData.Tag}", c.Text("counterName"));
 
             // leave the second queue (row 1, Loans: "All" is row 0), then join it again
             Event(c, "lstQueues", "leaveQueue$1");

@@ -74,27 +74,5 @@ namespace GalsaRel.LobbyCentral.AppServer.Remoting
                 throw new Exception(string.Format("{0}.{1}: {2}", MethodBase.GetCurrentMethod().DeclaringType.FullName, MethodBase.GetCurrentMethod().Name, e.Message));
             }
         }
-
-        public LookupTableModel GetItem(LUTTableID lutTableID, string itemName)
-        {
-            return GetItem((int)lutTableID, itemName);
-        }
-
-        /// <summary>
-        /// The items of a table.
-        /// </summary>
-        public DataSet GetItems(int lutTableID)
-        {
-            try
-            {
-                ParamHash p = new ParamHash();
-                p.Add("@lutTableID", lutTableID, DbType.Int64);
-                return GetRows(p, "SELECT lutID, lutTableID, itemName, itemValue, itemStatus, itemTypeID, extDesc FROM tblLUT WHERE lutTableID = @lutTableID");
-            }
-            catch (Exception e)
-            {
-                throw new Exception(string.Format("{0}.{1}: {2}", MethodBase.GetCurrentMethod().DeclaringType.FullName, MethodBase.GetCurrentMethod().Name, e.Message));
-            }
-        }
     }
 }

@@ -12,21 +12,6 @@ namespace GalsaRel.LobbyCentral.AppServer.Remoting
     public partial class RLMQueue : RBase
     {
         /// <summary>
-        /// Every queue.
-        /// </summary>
-        public DataTable GetQueues()
-        {
-            try
-            {
-                return GetTable(new ParamHash(), "SELECT * FROM tblQueue");
-            }
-            catch (Exception e)
-            {
-                throw new Exception(string.Format("{0}.{1}: {2}", MethodBase.GetCurrentMethod().DeclaringType.FullName, MethodBase.GetCurrentMethod().Name, e.Message));
-            }
-        }
-
-        /// <summary>
         /// The queues the user is a member of, whatever their status.
         /// </summary>
         public DataTable GetAllUserQueues(int userID)
@@ -67,33 +52,6 @@ namespace GalsaRel.LobbyCentral.AppServer.Remoting
                 p.Add("@userID", userID, DbType.Int32);
                 p.Add("@queueID", queueID, DbType.Int32);
                 DeleteSingleRow(p, "DELETE FROM tblUserQueue WHERE userID = @userID AND queueID = @queueID");
-            }
-            catch (Exception e)
-            {
-                throw new Exception(string.Format("{0}.{1}: {2}", MethodBase.GetCurrentMethod().DeclaringType.FullName, MethodBase.GetCurrentMethod().Name, e.Message));
-            }
-        }
-
-        /// <summary>
-        /// A queue; QueueName is "" when there is none.
-        /// </summary>
-        public LMQueueDS GetQueue(int queueID)
-        {
-            try
-            {
-                ParamHash p = new ParamHash();
-                p.Add("@queueID", queueID, DbType.Int32);
-                DataRow row = GetSingleRow(p, "SELECT * FROM tblQueue WHERE queueID = @queueID");
-                LMQueueDS ds = new LMQueueDS();
-                ds.QueueName = "";
-                if (row != null)
-                {
-                    ds.QueueName = GetDataRowForType<string>(row, "queueName") ?? "";
-                    ds.QueueType = GetDataRowForType<QueueType>(row, "queueType");
-                    ds.QueueStatus = GetDataRowForType<GeneralStatusType>(row, "queueStatus");
-                    ds.LocationID = GetDataRowForType<int>(row, "locationID");
-                }
-                return ds;
             }
             catch (Exception e)
             {

@@ -12,36 +12,6 @@ namespace GalsaRel.LobbyCentral.AppServer.Remoting
     public partial class RService : RBase
     {
         /// <summary>
-        /// A service; ServiceID is 0 when there is none.
-        /// </summary>
-        public ServiceDS GetService(int serviceID)
-        {
-            try
-            {
-                ParamHash p = new ParamHash();
-                p.Add("@serviceID", serviceID, DbType.Int32);
-                DataRow row = GetSingleRow(p, "SELECT * FROM tblService WHERE serviceID = @serviceID");
-                ServiceDS ds = new ServiceDS();
-                ds.ServiceName = "";
-                ds.Notes = "";
-                if (row != null)
-                {
-                    ds.ServiceID = GetDataRowForType<int>(row, "serviceID");
-                    ds.ServiceName = GetDataRowForType<string>(row, "serviceName") ?? "";
-                    ds.Notes = GetDataRowForType<string>(row, "notes") ?? "";
-                    ds.Status = GetDataRowForType<GeneralStatusType>(row, "status");
-                    string emailList = GetDataRowForType<string>(row, "emailList") ?? "";
-                    ds.EmailList = emailList.Length > 0 ? emailList.Split(new char[] { ',', ';' }, StringSplitOptions.RemoveEmptyEntries) : null;
-                }
-                return ds;
-            }
-            catch (Exception e)
-            {
-                throw new Exception(string.Format("{0}.{1}: {2}", MethodBase.GetCurrentMethod().DeclaringType.FullName, MethodBase.GetCurrentMethod().Name, e.Message));
-            }
-        }
-
-        /// <summary>
         /// The services of a queue (queueID -1 = every service) with the given status (GeneralStatusType.All = any).
         /// </summary>
         public DataTable GetServicesByQueue(int queueID, GeneralStatusType status)
