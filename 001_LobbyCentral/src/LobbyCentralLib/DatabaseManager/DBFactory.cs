@@ -45,7 +45,13 @@ namespace GalsaRel.DatabaseManager
             {
                 foreach (ParamHash.Param param in paramHash)
                 {
-                    command.Parameters.Add(new MySqlParameter(param.Name, param.Value) { DbType = param.Type });
+                    //dates handed over as strings (ToShortDateString) are read in the current culture, as SQL Server did
+                    object value = param.Value;
+                    if (value is string && (param.Type == DbType.Date || param.Type == DbType.DateTime))
+                    {
+                        value = DateTime.Parse((string)value);
+                    }
+                    command.Parameters.Add(new MySqlParameter(param.Name, value) { DbType = param.Type });
                 }
             }
             return command;

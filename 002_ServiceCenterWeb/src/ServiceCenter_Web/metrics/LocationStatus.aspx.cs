@@ -74,13 +74,13 @@ namespace ServiceCenter_Web.metrics
             {
                 //user status
                 string sqlText = @"SELECT 
-                                ISNULL(SUM(case statusID when 1 then 1 else 0 end),0) as available,
-                                ISNULL(SUM(case statusID when 2 then 1 else 0 end),0) as assisting,
-                                ISNULL(SUM(case when statusID in (3,6) then 1 else 0 end),0) as notAvailable,
-                                ISNULL(SUM(case statusID when 4 then 1 else 0 end),0) as lunch
+                                IFNULL(SUM(case statusID when 1 then 1 else 0 end),0) as available,
+                                IFNULL(SUM(case statusID when 2 then 1 else 0 end),0) as assisting,
+                                IFNULL(SUM(case when statusID in (3,6) then 1 else 0 end),0) as notAvailable,
+                                IFNULL(SUM(case statusID when 4 then 1 else 0 end),0) as lunch
                                 FROM tblUserStatus
-                                WHERE cast(CONVERT(varchar(8), activityTimestamp, 112) AS datetime) >= @startDate 
-                                AND cast(CONVERT(varchar(8), activityTimestamp, 112) AS datetime) <= @endDate 
+                                WHERE cast(DATE_FORMAT(activityTimestamp, '%Y%m%d') AS datetime) >= @startDate 
+                                AND cast(DATE_FORMAT(activityTimestamp, '%Y%m%d') AS datetime) <= @endDate 
                                 AND (locationID=@locationID OR @locationID=0)";
 
                 ParamHash iParams = new ParamHash(); 
@@ -97,11 +97,11 @@ namespace ServiceCenter_Web.metrics
 
                 //request queue status
                 sqlText = @"SELECT 
-                        isnull(SUM(case RQ.status when 0 then 1 else 0 end),0) as waiting,
-                        isnull(SUM(case RQ.status when 1 then 1 else 0 end),0) as in_service
+                        ifnull(SUM(case RQ.status when 0 then 1 else 0 end),0) as waiting,
+                        ifnull(SUM(case RQ.status when 1 then 1 else 0 end),0) as in_service
                         FROM tblRequest_Queue AS RQ
-                        WHERE cast(CONVERT(varchar(8), RQ.dateIn, 112) AS datetime) >= @startDate 
-                        AND cast(CONVERT(varchar(8), RQ.dateIn, 112) AS datetime) <= @endDate 
+                        WHERE cast(DATE_FORMAT(RQ.dateIn, '%Y%m%d') AS datetime) >= @startDate 
+                        AND cast(DATE_FORMAT(RQ.dateIn, '%Y%m%d') AS datetime) <= @endDate 
                         AND (RQ.locationID=@locationID OR @locationID=0)";
 
                 drow = DataHelper.GetSingleRow(iParams, sqlText);
@@ -111,20 +111,20 @@ namespace ServiceCenter_Web.metrics
 
                 ////request stats
                 sqlText = @"select 
-                        ISNULL(sum(datediff(n, rt.timeSeen,rt.timeOut)), 0) as serviceTimeMin,
-                        ISNULL(sum( case when (rt.ticketAction = 1 OR (rt.ticketAction = 4 and rt.timeSeen > '1/1/1900')) then datediff(n, r.timeIn,rt.timeSeen) else 0 end), 0) as waitTimeMin,
-                        ISNULL(sum( case when (rt.ticketAction = 1 or (rt.ticketAction = 4 and rt.timeSeen > '1/1/1900')) and datediff(n, r.timeIn,rt.timeSeen) between 0 and 10 then 1 else 0 end), 0) as wait0,
-                        ISNULL(sum( case when (rt.ticketAction = 1 or (rt.ticketAction = 4 and rt.timeSeen > '1/1/1900')) and datediff(n, r.timeIn,rt.timeSeen) between 11 and 15 then 1 else 0 end), 0) as wait11,
-                        ISNULL(SUM( case when (rt.ticketAction = 1 or (rt.ticketAction = 4 and rt.timeSeen > '1/1/1900')) and datediff(n, r.timeIn,rt.timeSeen) >= 16 then 1 else 0 end), 0) as wait16,
+                        IFNULL(sum(TIMESTAMPDIFF(MINUTE, rt.timeSeen,rt.timeOut)), 0) as serviceTimeMin,
+                        IFNULL(sum( case when (rt.ticketAction = 1 OR (rt.ticketAction = 4 and rt.timeSeen > '1900-01-01')) then TIMESTAMPDIFF(MINUTE, r.timeIn,rt.timeSeen) else 0 end), 0) as waitTimeMin,
+                        IFNULL(sum( case when (rt.ticketAction = 1 or (rt.ticketAction = 4 and rt.timeSeen > '1900-01-01')) and TIMESTAMPDIFF(MINUTE, r.timeIn,rt.timeSeen) between 0 and 10 then 1 else 0 end), 0) as wait0,
+                        IFNULL(sum( case when (rt.ticketAction = 1 or (rt.ticketAction = 4 and rt.timeSeen > '1900-01-01')) and TIMESTAMPDIFF(MINUTE, r.timeIn,rt.timeSeen) between 11 and 15 then 1 else 0 end), 0) as wait11,
+                        IFNULL(SUM( case when (rt.ticketAction = 1 or (rt.ticketAction = 4 and rt.timeSeen > '1900-01-01')) and TIMESTAMPDIFF(MINUTE, r.timeIn,rt.timeSeen) >= 16 then 1 else 0 end), 0) as wait16,
 
-                        ISNULL(SUM(case WHEN rt.ticketAction = 4 and R.status = 3 then 1 else 0 end),0) as abandoned,
-                        ISNULL(SUM(case WHEN rt.ticketAction = 1 and R.status = 2 then 1 else 0 end),0) as completed
+                        IFNULL(SUM(case WHEN rt.ticketAction = 4 and R.status = 3 then 1 else 0 end),0) as abandoned,
+                        IFNULL(SUM(case WHEN rt.ticketAction = 1 and R.status = 2 then 1 else 0 end),0) as completed
 
                         from tblRequest as r
                         LEFT join tblRequestTicket as rt on rt.requestID=r.requestID
                         LEFT join tblQueue as q on (q.queueID = r.queueID AND q.queueType = 0)
-                        WHERE cast(CONVERT(varchar(8), R.timeIn, 112) AS datetime) >= @startDate 
-                        AND cast(CONVERT(varchar(8), R.timeIn, 112) AS datetime) <= @endDate 
+                        WHERE cast(DATE_FORMAT(R.timeIn, '%Y%m%d') AS datetime) >= @startDate 
+                        AND cast(DATE_FORMAT(R.timeIn, '%Y%m%d') AS datetime) <= @endDate 
                         AND (q.locationID=@locationID OR @locationID=0) 
                         and (R.status = 2 OR R.status = 3)
                         ";
@@ -173,22 +173,22 @@ namespace ServiceCenter_Web.metrics
         {
             try
             {
-                string sqlText = @"SELECT Hrs.h + Sep.s + Mins.begin_min AS start_time, COUNT(R.requestID) AS member_count,	
-                SUM(DATEDIFF(mi, R.timeIn, RT.timeSeen)) as waitTime FROM (SELECT '00' AS h UNION ALL SELECT '01' AS h UNION ALL SELECT '02' AS h UNION ALL SELECT '03' AS h 
+                string sqlText = @"SELECT CONCAT(Hrs.h, Sep.s, Mins.begin_min) AS start_time, COUNT(R.requestID) AS member_count,	
+                SUM(TIMESTAMPDIFF(MINUTE, R.timeIn, RT.timeSeen)) as waitTime FROM (SELECT '00' AS h UNION ALL SELECT '01' AS h UNION ALL SELECT '02' AS h UNION ALL SELECT '03' AS h 
                 UNION ALL SELECT '04' AS h UNION ALL SELECT '05' AS h UNION ALL SELECT '06' AS h UNION ALL SELECT '07' AS h UNION ALL SELECT '08' AS h UNION ALL SELECT '09' AS h 
                 UNION ALL SELECT '10' AS h UNION ALL SELECT '11' AS h UNION ALL SELECT '12' AS h UNION ALL SELECT '13' AS h UNION ALL SELECT '14' AS h UNION ALL SELECT '15' AS h 
                 UNION ALL SELECT '16' AS h UNION ALL SELECT '17' AS h UNION ALL SELECT '18' AS h UNION ALL SELECT '19' AS h UNION ALL SELECT '20' AS h UNION ALL SELECT '21' AS h 
                 UNION ALL SELECT '22' AS h UNION ALL SELECT '23' AS h) AS Hrs CROSS JOIN (SELECT ':' AS s) AS Sep 
                 CROSS JOIN (SELECT '00' AS begin_min, '29' AS end_min UNION ALL SELECT '30' AS begin_min, '59' AS end_min) AS Mins 
-                LEFT JOIN tblRequest AS R ON CONVERT(char,R.timeIn,8) BETWEEN Hrs.h + Sep.s + Mins.begin_min AND Hrs.h + Sep.s + Mins.end_min and R.timeIn >= @startDate 
-                AND R.timeIn <  DATEADD(d,1,@endDate) AND
+                LEFT JOIN tblRequest AS R ON DATE_FORMAT(R.timeIn, '%H:%i') BETWEEN CONCAT(Hrs.h, Sep.s, Mins.begin_min) AND CONCAT(Hrs.h, Sep.s, Mins.end_min) and R.timeIn >= @startDate 
+                AND R.timeIn <  DATE_ADD(@endDate, INTERVAL 1 DAY) AND
                 (R.status = 2 OR R.status = 3 )
-                LEFT JOIN tblRequestTicket AS RT ON (RT.requestID = R.requestID AND RT.timeSeen > '1/1/1900')
+                LEFT JOIN tblRequestTicket AS RT ON (RT.requestID = R.requestID AND RT.timeSeen > '1900-01-01')
                 LEFT JOIN tblQueue AS Q ON (Q.queueID = R.queueID  AND Q.queueType = 0)
                 LEFT JOIN tblLocation AS L on L.locationID = Q.locationID 
                 WHERE  (L.locationID=@locationID OR @locationID=0) 
-                GROUP BY  Hrs.h + Sep.s + Mins.begin_min 
-                ORDER BY Hrs.h + Sep.s + Mins.begin_min";
+                GROUP BY  CONCAT(Hrs.h, Sep.s, Mins.begin_min) 
+                ORDER BY CONCAT(Hrs.h, Sep.s, Mins.begin_min)";
 
                 ParamHash iParams = new ParamHash();
                 iParams.Add("@startDate", GetLocalDateTime().ToShortDateString(), DbType.Date);
@@ -211,13 +211,13 @@ namespace ServiceCenter_Web.metrics
         {
             try
             {
-                string sqlText = @"select COUNT(RS.serviceID) as serviceCount, isnull(S.serviceName, 'Other') as serviceName
+                string sqlText = @"select COUNT(RS.serviceID) as serviceCount, ifnull(S.serviceName, 'Other') as serviceName
                             FROM tblRequest_Service AS RS 
                             LEFT JOIN tblService AS S ON S.serviceID=RS.serviceID
                             LEFT JOIN tblRequest AS R ON R.requestID = RS.requestID
                             LEFT JOIN tblQueue AS Q ON (Q.queueID = R.queueID AND Q.queueType = 0)
-                            WHERE cast(CONVERT(varchar(8), R.timeIn, 112) AS datetime) >= @startDate 
-                            AND cast(CONVERT(varchar(8), R.timeIn, 112) AS datetime) <= @endDate AND
+                            WHERE cast(DATE_FORMAT(R.timeIn, '%Y%m%d') AS datetime) >= @startDate 
+                            AND cast(DATE_FORMAT(R.timeIn, '%Y%m%d') AS datetime) <= @endDate AND
                             (Q.locationID=@locationID OR @locationID=0) 
                             GROUP BY RS.serviceID, serviceName";
 
@@ -243,8 +243,8 @@ namespace ServiceCenter_Web.metrics
                 string sqlText = @"select COUNT(R.requestID) as queueCount, Q.queueName
                             FROM tblRequest AS R
                             LEFT JOIN tblQueue AS Q ON Q.queueID = R.queueID
-                            WHERE cast(CONVERT(varchar(8), R.timeIn, 112) AS datetime) >= @startDate 
-                            AND cast(CONVERT(varchar(8), R.timeIn, 112) AS datetime) <= @endDate AND
+                            WHERE cast(DATE_FORMAT(R.timeIn, '%Y%m%d') AS datetime) >= @startDate 
+                            AND cast(DATE_FORMAT(R.timeIn, '%Y%m%d') AS datetime) <= @endDate AND
                             (Q.locationID=@locationID OR @locationID=0)
                             AND Q.queueType = 0
                             AND (R.status = 2 OR R.status = 3)

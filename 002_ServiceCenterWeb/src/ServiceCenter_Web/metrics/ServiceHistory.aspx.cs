@@ -131,8 +131,8 @@ namespace ServiceCenter_Web.metrics
         {
             try
             {
-                string sqlText = @"SELECT (U.firstName + ' ' + U.lastName) AS userName, 
-	                        (C.firstName + ' ' + C.lastName) as custName,  R.timeIn,RT.timeSeen, RT.timeOut, L.locationID, L.locationName, 
+                string sqlText = @"SELECT CONCAT(U.firstName, ' ', U.lastName) AS userName, 
+	                        CONCAT(C.firstName, ' ', C.lastName) as custName,  R.timeIn,RT.timeSeen, RT.timeOut, L.locationID, L.locationName, 
 	                        CASE RS.serviceID WHEN -1 THEN RS.serviceDescOvrd ELSE S.serviceName END AS serviceName ,  Q.queueName, R.status
 	                        FROM tblRequest AS R
 	                        LEFT JOIN tblRequestTicket AS RT ON RT.requestID = R.requestID				
@@ -142,8 +142,8 @@ namespace ServiceCenter_Web.metrics
 	                        LEFT JOIN tblQueue AS Q ON (Q.queueID=R.queueID AND Q.queueType = 0)
 	                        LEFT JOIN tblLocation AS L on L.locationID = Q.locationID
 	                        LEFT JOIN tblService AS S ON S.serviceID = RS.serviceID	
-	                        WHERE cast(CONVERT(varchar(8), R.timeIn, 112) AS datetime) >= @startDate 
-	                        AND cast(CONVERT(varchar(8), R.timeIn, 112) AS datetime) <= @endDate 
+	                        WHERE cast(DATE_FORMAT(R.timeIn, '%Y%m%d') AS datetime) >= @startDate 
+	                        AND cast(DATE_FORMAT(R.timeIn, '%Y%m%d') AS datetime) <= @endDate 
 	                        AND	(R.status =2 OR R.status = 3)
 	                        AND (RT.ticketAction = 1 OR RT.ticketAction = 4)
 	                        AND (Q.locationID = @locationID OR @locationID=0)

@@ -128,22 +128,22 @@ namespace ServiceCenter_Web.metrics
             try
             {
                 string query =
-                    @"SELECT Hrs.h + Sep.s + Mins.begin_min AS start_time, COUNT(R.requestID) AS member_count,	
-                ISNULL(SUM(DATEDIFF(mi, R.timeIn, RT.timeSeen)),0) as waitTime FROM (SELECT '00' AS h UNION ALL SELECT '01' AS h UNION ALL SELECT '02' AS h UNION ALL SELECT '03' AS h 
+                    @"SELECT CONCAT(Hrs.h, Sep.s, Mins.begin_min) AS start_time, COUNT(R.requestID) AS member_count,	
+                IFNULL(SUM(TIMESTAMPDIFF(MINUTE, R.timeIn, RT.timeSeen)),0) as waitTime FROM (SELECT '00' AS h UNION ALL SELECT '01' AS h UNION ALL SELECT '02' AS h UNION ALL SELECT '03' AS h 
                 UNION ALL SELECT '04' AS h UNION ALL SELECT '05' AS h UNION ALL SELECT '06' AS h UNION ALL SELECT '07' AS h UNION ALL SELECT '08' AS h UNION ALL SELECT '09' AS h 
                 UNION ALL SELECT '10' AS h UNION ALL SELECT '11' AS h UNION ALL SELECT '12' AS h UNION ALL SELECT '13' AS h UNION ALL SELECT '14' AS h UNION ALL SELECT '15' AS h 
                 UNION ALL SELECT '16' AS h UNION ALL SELECT '17' AS h UNION ALL SELECT '18' AS h UNION ALL SELECT '19' AS h UNION ALL SELECT '20' AS h UNION ALL SELECT '21' AS h 
                 UNION ALL SELECT '22' AS h UNION ALL SELECT '23' AS h) AS Hrs CROSS JOIN (SELECT ':' AS s) AS Sep 
                 CROSS JOIN (SELECT '00' AS begin_min, '29' AS end_min UNION ALL SELECT '30' AS begin_min, '59' AS end_min) AS Mins 
-                LEFT JOIN tblRequest AS R ON CONVERT(char,R.timeIn,8) BETWEEN Hrs.h + Sep.s + Mins.begin_min AND Hrs.h + Sep.s + Mins.end_min and  R.timeIn >= @startDate 
-                AND R.timeIn < DATEADD(d,1,@endDate) AND
+                LEFT JOIN tblRequest AS R ON DATE_FORMAT(R.timeIn, '%H:%i') BETWEEN CONCAT(Hrs.h, Sep.s, Mins.begin_min) AND CONCAT(Hrs.h, Sep.s, Mins.end_min) and  R.timeIn >= @startDate 
+                AND R.timeIn < DATE_ADD(@endDate, INTERVAL 1 DAY) AND
                 (R.status = 2 OR R.status = 3 )
-                LEFT JOIN tblRequestTicket AS RT ON (RT.requestID = R.requestID AND rt.timeSeen > '1/1/1900' AND RT.ticketAction=1)
+                LEFT JOIN tblRequestTicket AS RT ON (RT.requestID = R.requestID AND rt.timeSeen > '1900-01-01' AND RT.ticketAction=1)
                 LEFT JOIN tblQueue AS Q ON (Q.queueID = R.queueID AND Q.queueType = 0) 
                 LEFT JOIN tblLocation AS L on L.locationID = Q.locationID 
                 WHERE  (L.locationID=@locationID  OR @locationID=0) AND (@serviceID=0 OR @serviceID IN (SELECT serviceID FROM tblRequest_Service WHERE requestID=R.requestID AND serviceID=@serviceID))
-                GROUP BY  Hrs.h + Sep.s + Mins.begin_min 
-                ORDER BY Hrs.h + Sep.s + Mins.begin_min";
+                GROUP BY  CONCAT(Hrs.h, Sep.s, Mins.begin_min) 
+                ORDER BY CONCAT(Hrs.h, Sep.s, Mins.begin_min)";
 
                 ParamHash ph = new ParamHash();
                 ph.Add("@startDate", Convert.ToDateTime(startDate.Text).ToShortDateString(), DbType.Date);
@@ -166,13 +166,13 @@ namespace ServiceCenter_Web.metrics
         {
             try
             {
-                string query = @"select COUNT(RS.serviceID) as serviceCount, isnull(S.serviceName, 'Other') as serviceName
+                string query = @"select COUNT(RS.serviceID) as serviceCount, ifnull(S.serviceName, 'Other') as serviceName
                             FROM tblRequest_Service AS RS 
                             LEFT JOIN tblService AS S ON S.serviceID=RS.serviceID
                             LEFT JOIN tblRequest AS R ON R.requestID = RS.requestID
                             LEFT JOIN tblQueue AS Q ON Q.queueID = R.queueID                            
-                            WHERE cast(CONVERT(varchar(8), R.timeIn, 112) AS datetime) >= @startDate 
-                            AND cast(CONVERT(varchar(8), R.timeIn, 112) AS datetime) <= @endDate AND
+                            WHERE cast(DATE_FORMAT(R.timeIn, '%Y%m%d') AS datetime) >= @startDate 
+                            AND cast(DATE_FORMAT(R.timeIn, '%Y%m%d') AS datetime) <= @endDate AND
                             (Q.locationID=@locationID OR @locationID=0) AND (@serviceID=0 OR RS.serviceID=@serviceID) 
                             AND (R.status = 2  OR R.status = 3 )
                             GROUP BY RS.serviceID, serviceName";
@@ -197,15 +197,15 @@ namespace ServiceCenter_Web.metrics
             try
             {
                 string query = @"select L.locationName,
-                            ISNULL(sum( case when RS.ordinal = 0 then datediff(n, rt.timeSeen,rt.timeOut) else 0 end), 0) as serviceTimeMin,
-                            ISNULL(sum( case when RS.ordinal = 0 AND (RT.ticketAction = 1 OR (RT.ticketAction = 4 and rt.timeSeen > '1/1/1900')) then datediff(n, r.timeIn,rt.timeSeen) else 0 end), 0) as waitTimeMin,
-                            ISNULL(sum( case when RS.ordinal = 0 AND (rt.ticketAction = 1 or (rt.ticketAction = 4 and rt.timeSeen > '1/1/1900')) and datediff(n, r.timeIn,rt.timeSeen) between 0 and 10 then 1 else 0 end), 0) as wait0,
-                            ISNULL(sum( case when RS.ordinal = 0 AND (rt.ticketAction = 1 or (rt.ticketAction = 4 and rt.timeSeen > '1/1/1900')) and datediff(n, r.timeIn,rt.timeSeen) between 11 and 15 then 1 else 0 end), 0) as wait11,
-                            ISNULL(SUM( case when RS.ordinal = 0 AND (rt.ticketAction = 1 or (rt.ticketAction = 4 and rt.timeSeen > '1/1/1900')) and datediff(n, r.timeIn,rt.timeSeen) >= 16 then 1 else 0 end), 0) as wait16,
+                            IFNULL(sum( case when RS.ordinal = 0 then TIMESTAMPDIFF(MINUTE, rt.timeSeen,rt.timeOut) else 0 end), 0) as serviceTimeMin,
+                            IFNULL(sum( case when RS.ordinal = 0 AND (RT.ticketAction = 1 OR (RT.ticketAction = 4 and rt.timeSeen > '1900-01-01')) then TIMESTAMPDIFF(MINUTE, r.timeIn,rt.timeSeen) else 0 end), 0) as waitTimeMin,
+                            IFNULL(sum( case when RS.ordinal = 0 AND (rt.ticketAction = 1 or (rt.ticketAction = 4 and rt.timeSeen > '1900-01-01')) and TIMESTAMPDIFF(MINUTE, r.timeIn,rt.timeSeen) between 0 and 10 then 1 else 0 end), 0) as wait0,
+                            IFNULL(sum( case when RS.ordinal = 0 AND (rt.ticketAction = 1 or (rt.ticketAction = 4 and rt.timeSeen > '1900-01-01')) and TIMESTAMPDIFF(MINUTE, r.timeIn,rt.timeSeen) between 11 and 15 then 1 else 0 end), 0) as wait11,
+                            IFNULL(SUM( case when RS.ordinal = 0 AND (rt.ticketAction = 1 or (rt.ticketAction = 4 and rt.timeSeen > '1900-01-01')) and TIMESTAMPDIFF(MINUTE, r.timeIn,rt.timeSeen) >= 16 then 1 else 0 end), 0) as wait16,
 
-                            ISNULL(SUM(case WHEN RS.ordinal = 0 AND rt.ticketAction = 4 and R.status = 3 then 1 else 0 end),0) as abandoned,
-                            ISNULL(SUM(case WHEN RS.ordinal = 0 AND rt.ticketAction = 1 and R.status = 2 then 1 else 0 end),0) as completed,
-                            ISNULL(SUM(case WHEN R.status=2 AND RT.ticketAction = 1   THEN 1 ELSE 0 END),0) AS serviceCount
+                            IFNULL(SUM(case WHEN RS.ordinal = 0 AND rt.ticketAction = 4 and R.status = 3 then 1 else 0 end),0) as abandoned,
+                            IFNULL(SUM(case WHEN RS.ordinal = 0 AND rt.ticketAction = 1 and R.status = 2 then 1 else 0 end),0) as completed,
+                            IFNULL(SUM(case WHEN R.status=2 AND RT.ticketAction = 1   THEN 1 ELSE 0 END),0) AS serviceCount
 
                             FROM tblRequest as r
                             LEFT JOIN tblRequestTicket as rt on rt.requestID=r.requestID
@@ -213,7 +213,7 @@ namespace ServiceCenter_Web.metrics
                             LEFT JOIN tblLocation AS L ON L.locationID=Q.locationID
                             LEFT JOIN tblRequest_Service AS RS ON RS.requestID = R.requestID
                             WHERE R.timeIn >= @startDate 
-                            AND R.timeIn < DATEADD(d,1, @endDate) 
+                            AND R.timeIn < DATE_ADD(@endDate, INTERVAL 1 DAY) 
                             AND (q.locationID=@locationID OR @locationID=0)
                             AND (R.status = 2 OR R.status =3)
                             AND (@serviceID=0 OR @serviceID IN (SELECT serviceID FROM tblRequest_Service WHERE requestID=R.requestID AND serviceID=@serviceID))

@@ -68,17 +68,17 @@ namespace ServiceCenter_Web.metrics
             try
             {
                 string query = @"SELECT 
-                            ISNULL(SUM(CASE WHEN R.status=2 THEN 1 ELSE 0 END),0) AS completed,
-                            ISNULL(SUM(CASE WHEN R.status=3 THEN 1 ELSE 0 END),0) AS abandoned,
-                            isnull(S.serviceName, 'Other') as serviceName,
+                            IFNULL(SUM(CASE WHEN R.status=2 THEN 1 ELSE 0 END),0) AS completed,
+                            IFNULL(SUM(CASE WHEN R.status=3 THEN 1 ELSE 0 END),0) AS abandoned,
+                            ifnull(S.serviceName, 'Other') as serviceName,
                             L.locationName
                             FROM tblRequest_Service AS RS 
                             LEFT JOIN tblService AS S ON S.serviceID=RS.serviceID
                             LEFT JOIN tblRequest AS R ON R.requestID = RS.requestID
                             LEFT JOIN tblQueue AS Q ON (Q.queueID = R.queueID AND Q.queueType=@queueType)
                             LEFT JOIN tblLocation AS L ON L.locationID = Q.locationID                     
-                            WHERE cast(CONVERT(varchar(8), R.timeIn, 112) AS datetime) >= @startDate 
-                            AND cast(CONVERT(varchar(8), R.timeIn, 112) AS datetime) <= @endDate
+                            WHERE cast(DATE_FORMAT(R.timeIn, '%Y%m%d') AS datetime) >= @startDate 
+                            AND cast(DATE_FORMAT(R.timeIn, '%Y%m%d') AS datetime) <= @endDate
                             AND (Q.locationID=@locationID OR @locationID=0)
                             AND (R.status = 2 OR R.status = 3)
                             GROUP BY RS.serviceID, serviceName, L.locationName

@@ -152,21 +152,21 @@ namespace ServiceCenter_Web.metrics
         {
             try
             {
-                string query = @"SELECT (U.firstName + ' ' + U.lastName) AS userName,
-                ISNULL(sum(case when rs.ordinal = 0 then datediff(n, rt.timeSeen,rt.timeOut) else 0 end), 0) as serviceTimeMin,
-                ISNULL(SUM(case WHEN R.status = 2 and RS.ordinal =0 then 1 else 0 end),0) as completed,
-                CONVERT(char, DATEADD(n, ISNULL(sum(case when rs.ordinal =0 then datediff(n, rt.timeSeen,rt.timeOut) else 0 end), 0), '00:00:00'), 8) as serviceTime,
-                ISNULL(COUNT(RS.serviceID),0) as serviceCount
+                string query = @"SELECT CONCAT(U.firstName, ' ', U.lastName) AS userName,
+                IFNULL(sum(case when rs.ordinal = 0 then TIMESTAMPDIFF(MINUTE, rt.timeSeen,rt.timeOut) else 0 end), 0) as serviceTimeMin,
+                IFNULL(SUM(case WHEN R.status = 2 and RS.ordinal =0 then 1 else 0 end),0) as completed,
+                DATE_FORMAT(DATE_ADD('1900-01-01 00:00:00', INTERVAL IFNULL(sum(case when rs.ordinal =0 then TIMESTAMPDIFF(MINUTE, rt.timeSeen,rt.timeOut) else 0 end), 0) MINUTE), '%H:%i:%s') as serviceTime,
+                IFNULL(COUNT(RS.serviceID),0) as serviceCount
                 FROM tblRequest AS R 
-                LEFT JOIN tblRequestTicket AS RT ON (RT.requestID = R.requestID AND RT.timeSeen > '1/1/1900' AND RT.TicketAction = 1)		
+                LEFT JOIN tblRequestTicket AS RT ON (RT.requestID = R.requestID AND RT.timeSeen > '1900-01-01' AND RT.TicketAction = 1)		
                 LEFT JOIN tblRequest_Service AS RS ON (RS.requestID = R.requestID )
                 LEFT JOIN tblUser AS U ON U.userID= RT.userID
                 LEFT JOIN tblCustomer AS C ON C.customerID=R.customerID
                 LEFT JOIN tblQueue AS Q ON (Q.queueID=R.queueID AND Q.queueType = 0)
                 LEFT JOIN tblLocation AS L on L.locationID = Q.locationID
                 LEFT JOIN tblService AS S ON S.serviceID = RS.serviceID	
-                WHERE cast(CONVERT(varchar(8), R.timeIn, 112) AS datetime) >= @startDate 
-                AND cast(CONVERT(varchar(8), R.timeIn, 112) AS datetime) <= @endDate 
+                WHERE cast(DATE_FORMAT(R.timeIn, '%Y%m%d') AS datetime) >= @startDate 
+                AND cast(DATE_FORMAT(R.timeIn, '%Y%m%d') AS datetime) <= @endDate 
                 AND	(R.status = 2)
                 AND (Q.locationID = @locationID OR @locationID=0) 
                 AND (RT.userID = @userID or @userID=0)                         

@@ -88,10 +88,10 @@ namespace ServiceCenter_Web.reports.metrics
         {
             try
             {
-                string query = @"SELECT (U.firstName + ' ' + U.lastName) AS userName, 
-	                        (C.firstName + ' ' + C.lastName) as custName, R.requestID, R.timeIn,RT.timeSeen, RT.timeOut, L.locationID, L.locationName, 
+                string query = @"SELECT CONCAT(U.firstName, ' ', U.lastName) AS userName, 
+	                        CONCAT(C.firstName, ' ', C.lastName) as custName, R.requestID, R.timeIn,RT.timeSeen, RT.timeOut, L.locationID, L.locationName, 
 	                        CASE RS.serviceID WHEN -1 THEN RS.serviceDescOvrd ELSE S.serviceName END AS serviceName ,  Q.queueName, R.status,
-                            CASE R.requestedUserID WHEN 0 THEN 'First Available' ELSE (UR.firstName + ' ' + UR.lastName) END AS requestedUser
+                            CASE R.requestedUserID WHEN 0 THEN 'First Available' ELSE CONCAT(UR.firstName, ' ', UR.lastName) END AS requestedUser
 	                        FROM tblRequest_Queue AS RQ
 	                        LEFT JOIN tblRequest AS R ON R.requestID=RQ.requestID
 	                        LEFT JOIN tblRequestTicket AS RT ON RT.requestID = R.requestID				
@@ -102,8 +102,8 @@ LEFT JOIN tblUser AS UR ON UR.userID = R.requestedUserID
 	                        LEFT JOIN tblQueue AS Q ON Q.queueID=R.queueID
 	                        LEFT JOIN tblLocation AS L on L.locationID = Q.locationID
 	                        LEFT JOIN tblService AS S ON S.serviceID = RS.serviceID	
-	                        WHERE cast(CONVERT(varchar(8), R.timeIn, 112) AS datetime) >= @startDate 
-	                        AND cast(CONVERT(varchar(8), R.timeIn, 112) AS datetime) <= @endDate 
+	                        WHERE cast(DATE_FORMAT(R.timeIn, '%Y%m%d') AS datetime) >= @startDate 
+	                        AND cast(DATE_FORMAT(R.timeIn, '%Y%m%d') AS datetime) <= @endDate 
 	                        AND	(R.status = 0 OR (R.status = 1 AND RT.ticketAction = 0))	                        
 	                        AND (Q.locationID = @locationID OR @locationID=0)	                        
 	                        ORDER BY L.locationName, R.timeIn";
