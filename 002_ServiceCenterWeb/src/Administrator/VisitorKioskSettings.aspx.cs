@@ -168,6 +168,7 @@ namespace ServiceCenter_Web.admin
             try
             {
                 ViewState["didUpload"] = true;
+                ViewState["removeWallpaper"] = null;
                 lnkRemove.Visible = true;
                 wallpaper.ImageUrl = "~/handlers/ImageRender.ashx?src=session&size=3&width=400&height=300";
                 UpdatePanel1.Update();

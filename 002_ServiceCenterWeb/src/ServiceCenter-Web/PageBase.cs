@@ -237,6 +237,11 @@ namespace ServiceCenter_Web
             SetDropDownListSelection(value.ToString(), list);
         }
 
+        public void SetDropDownListSelection(long value, DropDownList list)
+        {
+            SetDropDownListSelection(value.ToString(), list);
+        }
+
         /// <summary>
         /// Checks the item with this value (others keep their state)
         /// </summary>

@@ -103,7 +103,7 @@ namespace GalsaRel.LobbyCentral.AppServer.Remoting
                     return false;
                 }
 
-                string[] parts = cardData.Trim('\r', '\n').Split(new string[] { Profile.Delimiter, "\r\n", "\n" }, StringSplitOptions.None);
+                string[] parts = cardData.Trim().Split(new string[] { Profile.Delimiter, "\r\n", "\n" }, StringSplitOptions.None);
                 if (parts.Length < 2)
                 {
                     return false;

@@ -80,6 +80,12 @@ namespace ServiceCenter_Web.admin
                 apptSubtitle.Text = "";
                 apptTimeTitle.Text = "";
                 apptTimeSubtitle.Text = "";
+                textNotifyLabel.Text = "";
+                phMobileNumber.Text = "";
+                phMobileProvider.Text = "";
+                phQueueSelect.Text = "";
+                phServiceSelect.Text = "";
+                completeButton.Text = "";
 
                 SetDropDownListSelection(1, langStatus);
                 langStatus.Enabled = false;
@@ -317,7 +323,7 @@ namespace ServiceCenter_Web.admin
                     SetSystemOption("reviewName", 1, "", reviewName.Text, null, languageID);
                     SetSystemOption("reviewService", 1, "", reviewService.Text, null, languageID);
                     SetSystemOption("meetWithTitle", 1, "", meetWithTitle.Text, null, languageID);
-                    SetSystemOption("meetWithHeader", 1, "", meetWithSub.Text, null, languageID);
+                    SetSystemOption("meetWithSubTitle", 1, "", meetWithSub.Text, null, languageID);
                     SetSystemOption("reviewTitle", 1, "", confirmationTitle.Text, null, languageID);
                     SetSystemOption("reviewSubTitle", 1, "", confirmationSubtitle.Text, null, languageID);
                     SetSystemOption("checkInButton", 1, "", checkInButton.Text, null, languageID);

@@ -409,6 +409,7 @@ namespace ServiceCenter_Web.admin
                 if (ktitem.Profile.Queues.Count > 0)
                 {
                     displayAllQueues.Checked = false;
+                    queueList.Enabled = true;
 
                     foreach (int num in ktitem.Profile.Queues)
                     {
