@@ -131,9 +131,9 @@ namespace ServiceCenter_Web.reports
                 sortedList.Items.Add(new ListItem("Account Number", GenerateReportField("Account Number", "tblAccount.accountNumber")));
                 sortedList.Items.Add(new ListItem("Comments In", GenerateReportField("Comments In", "tblRequest.note")));
                 sortedList.Items.Add(new ListItem("Comments Out", GenerateReportField("Comments Out", "tblRequestTicket.comments")));
-                sortedList.Items.Add(new ListItem("Date In", GenerateReportField("Date In", "Convert(varchar(10), tblRequest.timeIn,101)")));
-                sortedList.Items.Add(new ListItem("Date Seen", GenerateReportField("Date Seen", "Convert(varchar(10), tblRequestTicket.timeSeen,101)")));
-                sortedList.Items.Add(new ListItem("Date Out", GenerateReportField("Date Out", "Convert(varchar(10), tblRequestTicket.timeOut,101)")));
+                sortedList.Items.Add(new ListItem("Date In", GenerateReportField("Date In", "DATE_FORMAT(tblRequest.timeIn, '%m/%d/%Y')")));
+                sortedList.Items.Add(new ListItem("Date Seen", GenerateReportField("Date Seen", "DATE_FORMAT(tblRequestTicket.timeSeen, '%m/%d/%Y')")));
+                sortedList.Items.Add(new ListItem("Date Out", GenerateReportField("Date Out", "DATE_FORMAT(tblRequestTicket.timeOut, '%m/%d/%Y')")));
                 sortedList.Items.Add(new ListItem("Customer First Name", GenerateReportField("Customer First Name", "tblCustomer.firstName")));
                 sortedList.Items.Add(new ListItem("Customer Last Name", GenerateReportField("Customer Last Name", "tblCustomer.lastName")));
                 sortedList.Items.Add(new ListItem("Requested User First Name", GenerateReportField("Requested User First Name", "tblUser.firstName")));
@@ -142,13 +142,13 @@ namespace ServiceCenter_Web.reports
                 sortedList.Items.Add(new ListItem("Queue", GenerateReportField("Queue", "tblQueue.queueName")));
                 sortedList.Items.Add(new ListItem("Request ID", GenerateReportField("Request ID", "tblRequest.requestID")));
                 sortedList.Items.Add(new ListItem("Service or Visit Reason", GenerateReportField("Service", "CASE WHEN tblRequest_Service.serviceID > 0 THEN tblService.serviceName ELSE tblRequest_Service.serviceDescOvrd END")));
-                sortedList.Items.Add(new ListItem("Time In", GenerateReportField("Time In", "Convert(varchar(8), tblRequest.timeIn,108)")));
-                sortedList.Items.Add(new ListItem("Time Seen", GenerateReportField("Time Seen", "Convert(varchar(8), tblRequestTicket.timeSeen,108)")));
-                sortedList.Items.Add(new ListItem("Time Out", GenerateReportField("Time Out", "Convert(varchar(8), tblRequestTicket.timeOut,108)")));
+                sortedList.Items.Add(new ListItem("Time In", GenerateReportField("Time In", "DATE_FORMAT(tblRequest.timeIn, '%H:%i:%s')")));
+                sortedList.Items.Add(new ListItem("Time Seen", GenerateReportField("Time Seen", "DATE_FORMAT(tblRequestTicket.timeSeen, '%H:%i:%s')")));
+                sortedList.Items.Add(new ListItem("Time Out", GenerateReportField("Time Out", "DATE_FORMAT(tblRequestTicket.timeOut, '%H:%i:%s')")));
                 sortedList.Items.Add(new ListItem("Check-Out User First Name", GenerateReportField("Check-Out User First Name", "CU.firstName")));
                 sortedList.Items.Add(new ListItem("Check-Out User Last Name", GenerateReportField("Check-Out User Last Name", "CU.lastName")));
                 sortedList.Items.Add(new ListItem("Internal Customer ID", GenerateReportField("Internal Customer ID", "tblCustomer.internalCustomerID")));
-                sortedList.Items.Add(new ListItem("Created By", GenerateReportField("Created By", "(CB.firstName + ' ' + CB.lastName)")));
+                sortedList.Items.Add(new ListItem("Created By", GenerateReportField("Created By", "CONCAT(CB.firstName, ' ', CB.lastName)")));
                 sortedList.Items.Add(new ListItem("Status", GenerateReportField("Status", "tblRequest.status")));
 
                 return sortedList;

@@ -59,7 +59,7 @@ namespace ServiceCenter_Web
 
                 sql.Append(" FROM tblRequest ");
                 sql.Append(" LEFT JOIN tblRequestTicket ON tblRequestTicket.requestID = tblRequest.requestID ");
-                if (selColumns.Contains("tblCustomer")) sql.Append(" LEFT JOIN tblCustomer ON tblCustomer.customerID = tblRequest.customerID ");
+                if (selColumns.Contains("tblCustomer") || ReportDS.ReportFields.Exists(f => f.CustomFieldID > 0 && f.CFScreenType == ScreenTypeID.customer)) sql.Append(" LEFT JOIN tblCustomer ON tblCustomer.customerID = tblRequest.customerID ");
                 if (selColumns.Contains("tblRequest_Service"))
                 {
                     sql.Append(" LEFT JOIN tblRequest_Service ON (tblRequest_Service.requestID = tblRequest.requestID AND tblRequest_Service.ordinal = 0) ");
@@ -92,9 +92,9 @@ namespace ServiceCenter_Web
                         customFieldJoinCounter++;
                     }
                 }
-                sql.AppendFormat(" WHERE tblRequest.requestID IN (SELECT TOP 1 requestID FROM tblRequestTicket WHERE requestID=tblRequest.requestID  AND ticketAction <> 5 AND {0} >= @startDate AND {0} < DATEADD(d,1, @endDate) ORDER BY timeSeen desc) ", ReportDS.MatchOn);
+                sql.AppendFormat(" WHERE tblRequest.requestID IN (SELECT requestID FROM tblRequestTicket WHERE requestID=tblRequest.requestID  AND ticketAction <> 5 AND {0} >= @startDate AND {0} < DATE_ADD(@endDate, INTERVAL 1 DAY)) ", ReportDS.MatchOn);
                 sql.Append(" AND tblRequest.status <> 0 AND tblRequest.status <> 1 ");
-                sql.Append(" AND (tblRequestTicket.ticketAction = 1 OR (tblRequestTicket.ticketAction=4 AND tblRequestTicket.timeSeen > '1/1/1900'))");
+                sql.Append(" AND (tblRequestTicket.ticketAction = 1 OR (tblRequestTicket.ticketAction=4 AND tblRequestTicket.timeSeen > '1900-01-01'))");
                 sql.Append(" AND (tblQueue.locationID = @locationID OR @locationID=0)");
                 
                 //Build a string of queues.  We will make sure things get put into where clause in correct order.
@@ -265,6 +265,8 @@ namespace ServiceCenter_Web
                 mMan.Body = string.Format("CSV report {0} did not complete due to a system error.\n\nPlease run the report again or contact your system administrator for assistance.", ReportDS.ReportName);
                 mMan.DeleteAttachmentsAfterSend = false;
                 mMan.SMTPSender = Common.GetConfigValue("reportSender");
+                mMan.DBConnector = this.DBConnector;
+                mMan.CurrentContext = Context;
                 mMan.SendMail();
 
                 localLog.Error(exc);
