@@ -7,6 +7,7 @@ using System.Collections.Generic;
 using System.Net.Mail;
 using log4net;
 using GalsaRel.Utils.Mail;
+using GalsaRel.LobbyCentral;
 using GalsaRel.LobbyCentral.AppServer.Remoting;
 
 namespace ServiceCenter_Web

@@ -6,8 +6,6 @@ using System.Web.UI;
 using System.Web.UI.HtmlControls;
 using System.Web.UI.WebControls;
 using System.Web.UI.WebControls.WebParts;
-using FSLib;
-using FSLib.Utilities;
 using Stimulsoft.Report;
 
 namespace ServiceCenter_Web.reportManager

@@ -60,7 +60,7 @@ namespace ServiceCenter_Web
                 result = "Failed - " + resp.Error;
             }
             System.IO.File.WriteAllText(Context.Server.MapPath("~/reports/importResults.txt"), string.Format("{0},{1},{2},{3}", System.DateTime.Now.ToString(), resp.CustomersCreated, resp.AccountsCreated, result));
-            ProcessingThread.Abort();
+            if (ProcessingThread != null) ProcessingThread.Abort();
         }
 
         protected delegate void AsyncTaskDelegate();
@@ -207,7 +207,7 @@ namespace ServiceCenter_Web
         {
             try
             {
-                SessionUser sessionUser = (SessionUser)HttpContext.Current.Session["sessionUser"];
+                SessionUser sessionUser = (SessionUser)Context.Session["sessionUser"];
 
                 RServiceRequest rServe = new RServiceRequest();
                 rServe.PrimaryConnect = ConnectionString;

@@ -3,9 +3,6 @@ using System.Web.Script.Serialization;
 using System.Collections.Generic;
 using System.Net.Mail;
 using log4net;
-using Ical.Net;
-using Ical.Net.DataTypes;
-using Ical.Net.CalendarComponents;
 using System.Reflection;
 
 namespace GalsaRel.LobbyCentral

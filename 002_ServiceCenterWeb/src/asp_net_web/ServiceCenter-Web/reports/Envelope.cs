@@ -2,7 +2,6 @@ using System;
 using System.Web.Script.Serialization;
 using System.Net.Mail;
 using log4net;
-using Ical.Net;
 
 namespace GalsaRel.LobbyCentral
 {

@@ -1,5 +1,4 @@
 using GalsaRel.DatabaseManager;
-using Lobby_ASPX;
 using System;
 using System.IO;
 using System.Linq;
