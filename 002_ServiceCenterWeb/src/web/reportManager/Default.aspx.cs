@@ -72,15 +72,15 @@ namespace ServiceCenter_Web.reportManager
                         r.Description = report.ReportDescription;
                         r.Index = reportIndex;
                         r.ReportType = "Other";
-                        if (fullpath.ToUpper().Contains("GRAPHS"))
+                        if (Path.GetFileName(subDir).ToUpper().Contains("GRAPHS"))
                         {
                             r.ReportType = "Chart";
                         }
-                        else if (fullpath.ToUpper().Contains("REPORTS"))
+                        else if (Path.GetFileName(subDir).ToUpper().Contains("REPORTS"))
                         {
                             r.ReportType = "Report";
                         }
-                        else if (fullpath.ToUpper().Contains("CUSTOM"))
+                        else if (Path.GetFileName(subDir).ToUpper().Contains("CUSTOM"))
                         {
                             r.ReportType = "Custom";
                         }
