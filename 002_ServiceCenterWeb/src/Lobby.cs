@@ -13,7 +13,6 @@ using System.Web.Script.Serialization;
 using GalsaRel;
 using GalsaRel.LobbyCentral;
 using GalsaRel.LobbyCentral.AppServer.Remoting;
-using GalsaRel.LobbyCentral.Library;
 using GalsaRel.LobbyCentral.AppServer.Remoting.DataStruct;
 
 namespace ServiceCenter_Web
@@ -279,7 +278,7 @@ namespace ServiceCenter_Web
                         bool isGlobalQueue = activeRequest.IsGlobalQueue;
                         ShouldDeleteRequest();
                         QuitWorkRecord(currentQueueID, false, isGlobalQueue, false);
-                        ChangeUserStatus(sessionUser.UserDS.UserID, sessionUser.LocationID, LoginStatus.SIGNED_OUT);
+                        ChangeUserStatus(sessionUser.UserDS.UserID, sessionUser.LocationID, LoginStatus.LoggedIn);
                         break;
                 }
                 SetDropDownListSelection("", moreActions);
