@@ -25,6 +25,7 @@ namespace ServiceCenter_Web
         {
             try
             {
+                HttpContext.Current = Context;
                 StringBuilder sql = new StringBuilder();
                 sql.Append("SELECT ");
                 int fieldCounter = 1;
@@ -222,7 +223,7 @@ namespace ServiceCenter_Web
 
                 GalsaRel.Utils.Security.PassGen pg = new GalsaRel.Utils.Security.PassGen();
                 string attachmentStorage = Common.GetConfigValue(Common.ConfigFileType.Application, "attachmentStorage");                
-                string filePath = string.Format(@"{0}\{1}.csv", attachmentStorage, pg.GenPassLowercase(12));
+                string filePath = System.IO.Path.Combine(attachmentStorage, string.Format("{0}.csv", pg.GenPassLowercase(12)));
                 if (!System.IO.Directory.Exists(attachmentStorage))
                 {
                     System.IO.Directory.CreateDirectory(attachmentStorage);
