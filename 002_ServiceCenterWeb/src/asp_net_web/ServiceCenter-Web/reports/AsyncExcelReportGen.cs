@@ -267,7 +267,6 @@ namespace ServiceCenter_Web
                 mMan.DeleteAttachmentsAfterSend = false;
                 mMan.SMTPSender = Common.GetConfigValue("reportSender");
                 mMan.DBConnector = this.DBConnector;
-                mMan.CurrentContext = Context;
                 mMan.SendMail();
 
                 localLog.Error(exc);
