@@ -38,10 +38,12 @@
         function BlockPage() { blockUI(); }
         if (window.jQuery && !$.blockUI) { $.blockUI = blockUI; $.unblockUI = unblockUI; }
         // queue notifications (site.js raises them as document events): refresh the lists
+        // (after the partial postback that raised them has ended)
+        function refreshLater(button) { setTimeout(function () { $('[id$=' + button + ']').click(); }, 300); }
         $(document).on('lc:queueUpdate', function () {
-            if (!refreshing) { refreshing = true; $('[id$=RefreshIt]').click(); }
+            if (!refreshing) { refreshing = true; refreshLater('RefreshIt'); }
         });
-        $(document).on('lc:appointmentCheckIn', function () { $('[id$=RefreshAppointments]').click(); });
+        $(document).on('lc:appointmentCheckIn', function () { refreshLater('RefreshAppointments'); });
     </script>
 </asp:Content>
 
@@ -57,6 +59,12 @@
             <asp:HiddenField ID="pendingCustomFieldsCount" runat="server" Value="0" />
             <asp:HiddenField ID="inserviceCustomFieldsCount" runat="server" Value="0" />
             <asp:HiddenField ID="actionID" runat="server" />
+            <%-- the list refreshes the client script asks for: partial postbacks, in this panel --%>
+            <div style="display:none">
+                <asp:Button ID="RefreshIt" runat="server" OnClick="RefreshIt_Click" CausesValidation="false" />
+                <asp:Button ID="RefreshWorkQueues" runat="server" OnClick="RefreshWorkQueues_Click" CausesValidation="false" />
+                <asp:Button ID="RefreshAppointments" runat="server" OnClick="RefreshAppointments_Click" CausesValidation="false" />
+            </div>
         </ContentTemplate>
     </asp:UpdatePanel>
 
@@ -375,11 +383,6 @@
                             <td><asp:TextBox ID="notes" runat="server" TextMode="MultiLine" Rows="3"></asp:TextBox></td>
                         </tr>
                     </table>
-                    <asp:UpdatePanel ID="UpdatePanelCustomFields" runat="server" UpdateMode="Conditional">
-                        <ContentTemplate>
-                            <asp:Table ID="tblCustomFields" runat="server"></asp:Table>
-                        </ContentTemplate>
-                    </asp:UpdatePanel>
                     <table>
                         <tr>
                             <td><asp:Label ID="lblRequestedUser" runat="server" Text="Requested Agent:"></asp:Label></td>
@@ -452,6 +455,12 @@
                         <asp:LinkButton ID="cancelEdit" runat="server" Visible="false" OnClick="cmdCancel_Click" CausesValidation="false">Cancel</asp:LinkButton>
                     </div>
                 </asp:Panel>
+                <%-- outside customerPanel: the page updates it on every postback of the form, so it is always rendered --%>
+                <asp:UpdatePanel ID="UpdatePanelCustomFields" runat="server" UpdateMode="Conditional">
+                    <ContentTemplate>
+                        <asp:Table ID="tblCustomFields" runat="server"></asp:Table>
+                    </ContentTemplate>
+                </asp:UpdatePanel>
             </ContentTemplate>
         </asp:UpdatePanel>
     </div>
@@ -860,10 +869,5 @@
         </asp:UpdatePanel>
     </div>
 
-    <div style="display:none">
-        <asp:Button ID="RefreshIt" runat="server" OnClick="RefreshIt_Click" CausesValidation="false" />
-        <asp:Button ID="RefreshWorkQueues" runat="server" OnClick="RefreshWorkQueues_Click" CausesValidation="false" />
-        <asp:Button ID="RefreshAppointments" runat="server" OnClick="RefreshAppointments_Click" CausesValidation="false" />
-    </div>
     <asp:Panel ID="CardReader" runat="server" Visible="false"></asp:Panel>
 </asp:Content>
