@@ -12,15 +12,6 @@ namespace GalsaRel.LobbyCentral.AppServer.Remoting
     public partial class LookupTable : RBase
     {
         /// <summary>
-        /// Inserts (LutItemID 0) or updates the item (the same as system's LookupTable.System.cs: keep one of the two)
-        /// </summary>
-        public bool WriteLUTItem(LookupTableModel item)
-        {
-            int newID;
-            return WriteLUTItem(item, out newID);
-        }
-
-        /// <summary>
         /// The item of the table with this name and item type (a kiosk language set's id; 0 for the default set);
         /// LutItemID is 0 when there is none.
         /// </summary>
