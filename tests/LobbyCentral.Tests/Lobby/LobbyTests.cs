@@ -188,6 +188,11 @@ namespace LobbyCentral.Tests.Lobby
             Assert.Equal(a.ServiceB, Convert.ToInt32(services.Rows[1]["serviceID"]));
             Assert.True(Convert.ToDateTime(services.Rows[0]["timeEnd"]) > new DateTime(2000, 1, 1));
 
+            // the service's help card (its name links to it: the argument is its service ID)
+            Event(c, "lstWorkedServices", "showHelp$" + a.ServiceB);
+            NoError(c);
+            Assert.Equal("Withdrawal help", c.Text("serviceNotes"));
+
             // change the second service to "Other"
             c.PostBack(null, F("ctl00$MainContent$lstWorkedServices$ctl03$cmdChangeService.x", "1", "ctl00$MainContent$lstWorkedServices$ctl03$cmdChangeService.y", "1"));
             Event(c, "lstAddServiceList", "", "lstAddServiceList", "-1");

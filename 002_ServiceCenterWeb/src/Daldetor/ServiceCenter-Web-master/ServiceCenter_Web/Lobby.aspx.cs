@@ -212,7 +212,7 @@ namespace ServiceCenter_Web
                 switch (e.CommandName)
                 {
                     case "showHelp":
-                        int serviceID = GetDataKeyValue(lstWorkedServices, e);
+                        int serviceID = Convert.ToInt32(e.CommandArgument);
 
                         LoadHelpCard(serviceID);
 
