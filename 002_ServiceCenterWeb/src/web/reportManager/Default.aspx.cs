@@ -6,8 +6,6 @@ using System.Web.UI;
 using System.Web.UI.HtmlControls;
 using System.Web.UI.WebControls;
 using System.Web.UI.WebControls.WebParts;
-using FSLib;
-using FSLib.Utilities;
 using Stimulsoft.Report;
 
 namespace ServiceCenter_Web.reportManager
@@ -74,15 +72,15 @@ namespace ServiceCenter_Web.reportManager
                         r.Description = report.ReportDescription;
                         r.Index = reportIndex;
                         r.ReportType = "Other";
-                        if (fullpath.ToUpper().Contains("GRAPHS"))
+                        if (Path.GetFileName(subDir).ToUpper().Contains("GRAPHS"))
                         {
                             r.ReportType = "Chart";
                         }
-                        else if (fullpath.ToUpper().Contains("REPORTS"))
+                        else if (Path.GetFileName(subDir).ToUpper().Contains("REPORTS"))
                         {
                             r.ReportType = "Report";
                         }
-                        else if (fullpath.ToUpper().Contains("CUSTOM"))
+                        else if (Path.GetFileName(subDir).ToUpper().Contains("CUSTOM"))
                         {
                             r.ReportType = "Custom";
                         }
