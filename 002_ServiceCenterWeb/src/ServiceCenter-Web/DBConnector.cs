@@ -11,9 +11,14 @@ namespace ServiceCenter_Web
     public class DBConnector
     {
         /// <summary>
-        /// The connection string of the last session initialized
+        /// The connection string of the last session initialized: the data layer's default connection, used where
+        /// no session is (e.g. QMonitor_Cloud.DSAdLoader)
         /// </summary>
-        public static string ConnectionString { get; set; }
+        public static string ConnectionString
+        {
+            get { return GalsaRel.DatabaseManager.DBFactory.ConnectionString; }
+            set { GalsaRel.DatabaseManager.DBFactory.ConnectionString = value; }
+        }
 
         public string DBServer { get; set; }
         public string DBName { get; set; }
