@@ -48,11 +48,6 @@ namespace ServiceCenter_Web.admin
                         confirmationDisplay.Items.Add(new ListItem(String.Format("{0} seconds", i), i.ToString()));
                     }
 
-                    for (int i = 8; i <= 59; i++)
-                    {
-                        confirmationDisplay.Items.Add(new ListItem(String.Format("{0} seconds", i), i.ToString()));
-                    }
-
                     //OPTIONS
                     LoadSettings();
                 }
