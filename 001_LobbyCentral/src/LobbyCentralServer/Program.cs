@@ -1,0 +1,12 @@
+using System.ServiceProcess;
+
+namespace AppServerService
+{
+    static class Program
+    {
+        static void Main()
+        {
+            ServiceBase.Run(new LobbyCentralService());
+        }
+    }
+}
