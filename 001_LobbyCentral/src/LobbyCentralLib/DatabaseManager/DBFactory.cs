@@ -21,14 +21,8 @@ namespace GalsaRel.DatabaseManager
         public static string ToMySqlConnectionString(string connectionString)
         {
             DbConnectionStringBuilder source = new DbConnectionStringBuilder() { ConnectionString = connectionString ?? "" };
-            MySqlConnectionStringBuilder target = new MySqlConnectionStringBuilder();
-            foreach (string key in source.Keys)
-            {
-                if (target.ContainsKey(key) && !key.Equals("trusted_connection", StringComparison.OrdinalIgnoreCase))
-                {
-                    target[key] = source[key];
-                }
-            }
+            source.Remove("trusted_connection");
+            MySqlConnectionStringBuilder target = new MySqlConnectionStringBuilder(source.ConnectionString);
             target.AllowUserVariables = true;
             target.ConvertZeroDateTime = true;
             return target.ConnectionString;

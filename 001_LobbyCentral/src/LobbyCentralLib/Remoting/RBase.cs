@@ -1,5 +1,6 @@
 using System;
 using System.Data;
+using System.Reflection;
 using System.Web.Script.Serialization;
 using GalsaRel.DatabaseManager;
 
@@ -66,6 +67,32 @@ namespace GalsaRel.LobbyCentral.AppServer.Remoting
                 return (T)Enum.ToObject(type, Convert.ToInt32(value));
             }
             return (T)Convert.ChangeType(value, type);
+        }
+
+        /// <summary>
+        /// Copies a row's columns into the model's properties of the same name (case ignored); others are left as they are.
+        /// </summary>
+        public static T ToModel<T>(DataRow row) where T : new()
+        {
+            T model = new T();
+            foreach (DataColumn column in row.Table.Columns)
+            {
+                PropertyInfo property = typeof(T).GetProperty(column.ColumnName, BindingFlags.Public | BindingFlags.Instance | BindingFlags.IgnoreCase);
+                if (property == null || !property.CanWrite || row[column] == DBNull.Value)
+                {
+                    continue;
+                }
+                Type type = Nullable.GetUnderlyingType(property.PropertyType) ?? property.PropertyType;
+                if (type.IsEnum)
+                {
+                    property.SetValue(model, Enum.ToObject(type, Convert.ToInt64(row[column])));
+                }
+                else if (type.IsPrimitive || type == typeof(string) || type == typeof(DateTime) || type == typeof(decimal))
+                {
+                    property.SetValue(model, Convert.ChangeType(row[column], type));
+                }
+            }
+            return model;
         }
 
         public static bool IsJSON(string value)
