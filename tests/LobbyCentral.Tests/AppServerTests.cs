@@ -107,6 +107,10 @@ namespace LobbyCentral.Tests
         {
             DBFactory.ConnectionString = Db.ConnectionString;
             string mail = "/tmp/lobbycentral-tests-mail";
+            if (Directory.Exists(mail))
+            {
+                Directory.Delete(mail, true);
+            }
             Db.Exec("UPDATE tblQueue SET queueStatus = 0 WHERE queueType = " + (int)QueueType.CALL);
             int queue = Db.Exec("INSERT INTO tblQueue (queueName, queueType, queueStatus, locationID) VALUES ('Callbacks', " + (int)QueueType.CALL + ", 1, 1)");
             int member = LoggedInUser(DateTime.Now);
