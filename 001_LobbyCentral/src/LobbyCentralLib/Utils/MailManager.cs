@@ -1,10 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using System.Configuration;
-using System.IO;
 using System.Net;
-using System.Net.Configuration;
 using System.Net.Mail;
 using System.Reflection;
 
@@ -98,15 +95,7 @@ namespace GalsaRel.Utils.Mail
                         client.UseDefaultCredentials = false;
                         client.Credentials = new NetworkCredential(smtpUser, smtpPass);
                     }
-                    // the configuration's delivery method (Mono's SmtpClient does not read it itself)
-                    SmtpSection config = ConfigurationManager.GetSection("system.net/mailSettings/smtp") as SmtpSection;
-                    if (config != null && config.DeliveryMethod == SmtpDeliveryMethod.SpecifiedPickupDirectory)
-                    {
-                        client.DeliveryMethod = SmtpDeliveryMethod.SpecifiedPickupDirectory;
-                        client.PickupDirectoryLocation = config.SpecifiedPickupDirectory.PickupDirectoryLocation;
-                        Directory.CreateDirectory(client.PickupDirectoryLocation);
-                    }
-                    client.Send(message);
+                    SmtpSettings.Apply(client).Send(message);
                 }
             }
             catch (Exception ex)
