@@ -20,7 +20,7 @@ namespace LobbyCentral.Tests.Site
 
         public MetricsTests(LicensedSite site) { this.site = site; }
 
-        class Scenario { public string N; public int Loc, Queue, Service, Agent, Waiting; }
+        class Scenario { public string N; public int Loc, Queue, Service, Agent, User, Waiting; }
 
         /// <summary>
         /// Today: A completed (in 09:00, seen 09:05, out 09:17), B completed (in 09:29:30, seen 09:42, out 09:50),
@@ -34,7 +34,7 @@ namespace LobbyCentral.Tests.Site
             s.Service = Db.Exec($"INSERT INTO tblService (serviceName) VALUES ('Service {s.N}')");
             Db.Exec($"INSERT INTO tblQueueService (queueID, serviceID) VALUES ({s.Queue}, {s.Service})");
             s.Agent = Db.Exec($"INSERT INTO tblUser (userName, firstName, lastName, locationID, userLevel, status) VALUES ('ma{s.N}', 'Mia', '{s.N}', {s.Loc}, 1, 1)");
-            int user = Db.Exec("INSERT INTO tblUser (userName, password, firstName, lastName, locationID, userLevel, status, pwdChangeDate) " +
+            int user = s.User = Db.Exec("INSERT INTO tblUser (userName, password, firstName, lastName, locationID, userLevel, status, pwdChangeDate) " +
                                $"VALUES ('mx{s.N}', SHA2('mx', 256), 'Max', '{s.N}', {s.Loc}, {userLevel}, 1, NOW())");
             if (permission) Db.Exec($"INSERT INTO tblUserPermission (userID, permissionID) VALUES ({user}, 1)");
             Db.Exec($"INSERT INTO tblUserStatus (userID, locationID, statusID, activityTimestamp) VALUES ({s.Agent}, {s.Loc}, 1, NOW())");
@@ -181,6 +181,7 @@ namespace LobbyCentral.Tests.Site
         public void OpenRequests_WaitingAndInService_EditOpensTheLobby()
         {
             var s = Create();
+            Db.Exec($"INSERT INTO tblUserPermission (userID, permissionID) VALUES ({s.User}, 9)"); // supervisor: the lobby's edit
             using (var c = Open(s))
             {
                 Assert.Matches("^Cora Metric\\|.*\\|Service " + s.N + "\\|First Available\\|edit$", Rows(c.Html, "OpenRequests1_lstWaiting")[1]);
@@ -188,6 +189,8 @@ namespace LobbyCentral.Tests.Site
 
                 c.PostBack(null, F("__EVENTTARGET", P + "OpenRequests1$lstWaiting", "__EVENTARGUMENT", "open$0"));
                 Assert.Equal("/Lobby.aspx?action=edit&id=" + s.Waiting, c.Redirects.First());
+                Assert.Contains("openRequest('Edit Request')", c.Html);
+                Assert.Equal("Cora Metric", c.Text("lblCustomer"));
             }
         }
 
