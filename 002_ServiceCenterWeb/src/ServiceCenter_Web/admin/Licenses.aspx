@@ -1,8 +1,8 @@
 <%@ Page Language="C#" MasterPageFile="~/Site.Master" AutoEventWireup="true" Inherits="ServiceCenter_Web.admin.Licenses" Title="Licenses" %>
 <asp:Content ID="Content1" ContentPlaceHolderID="MainContent" runat="server">
     <script type="text/javascript">
-        function showLicenseDialog() { showModal('license'); }
-        function closeLicenseDialog() { closeModal('license'); }
+        function showLicenseDialog() { showModal('#license'); }
+        function closeLicenseDialog() { closeModal('#license'); }
     </script>
     <h2>Licenses</h2>
     <asp:UpdatePanel ID="UpdatePanel1" runat="server" UpdateMode="Conditional">

@@ -1,8 +1,8 @@
 <%@ Page Language="C#" MasterPageFile="~/Site.Master" AutoEventWireup="true" Inherits="ServiceCenter_Web.admin.Locations" Title="Locations" %>
 <asp:Content ID="Content1" ContentPlaceHolderID="MainContent" runat="server">
     <script type="text/javascript">
-        function showLocationDialog() { showModal('location'); }
-        function closeLocationDialog() { closeModal('location'); }
+        function showLocationDialog() { showModal('#location'); }
+        function closeLocationDialog() { closeModal('#location'); }
     </script>
     <h2>Locations</h2>
     <asp:UpdatePanel ID="UpdatePanel1" runat="server" UpdateMode="Conditional">
