@@ -21,14 +21,8 @@ namespace GalsaRel.DatabaseManager
         public static string ToMySqlConnectionString(string connectionString)
         {
             DbConnectionStringBuilder source = new DbConnectionStringBuilder() { ConnectionString = connectionString ?? "" };
-            MySqlConnectionStringBuilder target = new MySqlConnectionStringBuilder();
-            foreach (string key in source.Keys)
-            {
-                if (target.ContainsKey(key) && !key.Equals("trusted_connection", StringComparison.OrdinalIgnoreCase))
-                {
-                    target[key] = source[key];
-                }
-            }
+            source.Remove("trusted_connection");
+            MySqlConnectionStringBuilder target = new MySqlConnectionStringBuilder(source.ConnectionString);
             target.AllowUserVariables = true;
             target.ConvertZeroDateTime = true;
             return target.ConnectionString;
@@ -45,7 +39,13 @@ namespace GalsaRel.DatabaseManager
             {
                 foreach (ParamHash.Param param in paramHash)
                 {
-                    command.Parameters.Add(new MySqlParameter(param.Name, param.Value) { DbType = param.Type });
+                    //dates handed over as strings (ToShortDateString) are read in the current culture, as SQL Server did
+                    object value = param.Value;
+                    if (value is string && (param.Type == DbType.Date || param.Type == DbType.DateTime))
+                    {
+                        value = DateTime.Parse((string)value);
+                    }
+                    command.Parameters.Add(new MySqlParameter(param.Name, value) { DbType = param.Type });
                 }
             }
             return command;
