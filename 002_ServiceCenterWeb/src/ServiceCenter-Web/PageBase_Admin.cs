@@ -34,7 +34,7 @@ namespace ServiceCenter_Web
                 SessionUser sessionUser = (SessionUser)Session["sessionUser"];
                 if (sessionUser.UserDS.UserLevel != UserLevelType.Admin && sessionUser.UserDS.UserLevel != UserLevelType.Owner)
                 {
-                    Response.Redirect("~/NoAccess.aspx", false);
+                    Response.Redirect("~/NoAccess.aspx", true);
                 }
             }
             

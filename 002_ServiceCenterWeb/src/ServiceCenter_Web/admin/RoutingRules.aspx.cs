@@ -339,6 +339,8 @@ namespace ServiceCenter_Web.admin
 
                     this.ruleName.Text = rule.RuleName;
                     this.SetDropDownListSelection(rule.LocationID.ToString(), lstLocation);
+                    this.conditionService.Items.Clear();
+                    this.LoadServices(this.conditionService);
                     this.SetDropDownListSelection(((int)rule.Qualifier).ToString(), this.ruleType);
                     this.ResetRuleType();
                     this.SetDropDownListSelection(((int)rule.RuleCondition).ToString(), this.condition);
