@@ -379,6 +379,28 @@ CREATE TABLE tblCustomField_Value (
     INDEX ixCustomFieldValue (fieldID, relationID)
 );
 
+-- ---------------------------------------------------------------- appointments: slot reservations, request attachments
+-- status is a RequestStatusType value; slotTime the appointment's date and time
+CREATE TABLE tblReservation (
+    reservationID INT AUTO_INCREMENT PRIMARY KEY,
+    requestID INT NOT NULL,
+    locationID INT NOT NULL DEFAULT 0,
+    custID INT NOT NULL DEFAULT 0,
+    queueID INT NOT NULL DEFAULT 0,
+    status INT NOT NULL DEFAULT 0,
+    slotDate DATETIME NOT NULL DEFAULT '1900-01-01',
+    slotTime DATETIME NOT NULL DEFAULT '1900-01-01',
+    INDEX ixReservationRequest (requestID)
+);
+
+-- filename: the full path of a file attached to a request (e-mailed in)
+CREATE TABLE tblAttachment (
+    attachmentID INT AUTO_INCREMENT PRIMARY KEY,
+    requestID INT NOT NULL,
+    filename VARCHAR(1000) NOT NULL DEFAULT '',
+    INDEX ixAttachmentRequest (requestID)
+);
+
 -- ---------------------------------------------------------------- seed rows of a fresh install
 INSERT INTO tblSystemData (dbSubVersion, companyName, personDescriptor) VALUES ('8.4', 'LobbyCentral', 'Customer');
 

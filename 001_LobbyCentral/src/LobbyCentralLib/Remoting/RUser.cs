@@ -254,6 +254,7 @@ namespace GalsaRel.LobbyCentral.AppServer.Remoting
             user.OverdueSoundFile = GetDataRowForType<string>(row, "overdueSoundFile");
             user.ExpandWaitingList = GetDataRowForType<bool>(row, "expandWaitingList");
             user.ShowAllInServiceRequests = GetDataRowForType<bool>(row, "showAllInServiceRequests");
+            user.WorkingHours = ReadWorkingHours(row);
             return user;
         }
 
