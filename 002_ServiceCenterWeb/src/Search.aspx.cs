@@ -3,7 +3,6 @@ using System.Web;
 using System.Web.UI;
 using System.Web.UI.WebControls;
 using GalsaRel.LobbyCentral.AppServer.Remoting;
-using GalsaRel.DatabaseManager.Exceptions;
 using System.Data;
 using System.Data.SqlClient;
 using System.Web.Security;
@@ -245,7 +244,7 @@ namespace ServiceCenter_Web
                 else
                 {
                     DateTime start = (!string.IsNullOrEmpty(startDate.Text)) ? Convert.ToDateTime(startDate.Text) : new DateTime(1900, 1, 1);
-                    DateTime end = (string.IsNullOrEmpty(endDate.Text)) ? default(DateTime).AddYears(5) : Convert.ToDateTime(endDate.Text);
+                    DateTime end = (string.IsNullOrEmpty(endDate.Text)) ? DateTime.Now.AddYears(5) : Convert.ToDateTime(endDate.Text);
                     DataView dv = r.GetAppointments(start,
                                                     end,
                                                     Convert.ToInt32(lstLocations.SelectedItem.Value));

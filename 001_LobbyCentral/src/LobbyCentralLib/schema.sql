@@ -380,26 +380,6 @@ CREATE TABLE tblCustomField_Value (
     INDEX ixCustomFieldValue (fieldID, relationID)
 );
 
--- ---------------------------------------------------------------- appointments: slot reservations, request attachments
--- status is a RequestStatusType value; slotTime the appointment's date and time
-CREATE TABLE tblReservation (
-    reservationID INT AUTO_INCREMENT PRIMARY KEY,
-    requestID INT NOT NULL,
-    locationID INT NOT NULL DEFAULT 0,
-    custID INT NOT NULL DEFAULT 0,
-    queueID INT NOT NULL DEFAULT 0,
-    status INT NOT NULL DEFAULT 0,
-    slotDate DATETIME NOT NULL DEFAULT '1900-01-01',
-    slotTime DATETIME NOT NULL DEFAULT '1900-01-01',
-    INDEX ixReservationRequest (requestID)
-);
-
--- filename: the full path of a file attached to a request (e-mailed in)
-CREATE TABLE tblAttachment (
-    attachmentID INT AUTO_INCREMENT PRIMARY KEY,
-    requestID INT NOT NULL,
-    filename VARCHAR(1000) NOT NULL DEFAULT '',
-    INDEX ixAttachmentRequest (requestID)
 -- ---------------------------------------------------------------- lobby: cross-sell answers, restricted individuals
 -- status is a CrossSellStatus value, itemID a tblLUT item (LookupTable.LookupType.MobileCrossSell)
 CREATE TABLE tblCrossSell (
@@ -421,6 +401,28 @@ CREATE TABLE tblRestrictedAccess (
     comments TEXT NOT NULL DEFAULT '',
     imageFilename VARCHAR(500) NOT NULL DEFAULT '',
     INDEX ixRestrictedName (lastName, firstName)
+);
+
+-- ---------------------------------------------------------------- appointments: slot reservations, request attachments
+-- status is a RequestStatusType value; slotTime the appointment's date and time
+CREATE TABLE tblReservation (
+    reservationID INT AUTO_INCREMENT PRIMARY KEY,
+    requestID INT NOT NULL,
+    locationID INT NOT NULL DEFAULT 0,
+    custID INT NOT NULL DEFAULT 0,
+    queueID INT NOT NULL DEFAULT 0,
+    status INT NOT NULL DEFAULT 0,
+    slotDate DATETIME NOT NULL DEFAULT '1900-01-01',
+    slotTime DATETIME NOT NULL DEFAULT '1900-01-01',
+    INDEX ixReservationRequest (requestID)
+);
+
+-- filename: the full path of a file attached to a request (e-mailed in)
+CREATE TABLE tblAttachment (
+    attachmentID INT AUTO_INCREMENT PRIMARY KEY,
+    requestID INT NOT NULL,
+    filename VARCHAR(1000) NOT NULL DEFAULT '',
+    INDEX ixAttachmentRequest (requestID)
 );
 
 -- ---------------------------------------------------------------- seed rows of a fresh install

@@ -1934,6 +1934,7 @@ namespace ServiceCenter_Web
                             if (!string.IsNullOrEmpty(assignedUser.Email))
                             {
                                 AsyncMailManager amm = new AsyncMailManager();
+                                amm.DBConnector = dbConnector;
                                 amm.Recipients = new ArrayList();
                                 amm.Recipients.Add(assignedUser.Email);
                                 if (!directAccess)

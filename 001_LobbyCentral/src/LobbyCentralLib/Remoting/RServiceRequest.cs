@@ -204,17 +204,18 @@ namespace GalsaRel.LobbyCentral.AppServer.Remoting
         /// <summary>
         /// Deletes a request with its place in the queue, its services, tickets and cross-sell answers.
         /// </summary>
-        public void DeleteRequest(int requestID)
+        /// <returns>true when something was deleted</returns>
+        public bool DeleteRequest(int requestID)
         {
             try
             {
                 ParamHash p = new ParamHash();
                 p.Add("@requestID", requestID, DbType.Int32);
-                DeleteSingleRow(p, @"DELETE FROM tblRequest_Queue WHERE requestID = @requestID;
+                return DeleteSingleRow(p, @"DELETE FROM tblRequest_Queue WHERE requestID = @requestID;
                     DELETE FROM tblRequest_Service WHERE requestID = @requestID;
                     DELETE FROM tblRequestTicket WHERE requestID = @requestID;
                     DELETE FROM tblCrossSell WHERE requestID = @requestID;
-                    DELETE FROM tblRequest WHERE requestID = @requestID;");
+                    DELETE FROM tblRequest WHERE requestID = @requestID;") > 0;
             }
             catch (Exception e)
             {
