@@ -390,3 +390,12 @@ INSERT INTO tblUser (userID, userName, password, firstName, lastName, locationID
     VALUES (1, 'admin', SHA2('admin', 256), 'System', 'Administrator', 1, 2, 1, NOW());
 
 INSERT INTO tblUserLocation (userID, locationID) VALUES (1, 1);
+
+-- ---------------------------------------------------------------- chat (the messenger's sessions and messages; FSChat clears them)
+CREATE TABLE Session (
+    sessionID INT AUTO_INCREMENT PRIMARY KEY
+);
+
+CREATE TABLE Message (
+    messageID INT AUTO_INCREMENT PRIMARY KEY
+);

@@ -96,6 +96,7 @@ namespace ServiceCenter_Web.admin
 				if (this.ViewState["removePhoto"] != null)
 				{
 					currentDS.ImageData = null;
+					currentDS.ImageFilename = null;
 				}
 
 				int result = fsRestrictedAccess.WriteRestrictedAccess(currentDS);

@@ -20,7 +20,8 @@ namespace ServiceCenter_Web.admin
 		{
 			try
 			{
-				LoadRecords(0);
+				if (!IsPostBack)
+					LoadRecords(0);
 			}
 			catch(Exception ex) { ThrowException(ex); }
 		}

@@ -166,7 +166,7 @@ namespace ServiceCenter_Web.admin
                     {
                         if (Common.IsValidEmail(email))
                         {
-                            task.Email.Add(email);
+                            task.Email.Add(email.Trim());
                         }
                     }
                 }
@@ -202,7 +202,7 @@ namespace ServiceCenter_Web.admin
                     {
                         if (Common.IsValidEmail(email))
                         {
-                            task.Email.Add(email);
+                            task.Email.Add(email.Trim());
                         }
                     }
                 }

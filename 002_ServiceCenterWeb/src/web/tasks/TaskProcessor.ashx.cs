@@ -31,8 +31,8 @@ namespace ServiceCenter_Web.tasks
                 JavaScriptSerializer jss = new JavaScriptSerializer();
                 LookupTable lut = new LookupTable();
                 lut.PrimaryConnect = GetDBConnector().GetConnectionString();
-                LookupTableModel dailyReport = lut.GetItem(LUTTableID.DailyReport, LUTTableID.DailyReport.ToString());
-                LookupTableModel monthlyReport = lut.GetItem(LUTTableID.MonthlyReport, LUTTableID.MonthlyReport.ToString());
+                LookupTableModel dailyReport = lut.GetItem(LUTTableID.ReportDownloadTask, LUTTableID.ReportDownloadTask.ToString());
+                LookupTableModel monthlyReport = lut.GetItem(LUTTableID.SummaryReportTask, LUTTableID.SummaryReportTask.ToString());
                 TaskDS taskSettingsDaily = null;
                 TaskDS taskSettingsMonthly = null;
 
@@ -78,7 +78,7 @@ namespace ServiceCenter_Web.tasks
             }
         }
 
-        private void GenerateReport(DateTime startDate, DateTime endDate, List<string> emails, string subject, string title)
+        private void GenerateReport(DateTime startDate, DateTime endDate, List<string> emails, string title, string subject)
         {
             try
             {

@@ -752,7 +752,7 @@ namespace ServiceCenter_Web.admin
                                     isConnected = SystemInit.InitPremiseDatabase(out msg);
                                     if (!isConnected)
                                     {
-                                        ShowDialogBox("Database Connection Error", "Could not connect to the  database.  Please check your settings and try again.  msg:" + connError);
+                                        ShowDialogBox("Database Connection Error", "Could not connect to the  database.  Please check your settings and try again.  msg:" + msg);
                                         isConnected = false;
                                     }
                                 }
@@ -771,7 +771,7 @@ namespace ServiceCenter_Web.admin
                         }
                         else
                         {
-                            ShowDialogBox("Database Error", String.Format("Could not connect to the database server using the supplied credentials.  {0}", msg));
+                            ShowDialogBox("Database Error", String.Format("Could not connect to the database server using the supplied credentials.  {0}", connError));
                         }
                     }
                     else
