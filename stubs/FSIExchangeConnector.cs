@@ -1,5 +1,6 @@
 // Stand-in for FSIExchangeConnector, the maker's connector to Microsoft Exchange Web Services (EWS), which cannot be had.
-// No Exchange server is reached: the "server" is a local folder (LC_EXCHANGE_DIR, default <temp>/lobbycentral-exchange).
+// No Exchange server is reached: the "server" is a local folder (LC_EXCHANGE_DIR; by default App_Data/exchange in the
+// web application, <temp>/lobbycentral-exchange elsewhere).
 // Calendar entries are kept there per mailbox (<mailbox>/calendar/<id>.txt) and sent messages in <mailbox>/sent/.
 // ConnectToServer succeeds when the user is an e-mail address, the password is not empty and the server URL (when set)
 // is an http(s) URL; autodiscover (no URL set) answers https://<mail domain>/EWS/Exchange.asmx.
@@ -76,7 +77,12 @@ namespace FSIExchangeConnector
             get
             {
                 string dir = Environment.GetEnvironmentVariable("LC_EXCHANGE_DIR");
-                return string.IsNullOrEmpty(dir) ? Path.Combine(Path.GetTempPath(), "lobbycentral-exchange") : dir;
+                if (string.IsNullOrEmpty(dir))
+                {
+                    dir = System.Web.HttpRuntime.AppDomainAppPath != null ? Path.Combine(System.Web.HttpRuntime.AppDomainAppPath, "App_Data", "exchange")
+                        : Path.Combine(Path.GetTempPath(), "lobbycentral-exchange");
+                }
+                return dir;
             }
         }
 
