@@ -11,11 +11,8 @@ using System.Reflection;
 using GalsaRel.LobbyCentral;
 using GalsaRel.LobbyCentral.AppServer.Remoting;
 using GalsaRel.LobbyCentral.AppServer.Remoting.DataStruct;
-using GalsaRel.LobbyCentral.AppServer.Remoting.Util;
-using GalsaRel.Obj;
 using GalsaRel.Utils;
 using System.Threading;
-using GalsaRel.Utils.MessageTemplate;
 
 namespace ServiceCenter_Web
 {
@@ -265,7 +262,7 @@ namespace ServiceCenter_Web
 
                             if (request.RequestedUserID > 0)
                             {
-                                SendAppointmentCheckInAlert(requestID, sessionUser.LocationID, customerName, ACAtlasDataSets.ACAtlasNotifications.NotifyTypeUsers, request.RequestedUserID);
+                                SendAppointmentCheckInAlert(requestID, sessionUser.LocationID, customerName, (NotifyType)2, request.RequestedUserID);
                             }
                             break;
 
