@@ -10,7 +10,6 @@ using GalsaRel.LobbyCentral;
 
 namespace ServiceCenter_Web.admin
 {
-	using Utils = GalsaRel.LobbyCentral.AppServer.Remoting.Utils;
 	public partial class RestrictedIndividual : PageBase_Admin
 	{
 		protected UpdatePanel UpdatePanelPerson;

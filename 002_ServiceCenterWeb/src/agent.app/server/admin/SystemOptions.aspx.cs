@@ -13,7 +13,6 @@ using System.Reflection;
 using GalsaRel.Utils.Mail;
 using ServiceCenter_Web.appCode;
 using Twilio;
-using Ical.Net.Serialization.iCalendar.Serializers;
 
 namespace ServiceCenter_Web.admin
 {
