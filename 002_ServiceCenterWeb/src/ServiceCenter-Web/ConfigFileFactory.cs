@@ -47,7 +47,7 @@ namespace ServiceCenter_Web
         {
             try
             {
-                config.Save(ConfigurationSaveMode.Modified);
+                Save(config);
             }
             catch (Exception ex)
             {
@@ -87,11 +87,33 @@ namespace ServiceCenter_Web
                     customerSection.SectionInformation.UnprotectSection();
                     customerSection.SectionInformation.ForceSave = true;
                 }
-                rootConfig.Save(ConfigurationSaveMode.Modified);
+                Save(rootConfig);
             }
             catch (Exception ex)
             {
                 throw new Exception(string.Format("{0}.{1}: {2}", MethodBase.GetCurrentMethod().DeclaringType.FullName, MethodBase.GetCurrentMethod().Name, ex.Message));
+            }
+        }
+
+        /// <summary>
+        /// Saves the configuration file. Mono leaves out the appSettings section unless its values were set, and
+        /// writes a broken file when it cannot save a protected section: the file is then put back as it was.
+        /// </summary>
+        private static void Save(Configuration configuration)
+        {
+            string original = System.IO.File.ReadAllText(configuration.FilePath);
+            try
+            {
+                foreach (KeyValueConfigurationElement setting in configuration.AppSettings.Settings)
+                {
+                    setting.Value = setting.Value;
+                }
+                configuration.Save(ConfigurationSaveMode.Modified);
+            }
+            catch (Exception)
+            {
+                System.IO.File.WriteAllText(configuration.FilePath, original);
+                throw;
             }
         }
     }
