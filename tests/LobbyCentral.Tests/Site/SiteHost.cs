@@ -40,6 +40,8 @@ namespace LobbyCentral.Tests.Site
             foreach (var kv in customerSettings ?? new Dictionary<string, string>()) settings[kv.Key] = kv.Value;
             foreach (var kv in settings)
                 doc.Root.Element("CustomerSettings").Elements("add").First(e => (string)e.Attribute("key") == kv.Key).SetAttributeValue("value", kv.Value);
+            var chat = doc.Root.Element("appSettings").Elements("add").First(e => (string)e.Attribute("key") == "ASPNETChatControl.DAL.SqlServer.DSN");
+            chat.SetAttributeValue("value", ((string)chat.Attribute("value")).Replace("database=lobbycentral;", "database=" + Db.Name + ";"));
             doc.Descendants("specifiedPickupDirectory").Single().SetAttributeValue("pickupDirectoryLocation", MailDir);
             doc.Save(config);
             File.WriteAllText(Path.Combine(WebRoot, "TestLicense.ashx"),
@@ -137,6 +139,9 @@ namespace LobbyCentral.Tests.Site
         }
 
         public string Get(string path) => Send(new HttpRequestMessage(HttpMethod.Get, baseUrl + path));
+
+        /// <summary>Posts content (e.g. a multipart upload) to a path in this client's session</summary>
+        public string Post(string path, HttpContent content) => Send(new HttpRequestMessage(HttpMethod.Post, baseUrl + path) { Content = content });
 
         /// <summary>Posts the last page's form, pressing the button (control ID or a field name); fields by control ID</summary>
         public string PostBack(string button, IDictionary<string, string> fields = null)
