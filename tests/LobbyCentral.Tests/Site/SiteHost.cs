@@ -140,8 +140,8 @@ namespace LobbyCentral.Tests.Site
 
         public string Get(string path) => Send(new HttpRequestMessage(HttpMethod.Get, baseUrl + path));
 
-        /// <summary>Posts content (e.g. a multipart upload) to a path in this client's session</summary>
-        public string Post(string path, HttpContent content) => Send(new HttpRequestMessage(HttpMethod.Post, baseUrl + path) { Content = content });
+        /// <summary>Posts content (e.g. a multipart upload) to a path in this client's session; the page stays the last one</summary>
+        public string Post(string path, HttpContent content) => http.PostAsync(baseUrl + path, content).Result.Content.ReadAsStringAsync().Result;
 
         /// <summary>Posts the last page's form, pressing the button (control ID or a field name); fields by control ID</summary>
         public string PostBack(string button, IDictionary<string, string> fields = null)
