@@ -106,25 +106,23 @@ namespace LobbyCentral.Tests
         public void CallbackReminderMailsEachMemberThePendingRequestsOnly()
         {
             DBFactory.ConnectionString = Db.ConnectionString;
-            string mail = "/tmp/lobbycentral-tests-mail";
-            if (Directory.Exists(mail))
-            {
-                Directory.Delete(mail, true);
-            }
-            Db.Exec("UPDATE tblQueue SET queueStatus = 0 WHERE queueType = " + (int)QueueType.CALL);
-            int queue = Db.Exec("INSERT INTO tblQueue (queueName, queueType, queueStatus, locationID) VALUES ('Callbacks', " + (int)QueueType.CALL + ", 1, 1)");
+            string mail = "/tmp/lobbycentral-tests-mail", name = "Callbacks " + Guid.NewGuid().ToString("N");
+            int queue = Db.Exec("INSERT INTO tblQueue (queueName, queueType, queueStatus, locationID) VALUES ('" + name + "', " + (int)QueueType.CALL + ", 1, 1)");
             int member = LoggedInUser(DateTime.Now);
             Db.Exec("UPDATE tblUser SET email = 'agent@example.com' WHERE userID = " + member);
             Db.Exec("INSERT INTO tblUserQueue (userID, queueID) VALUES (" + member + ", " + queue + ")");
+            Func<string[]> mails = () => Directory.Exists(mail) ? Directory.GetFiles(mail).Select(File.ReadAllText).Where(m => m.Contains(name)).ToArray() : new string[0];
 
-            Assert.Equal(0, SendReminders());
+            SendReminders();
+            Assert.Empty(mails());
 
             int customer = Db.Exec("INSERT INTO tblCustomer (firstName, lastName, phone) VALUES ('Callme', 'Back', '555-0100')");
             Db.Exec("INSERT INTO tblRequest (customerID, queueID, locationID, status, timeIn) VALUES (" + customer + ", " + queue + ", 1, " + (int)RequestStatusType.Waiting + ", NOW())");
 
-            Assert.Equal(1, SendReminders());
-            string sent = Directory.GetFiles(mail).Select(File.ReadAllText).Single(m => m.Contains("Callbacks") && m.Contains("Callme"));
+            SendReminders();
+            string sent = Assert.Single(mails());
             Assert.Contains("agent@example.com", sent);
+            Assert.Contains("Callme", sent);
         }
 
         /// <summary>Runs the reminder in an app domain that reads this assembly's config (its mail settings).</summary>
