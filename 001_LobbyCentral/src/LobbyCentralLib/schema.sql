@@ -403,6 +403,27 @@ CREATE TABLE tblRestrictedAccess (
     INDEX ixRestrictedName (lastName, firstName)
 );
 
+-- ---------------------------------------------------------------- visitor center
+-- status is a Common.VisitorStatusType value (0 pending/scheduled, 1 checked in, 2 checked out);
+-- hostEmployee a userID (0 none, -1 another employee named in visitReason as "name|reason")
+CREATE TABLE tblVisitor (
+    visitorID INT AUTO_INCREMENT PRIMARY KEY,
+    customerID INT NOT NULL DEFAULT 0,
+    locationID INT NOT NULL DEFAULT 0,
+    createdBy INT NOT NULL DEFAULT 0,
+    hostEmployee INT NOT NULL DEFAULT 0,
+    status INT NOT NULL DEFAULT 0,
+    badgeNumber VARCHAR(50) NOT NULL DEFAULT '',
+    visitReason TEXT NOT NULL DEFAULT '',
+    scheduledDateTime DATETIME NOT NULL DEFAULT '1900-01-01',
+    visitDate DATETIME NOT NULL DEFAULT '1900-01-01',
+    timeIn DATETIME NOT NULL DEFAULT '1900-01-01',
+    timeSeen DATETIME NOT NULL DEFAULT '1900-01-01',
+    timeOut DATETIME NOT NULL DEFAULT '1900-01-01',
+    imageData LONGBLOB NULL,
+    INDEX ixVisitorLocation (locationID, visitDate)
+);
+
 -- ---------------------------------------------------------------- seed rows of a fresh install
 -- operationMode 3 = OperationMode.Router: the lobby, where Login sends every user, opens only in that mode
 INSERT INTO tblSystemData (dbSubVersion, companyName, personDescriptor, operationMode) VALUES ('8.4', 'LobbyCentral', 'Customer', 3);

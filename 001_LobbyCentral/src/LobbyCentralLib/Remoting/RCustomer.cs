@@ -12,7 +12,8 @@ namespace GalsaRel.LobbyCentral.AppServer.Remoting
     /// </summary>
     public partial class RCustomer : RBase
     {
-        const string customerListSelect = @"SELECT C.customerID, C.companyID, C.firstName, C.middleName, C.lastName, C.internalCustomerID, C.phone, C.mobile, C.email, C.extData
+        const string customerListSelect = @"SELECT C.customerID, C.companyID, C.firstName, C.middleName, C.lastName, C.internalCustomerID, C.phone, C.mobile, C.email, C.extData,
+                IFNULL((SELECT companyName FROM tblCompany WHERE companyID = C.companyID), '') AS companyName
             FROM tblCustomer AS C ";
 
         /// <summary>

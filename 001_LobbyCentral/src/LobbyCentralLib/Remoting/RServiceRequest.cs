@@ -17,7 +17,8 @@ namespace GalsaRel.LobbyCentral.AppServer.Remoting
                 R.ticketNumber, R.counterName, R.specialReq, R.note, R.timeIn, R.dateCreated, R.scheduledDate, RQ.dateIn,
                 C.firstName, C.middleName, C.lastName, Q.queueName, Q.queueType,
                 IFNULL(RS.serviceID, 0) AS serviceID, IFNULL(RS.serviceDescOvrd, '') AS serviceDescOvrd, IFNULL(S.serviceName, '') AS serviceName,
-                IFNULL(RT.userID, 0) AS userID, RT.timeSeen
+                IFNULL(S.colorCode, '') AS colorCode, IFNULL(RT.userID, 0) AS userID, RT.timeSeen,
+                IFNULL((SELECT CONCAT(firstName, ' ', lastName) FROM tblUser WHERE userID = RT.userID), '') AS serviceRep
             FROM tblRequest_Queue AS RQ
             JOIN tblRequest AS R ON R.requestID = RQ.requestID
             LEFT JOIN tblCustomer AS C ON C.customerID = R.customerID

@@ -11,7 +11,7 @@ using System.Web.Script.Serialization;
 using System.Text;
 using System.Collections;
 using System.Data;
-using ServiceCenter_Web.kiosk;
+using ServiceCenter_Web.Messenger;
 using GalsaRel.Utils;
 
 namespace ServiceCenter_Web.handlers
@@ -38,6 +38,7 @@ namespace ServiceCenter_Web.handlers
                 if (context.Request.QueryString["locID"] != null)
                 {
                     locID = Convert.ToInt32(context.Request.QueryString["locID"]);
+                    locationID = locID;
                 }
 
                 if (action != null) {

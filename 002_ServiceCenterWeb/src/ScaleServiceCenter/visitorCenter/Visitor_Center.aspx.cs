@@ -778,6 +778,7 @@ namespace ServiceCenter_Web
                                         {
                                             AsyncMailManager msm = new AsyncMailManager();
                                             msm.Recipients = recipientsSMS;
+                                            msm.DBConnector = this.dbConnector;
                                             msm.Subject = "";
                                             msm.Body = string.Format("Visitor {0} {1} has signed into {2}", cds.FirstName, cds.LastName, lstQueue.SelectedItem.Text);
                                             msm.FriendlyName = "LobbyCentral";
@@ -800,6 +801,7 @@ namespace ServiceCenter_Web
                                         {
                                             AsyncMailManager amm = new AsyncMailManager();
                                             amm.Recipients = recipientsEmail;
+                                            amm.DBConnector = this.dbConnector;
                                             string subject = string.Format("Visitor {0} {1} has signed-in", cds.FirstName, cds.LastName);
                                             LookupTable lut = new LookupTable();
                                             lut.PrimaryConnect = this.dbConnector.GetConnectionString();
@@ -1329,6 +1331,7 @@ namespace ServiceCenter_Web
                 srds.CounterID = 0;
                 srds.TicketNumber = 0;
                 srds.AccountID = 0;
+                srds.LocationID = (locationID == 0) ? sessionUser.LocationDS.LocationID : locationID;
                 srds.Status = RequestStatusType.Pending;
                 srds.QueueID = queueID;
                 srds.Note = note;

@@ -818,7 +818,7 @@ namespace ServiceCenter_Web.visitorCenter
                 if (status == Common.VisitorStatusType.CheckedIn)
                 {
                     //send alert to any hosts; only if checking in
-                    this.SendAlert(visitorDS.LocationID, String.Format("{0} {1}", firstName.Text, lastName.Text), company.Text, visitorDS.VisitReason, visitorDS.HostEmployee, true);
+                    this.SendAlert(visitorDS.LocationID, name, company.Text, visitorDS.VisitReason, visitorDS.HostEmployee, true);
                 }
                 else
                 {

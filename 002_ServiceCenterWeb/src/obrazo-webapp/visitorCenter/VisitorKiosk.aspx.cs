@@ -334,7 +334,7 @@ namespace ServiceCenter_Web.visitorCenter
 
                 v.TimeIn = GetLocalDateTime();
                 v.VisitDate = v.TimeIn;
-                v.Status = (int)VisitStatus.Created;
+                v.Status = (int)VisitStatus.CheckedIn;
                 v.LocationID = kioskDS.LocationID;
                 v.CreatedBy = -101;
 

@@ -58,7 +58,8 @@ namespace ServiceCenter_Web
         {
             Pending = 0,
             CheckedIn = 1,
-            CheckedOut = 2
+            CheckedOut = 2,
+            Scheduled = Pending
         }
 
         /// <summary>

@@ -1,0 +1,1 @@
+<%@ WebHandler Language="C#" Class="ServiceCenter_Web.handlers.LCDataService" %>
