@@ -422,6 +422,8 @@ CREATE TABLE tblVisitor (
     timeOut DATETIME NOT NULL DEFAULT '1900-01-01',
     imageData LONGBLOB NULL,
     INDEX ixVisitorLocation (locationID, visitDate)
+);
+
 -- ---------------------------------------------------------------- appointments: slot reservations, request attachments
 -- status is a RequestStatusType value; slotTime the appointment's date and time
 CREATE TABLE tblReservation (
