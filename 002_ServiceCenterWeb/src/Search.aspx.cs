@@ -513,7 +513,7 @@ namespace ServiceCenter_Web
                     switch (e.CommandName)
                     {
                         case "cmdModifyAppt":
-                            Response.Redirect("Lobby.aspx?action=appt&id=" + dataID.ToString());
+                            Response.Redirect("Appointments.aspx?action=edit&id=" + dataID.ToString());
                             break;
                     }
                 }

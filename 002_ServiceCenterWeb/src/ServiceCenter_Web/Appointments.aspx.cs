@@ -1776,6 +1776,7 @@ namespace ServiceCenter_Web
                         lblCustomer.Text = string.Format("{0} {1}", cDS.FirstName, cDS.LastName);
                         contactPhone.Text = string.Format("{0:000-000-0000}", cDS.Phone);
                         email.Text = cDS.Email;
+                        lastName.Text = cDS.LastName;
 
                         ChangeCustomer.Visible = true;
                         newCustomerPanel.Visible = false;
@@ -1892,7 +1893,7 @@ namespace ServiceCenter_Web
                         rr.PrimaryConnect = dbConnector.GetConnectionString();
                         rr.DeleteReservationByRequestID(curRequest.RequestDS.RequestID);
 
-                        bool directAccess = false; // determines if a gobacks or appt; gobacks have no scheduled date
+                        bool directAccess = hasExchange; // determines if a gobacks or appt; gobacks have no scheduled date
                         if (directAccess && !string.IsNullOrEmpty(curRequest.RequestDS.ExchangeAppointmentID))
                         {
                             directAccess = true;
@@ -2100,7 +2101,7 @@ namespace ServiceCenter_Web
                 timeScheduledDD.Items.Clear();
                 timeScheduledDD.ClearSelection();
                 timeScheduledDD.Items.Add(new ListItem("---", ""));
-                if (showAllApptUsers.Checked)
+                if (showAllApptUsers.Checked && string.IsNullOrEmpty(lstQueue.SelectedItem.Value))
                 {
                     LoadEmployees(0, showAllApptUsers.Checked);
                 }

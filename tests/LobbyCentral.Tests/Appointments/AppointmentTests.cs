@@ -94,16 +94,19 @@ namespace LobbyCentral.Tests.Appointments
             if (error != "") Assert.Fail(error);
         }
 
-        // the mail to the address with the subject (waits for the mail thread to write all of it); its text with base64 parts decoded
-        string Mail(string to, string subject)
+        // the mail to the address with the subject whose text (base64 parts decoded) holds the given text; waits for the
+        // mail thread to write all of it
+        string Mail(string to, string subject, string holding = "")
         {
             string last = null;
             for (int i = 0; i < 100; i++)
             {
-                string mail = site.Mails().FirstOrDefault(m => m.Contains(to) && m.Contains(subject));
+                string mail = site.Mails().Where(m => m.Contains(to) && m.Contains(subject)).Select(m => m + string.Concat(
+                        Regex.Matches(m, "\r?\n\r?\n([A-Za-z0-9+/=\r\n]{40,})").Cast<Match>()
+                        .Select(b => Encoding.UTF8.GetString(Convert.FromBase64String(b.Groups[1].Value.Replace("\r", "").Replace("\n", ""))))))
+                    .FirstOrDefault(m => m.Contains(holding));
                 if (mail != null && mail == last)
-                    return mail + string.Concat(Regex.Matches(mail, "\r?\n\r?\n([A-Za-z0-9+/=\r\n]{40,})").Cast<Match>()
-                        .Select(m => Encoding.UTF8.GetString(Convert.FromBase64String(m.Groups[1].Value.Replace("\r", "").Replace("\n", "")))));
+                    return mail;
                 last = mail;
                 Thread.Sleep(200);
             }
@@ -153,14 +156,21 @@ namespace LobbyCentral.Tests.Appointments
             NoError(c);
             Assert.Equal(5, Convert.ToInt32(Db.Scalar($"SELECT status FROM tblRequest WHERE requestID = {id}")));
 
-            // edit: the employee, another time and a note
+            // edit: another queue, the employee, another time and a note
+            int queue2 = Db.Exec($"INSERT INTO tblQueue (queueName, queueType, queueStatus, locationID) VALUES ('Planners {d.Tag}', 0, 1, 1)");
+            Db.Exec($"INSERT INTO tblQueueService (queueID, serviceID) VALUES ({queue2}, {d.Service})");
             c.PostBack("cmdSubmit", F("startDate", Desk.Tomorrow, "endDate", Desk.Tomorrow, "lastNameSearch", "Liskov" + d.Tag));
             Event(c, "lstAppointments", RowCommand(c, "cmdUpdate", "Liskov" + d.Tag));
-            Event(c, "requestedUser", "", "requestedUser", d.Employee.ToString());
+            Event(c, "lstQueue", "", "lstQueue", queue2.ToString());
+            Assert.Contains(d.Service.ToString(), Options(c, "lstService"));
+            Assert.Contains(d.Employee.ToString(), Options(c, "requestedUser"));
+            Event(c, "requestedUser", "", "lstService", d.Service.ToString(), "requestedUser", d.Employee.ToString());
+            Event(c, "dateScheduled", "", "dateScheduled", Desk.Tomorrow);
             c.PostBack("saveAppt", F("timeScheduledDD", "11:30 AM", "ctl00$MainContent$notes", "Moved"));
             NoError(c);
             Assert.Contains("Appointment has been updated", c.Html);
-            var row = Db.Query($"SELECT R.scheduledDate, R.requestedUserID, R.note, V.slotTime FROM tblRequest R JOIN tblReservation V ON V.requestID = R.requestID WHERE R.requestID = {id}").Rows[0];
+            var row = Db.Query($"SELECT R.scheduledDate, R.requestedUserID, R.note, R.queueID, V.slotTime FROM tblRequest R JOIN tblReservation V ON V.requestID = R.requestID WHERE R.requestID = {id}").Rows[0];
+            Assert.Equal(queue2, Convert.ToInt32(row["queueID"]));
             Assert.Equal(at.AddMinutes(90), row["scheduledDate"]);
             Assert.Equal(at.AddMinutes(90), row["slotTime"]);
             Assert.Equal(d.Employee, Convert.ToInt32(row["requestedUserID"]));
@@ -223,6 +233,9 @@ namespace LobbyCentral.Tests.Appointments
             NoError(c);
             Assert.Contains("Ritchie" + d.Tag, c.Html);
             Assert.Contains("Confirmed", c.Html);
+            Event(c, "lstAppointments", RowCommand(c, "cmdModifyAppt", "Ritchie" + d.Tag));
+            Assert.StartsWith("/Appointments.aspx?action=edit&id=", c.Location.PathAndQuery);
+            Assert.Equal("Dennis Ritchie" + d.Tag, c.Text("lblCustomer"));
         }
 
         [Fact]
@@ -314,13 +327,20 @@ namespace LobbyCentral.Tests.Appointments
             Assert.Contains($"DTSTART:{at.ToUniversalTime():yyyyMMdd'T'HHmmss}Z", mail);
             Assert.Contains("SUMMARY:LobbyCentral Appointment with Ada Lovelace" + d.Tag, mail);
 
-            // the slot is taken for that employee
+            // the same customer, picked from the search: the slot is taken for that employee
             c.PostBack("newAppointment");
+            c.PostBack("cmdSearch", F("searchString", "Lovelace" + d.Tag));
+            Event(c, "lstCustomers", "cmdSelectCustomer$0");
+            Assert.Equal("Ada Lovelace" + d.Tag, c.Text("lblCustomer"));
             Event(c, "lstQueue", "", "lstQueue", d.Queue.ToString());
             Event(c, "requestedUser", "", "lstService", d.Service.ToString(), "requestedUser", d.Employee.ToString());
             Event(c, "dateScheduled", "", "dateScheduled", Desk.Tomorrow);
             Assert.DoesNotContain("09:30 AM", Options(c, "timeScheduledDD"));
-            Assert.Contains("10:00 AM", Options(c, "timeScheduledDD"));
+            c.PostBack("saveAppt", F("timeScheduledDD", "10:00 AM"));
+            NoError(c);
+            Assert.Equal(2L, Convert.ToInt64(Db.Scalar("SELECT COUNT(*) FROM tblRequest R JOIN tblCustomer C ON C.customerID = R.customerID " +
+                                                       $"WHERE C.lastName = 'Lovelace{d.Tag}' AND R.status = 5")));
+            Mail($"erin{d.Tag}@example.com", "Appointment:  Lovelace" + d.Tag, $"DTSTART:{at.AddMinutes(30).ToUniversalTime():yyyyMMdd'T'HHmmss}Z");
         }
     }
 }

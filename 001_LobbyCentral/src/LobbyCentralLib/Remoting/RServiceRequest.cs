@@ -147,21 +147,22 @@ namespace GalsaRel.LobbyCentral.AppServer.Remoting
                 p.Add("@note", requestDS.Note ?? "", DbType.String);
                 p.Add("@specialReq", requestDS.SpecialNeeds != null ? string.Join(",", requestDS.SpecialNeeds) : "", DbType.String);
                 p.Add("@notifyBySMS", requestDS.NotifyBySMS, DbType.Boolean);
+                p.Add("@exchangeAppointmentID", requestDS.ExchangeAppointmentID ?? "", DbType.String);
 
                 int requestID = requestDS.RequestID;
                 if (requestID == 0)
                 {
                     requestID = WriteSingleRow(p, @"INSERT INTO tblRequest (customerID, queueID, locationID, status, requestedUserID, referredBy, createdBy,
-                            ticketNumber, counterID, counterName, accountID, originatingRequestID, timeIn, dateCreated, scheduledDate, note, specialReq, notifyBySMS)
+                            ticketNumber, counterID, counterName, accountID, originatingRequestID, timeIn, dateCreated, scheduledDate, note, specialReq, notifyBySMS, exchangeAppointmentID)
                         VALUES (@customerID, @queueID, @locationID, @status, @requestedUserID, @referredBy, @createdBy,
-                            @ticketNumber, @counterID, @counterName, @accountID, @originatingRequestID, @timeIn, @dateCreated, @scheduledDate, @note, @specialReq, @notifyBySMS)");
+                            @ticketNumber, @counterID, @counterName, @accountID, @originatingRequestID, @timeIn, @dateCreated, @scheduledDate, @note, @specialReq, @notifyBySMS, @exchangeAppointmentID)");
                 }
                 else
                 {
                     if (DeleteSingleRow(p, @"UPDATE tblRequest SET customerID = @customerID, queueID = @queueID, locationID = @locationID, status = @status,
                             requestedUserID = @requestedUserID, referredBy = @referredBy, createdBy = @createdBy, ticketNumber = @ticketNumber,
                             counterID = @counterID, counterName = @counterName, accountID = @accountID, originatingRequestID = @originatingRequestID,
-                            timeIn = @timeIn, dateCreated = @dateCreated, scheduledDate = @scheduledDate, note = @note, specialReq = @specialReq, notifyBySMS = @notifyBySMS
+                            timeIn = @timeIn, dateCreated = @dateCreated, scheduledDate = @scheduledDate, note = @note, specialReq = @specialReq, notifyBySMS = @notifyBySMS, exchangeAppointmentID = @exchangeAppointmentID
                         WHERE requestID = @requestID") == 0 && GetSingleRow(p, "SELECT requestID FROM tblRequest WHERE requestID = @requestID") == null)
                     {
                         return 0;
