@@ -341,11 +341,11 @@ namespace GalsaRel.LobbyCentral
 
     public enum OperationMode
     {
-        Active = 0,
-        Passive = 1,
         Off = 2,
         Router = 3,
-        ClientManagerView = 4
+        Active = Router,
+        ClientManagerView = 4,
+        Passive = ClientManagerView
     }
 
     public enum CardreaderType

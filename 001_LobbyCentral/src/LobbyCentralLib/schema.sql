@@ -447,7 +447,7 @@ CREATE TABLE tblAttachment (
 );
 
 -- ---------------------------------------------------------------- seed rows of a fresh install
--- operationMode 3 = OperationMode.Router: the lobby, where Login sends every user, opens only in that mode
+-- operationMode 3 = OperationMode.Router = Active (System Options: capture time in, seen and out): the lobby, where Login sends every user, opens only in that mode
 INSERT INTO tblSystemData (dbSubVersion, companyName, personDescriptor, operationMode) VALUES ('8.4', 'LobbyCentral', 'Customer', 3);
 
 INSERT INTO tblLocation (locationID, locationName, status, timezoneID) VALUES (1, 'Main Branch', 1, 'UTC');

@@ -92,11 +92,11 @@ namespace LobbyCentral.Tests.Site
             WithSystemData("smtpServer = '', smtpSender = ''", c =>
             {
                 c.Get("/admin/SystemOptions.aspx");
-                c.PostBack("cmdSubmit", F("smtpServer", "localhost", "defaultSender", "", P + "operationMode", "0"));
+                c.PostBack("cmdSubmit", F("smtpServer", "localhost", "defaultSender", "", P + "operationMode", "3"));
                 Assert.Contains("You must specify the Default SMTP Sender", c.Html);
                 Assert.Equal("", SystemData()["smtpServer"]);
 
-                c.PostBack("cmdSubmit", F("personDescriptor", "Member" + n, "company", "Acme " + n, P + "operationMode", "0", "passwordExpireDays", "45",
+                c.PostBack("cmdSubmit", F("personDescriptor", "Member" + n, "company", "Acme " + n, P + "operationMode", "3", "passwordExpireDays", "45",
                     "smtpServer", "localhost", "defaultSender", "lobby@acme.example", "twilioPhone", "5550001111", "twilioAccount", "AC" + n,
                     "colorAlertMin1", "10", "colorAlert1", "#FF0000", "imageCap", "/tmp/lc-imagecap-" + n));
                 Assert.Contains("Settings have been saved", c.Html);
@@ -109,7 +109,7 @@ namespace LobbyCentral.Tests.Site
                 c.Get("/admin/SystemOptions.aspx");
                 Assert.Contains($"Make Member{n} Number a required field", c.Html);
 
-                c.PostBack("cmdSubmit", F("database", "lc_nosuch" + n, P + "operationMode", "0"));
+                c.PostBack("cmdSubmit", F("database", "lc_nosuch" + n, P + "operationMode", "3"));
                 Assert.Contains("Could not connect to the database server using the supplied credentials", c.Html);
                 Assert.Contains("lc_nosuch" + n, c.Html);
                 Assert.DoesNotContain("lc_nosuch", File.ReadAllText(Path.Combine(site.WebRoot, "web.config")));
