@@ -6,11 +6,10 @@ using System.Web;
 using System.Web.UI;
 using System.Web.UI.HtmlControls;
 using System.Web.UI.WebControls;
-using FSClasses;
 using log4net;
 using log4net.Config;
 using GalsaRel.LobbyCentral;
-using GalsaRel.LobbyCentral.Common;
+using DataStruct = GalsaRel.LobbyCentral.AppServer.Remoting.DataStruct;
 using GalsaRel.LobbyCentral.AppServer.Remoting;
 using System.Net.Mail;
 using System.Web.Security;
@@ -371,6 +370,7 @@ namespace ServiceCenter_Web
                     }
 
                     if (mergeList == null) mergeList = new List<int>();
+                    ((CheckBox)e.Row.Cells[0].Controls[1]).Checked = mergeList.Contains(customerID);
 
                    string extDatas = GetGridDataStringValue(e, "extData");
                     if (RBase.IsJSON(extDatas))

@@ -19,6 +19,7 @@ namespace ServiceCenter_Web
                 {
                     if (!GetQueryStringValue("id").Equals(""))
                     {
+                        LoadLocations();
                         DeleteActiveRequest(Convert.ToInt32(GetQueryStringValue("id")), 0);
                         Response.Redirect("Lobby.aspx", false);
                     }
@@ -703,6 +704,7 @@ namespace ServiceCenter_Web
                     LoadEditingRequests(0);
                     LoadMismatchRequests(0);
                     LoadMissingCloseRequests(0);
+                    LoadInServiceRequests(0);
                     SetBadges();
                     LoadEmployees();
                 }

@@ -159,7 +159,7 @@ namespace GalsaRel.LobbyCentral.AppServer.Remoting
         }
 
         /// <summary>
-        /// Customers with the given status whose name contains the text, or whose customer number or account number is the text.
+        /// Customers with the given status whose name contains the text, or whose customer number, phone, mobile or account number is the text.
         /// </summary>
         public DataSet FindCustomers(string text, CustomerStatus status)
         {
@@ -174,6 +174,7 @@ namespace GalsaRel.LobbyCentral.AppServer.Remoting
                         OR CONCAT(C.firstName, ' ', C.middleName, ' ', C.lastName) LIKE @like
                         OR CONCAT(C.lastName, ', ', C.firstName) LIKE @like
                         OR C.internalCustomerID = @text
+                        OR (@text <> '' AND (C.phone = @text OR C.mobile = @text))
                         OR C.customerID IN (SELECT CA.customerID FROM tblCustomerAccount AS CA JOIN tblAccount AS A ON A.accountID = CA.accountID
                             WHERE A.accountNumber = @text))");
             }
@@ -205,7 +206,7 @@ namespace GalsaRel.LobbyCentral.AppServer.Remoting
         }
 
         /// <summary>
-        /// The closing comments of the customer's closed tickets.
+        /// The closing comments of the customer's closed tickets (closingComments), with the request's time in and note.
         /// </summary>
         public DataView GetCommentHistory(int customerID)
         {
@@ -213,7 +214,7 @@ namespace GalsaRel.LobbyCentral.AppServer.Remoting
             {
                 ParamHash p = new ParamHash();
                 p.Add("@customerID", customerID, DbType.Int32);
-                return GetTable(p, @"SELECT RT.ticketID, RT.requestID, RT.timeOut, RT.comments, RT.userID
+                return GetTable(p, @"SELECT RT.ticketID, RT.requestID, RT.timeOut, RT.comments, RT.userID, R.timeIn, R.note, RT.comments AS closingComments
                     FROM tblRequestTicket AS RT
                     JOIN tblRequest AS R ON R.requestID = RT.requestID
                     WHERE R.customerID = @customerID AND RT.timeOut > '1900-01-01' AND RT.comments <> ''").DefaultView;

@@ -116,6 +116,7 @@ namespace GalsaRel.LobbyCentral.AppServer.Remoting
         /// <summary>
         /// Writes a request (a new one when RequestID is 0) and keeps its place in the queue: an open request stays in
         /// tblRequest_Queue with its status; a completed or abandoned one (or an appointment not yet checked in) leaves it.
+        /// A request never waits in its queue from before its time in (a request put back in the queue at a later time in).
         /// </summary>
         /// <param name="requestDS">The request.</param>
         /// <param name="queueType">The queue placement the caller names; the request goes to the queue of its QueueID.</param>
@@ -175,6 +176,7 @@ namespace GalsaRel.LobbyCentral.AppServer.Remoting
                 q.Add("@status", (int)requestDS.Status, DbType.Int32);
                 q.Add("@dateIn", queueTimeIn, DbType.DateTime);
                 q.Add("@resetQueueTime", resetQueueTime, DbType.Boolean);
+                q.Add("@timeIn", requestDS.TimeIn, DbType.DateTime);
 
                 bool leavesQueue = requestDS.Status == RequestStatusType.Completed || requestDS.Status == RequestStatusType.Abandoned
                     || (isAppointment && requestDS.Status == RequestStatusType.Appointment);
@@ -185,7 +187,7 @@ namespace GalsaRel.LobbyCentral.AppServer.Remoting
                 else
                 {
                     if (DeleteSingleRow(q, @"UPDATE tblRequest_Queue SET queueID = @queueID, locationID = @locationID, status = @status,
-                            dateIn = CASE WHEN @resetQueueTime THEN @dateIn ELSE dateIn END
+                            dateIn = CASE WHEN @resetQueueTime THEN @dateIn WHEN dateIn < @timeIn THEN @timeIn ELSE dateIn END
                         WHERE requestID = @requestID") == 0)
                     {
                         DeleteSingleRow(q, @"INSERT INTO tblRequest_Queue (requestID, queueID, locationID, status, dateIn)
