@@ -13,7 +13,7 @@ namespace GalsaRel.LobbyCentral.AppServer.Remoting
     {
         /// <summary>
         /// Places in a queue (pending or in service) that the lobby cannot show: the request, its customer or its queue
-        /// no longer exists, the request has no service, or the request is already closed.
+        /// no longer exists, the request has no service, or the request is already closed; newest first.
         /// </summary>
         public DataView ReturnBrokenPendingServiceRequests()
         {
@@ -28,7 +28,7 @@ namespace GalsaRel.LobbyCentral.AppServer.Remoting
                     WHERE R.requestID IS NULL OR C.customerID IS NULL OR Q.queueID IS NULL
                         OR R.status IN (2, 3, 4)
                         OR NOT EXISTS (SELECT 1 FROM tblRequest_Service AS RS WHERE RS.requestID = RQ.requestID)
-                    ORDER BY RQ.dateIn").DefaultView;
+                    ORDER BY RQ.dateIn DESC").DefaultView;
             }
             catch (Exception e)
             {
@@ -38,7 +38,7 @@ namespace GalsaRel.LobbyCentral.AppServer.Remoting
 
         /// <summary>
         /// Completed or abandoned requests whose closed tickets say the customer was seen before checking in (waitTime,
-        /// in minutes, below 0) or was served for less than no time (serviceTime, the minutes of those tickets, below 0).
+        /// in minutes, below 0) or was served for less than no time (serviceTime, the minutes of those tickets, below 0); newest first.
         /// </summary>
         public DataView GetMismatchRequests()
         {
@@ -54,7 +54,7 @@ namespace GalsaRel.LobbyCentral.AppServer.Remoting
                     WHERE R.status IN (2, 3)
                     GROUP BY R.requestID, R.timeIn, R.status, C.firstName, C.lastName
                     HAVING waitTime < 0 OR serviceTime < 0
-                    ORDER BY R.timeIn").DefaultView;
+                    ORDER BY R.timeIn DESC").DefaultView;
             }
             catch (Exception e)
             {
@@ -63,7 +63,7 @@ namespace GalsaRel.LobbyCentral.AppServer.Remoting
         }
 
         /// <summary>
-        /// Completed or abandoned requests that have no ticket (no one is recorded as having served them).
+        /// Completed or abandoned requests that have no ticket (no one is recorded as having served them); newest first.
         /// </summary>
         public DataView GetClosedRequestsWithoutTicket()
         {
@@ -75,7 +75,7 @@ namespace GalsaRel.LobbyCentral.AppServer.Remoting
                     LEFT JOIN tblQueue AS Q ON Q.queueID = R.queueID
                     WHERE R.status IN (2, 3)
                         AND NOT EXISTS (SELECT 1 FROM tblRequestTicket AS RT WHERE RT.requestID = R.requestID)
-                    ORDER BY R.timeIn").DefaultView;
+                    ORDER BY R.timeIn DESC").DefaultView;
             }
             catch (Exception e)
             {
