@@ -66,7 +66,8 @@ namespace GalsaRel.LobbyCentral.AppServer.Remoting
         }
 
         /// <summary>
-        /// Moves a customer's requests and accounts to another customer, and the custom field values the other one lacks.
+        /// Moves a customer's requests (with their reservations), visits and accounts to another customer, and the custom
+        /// field values the other one lacks.
         /// The customer itself stays (DeleteCustomer removes it).
         /// </summary>
         public void MergeCustomer(int fromCustomerID, int intoCustomerID)
@@ -78,6 +79,8 @@ namespace GalsaRel.LobbyCentral.AppServer.Remoting
                 p.Add("@intoID", intoCustomerID, DbType.Int32);
                 p.Add("@customerScreen", (int)ScreenTypeID.CustomerProfile, DbType.Int32);
                 DeleteSingleRow(p, @"UPDATE tblRequest SET customerID = @intoID WHERE customerID = @fromID;
+                    UPDATE tblReservation SET custID = @intoID WHERE custID = @fromID;
+                    UPDATE tblVisitor SET customerID = @intoID WHERE customerID = @fromID;
                     UPDATE tblCustomerAccount AS CA
                         LEFT JOIN tblCustomerAccount AS HAS ON HAS.customerID = @intoID AND HAS.accountID = CA.accountID
                         SET CA.customerID = @intoID
