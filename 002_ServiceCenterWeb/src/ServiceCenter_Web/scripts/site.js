@@ -89,10 +89,17 @@ function startUserCheckIn(url, intervalMs) {
     return setInterval(beat, intervalMs || 60000);
 }
 
+/* Mono renders a multi-line TextBox as <textarea>\r\n\t<text>: the browser drops the newline but would post the
+   indent back with every save */
+function trimTextAreas() {
+    $('textarea').val(function (i, value) { return value.replace(/^\t+/, ''); });
+}
+
 $(function () {
     $('.modal').hide();
+    trimTextAreas();
     /* partial postbacks: unblock when they end */
     if (window.Sys && Sys.WebForms && Sys.WebForms.PageRequestManager) {
-        Sys.WebForms.PageRequestManager.getInstance().add_endRequest(function () { unblockUI(); });
+        Sys.WebForms.PageRequestManager.getInstance().add_endRequest(function () { unblockUI(); trimTextAreas(); });
     }
 });
