@@ -17,7 +17,8 @@ namespace GalsaRel.LobbyCentral.AppServer.Remoting
                 R.ticketNumber, R.counterName, R.specialReq, R.note, R.timeIn, R.dateCreated, R.scheduledDate, RQ.dateIn,
                 C.firstName, C.middleName, C.lastName, Q.queueName, Q.queueType,
                 IFNULL(RS.serviceID, 0) AS serviceID, IFNULL(RS.serviceDescOvrd, '') AS serviceDescOvrd, IFNULL(S.serviceName, '') AS serviceName,
-                IFNULL(RT.userID, 0) AS userID, RT.timeSeen
+                IFNULL(S.colorCode, '') AS colorCode, IFNULL(RT.userID, 0) AS userID, RT.timeSeen,
+                IFNULL((SELECT CONCAT(firstName, ' ', lastName) FROM tblUser WHERE userID = RT.userID), '') AS serviceRep
             FROM tblRequest_Queue AS RQ
             JOIN tblRequest AS R ON R.requestID = RQ.requestID
             LEFT JOIN tblCustomer AS C ON C.customerID = R.customerID
@@ -116,6 +117,7 @@ namespace GalsaRel.LobbyCentral.AppServer.Remoting
         /// <summary>
         /// Writes a request (a new one when RequestID is 0) and keeps its place in the queue: an open request stays in
         /// tblRequest_Queue with its status; a completed or abandoned one (or an appointment not yet checked in) leaves it.
+        /// A request never waits in its queue from before its time in (a request put back in the queue at a later time in).
         /// </summary>
         /// <param name="requestDS">The request.</param>
         /// <param name="queueType">The queue placement the caller names; the request goes to the queue of its QueueID.</param>
@@ -147,21 +149,22 @@ namespace GalsaRel.LobbyCentral.AppServer.Remoting
                 p.Add("@note", requestDS.Note ?? "", DbType.String);
                 p.Add("@specialReq", requestDS.SpecialNeeds != null ? string.Join(",", requestDS.SpecialNeeds) : "", DbType.String);
                 p.Add("@notifyBySMS", requestDS.NotifyBySMS, DbType.Boolean);
+                p.Add("@exchangeAppointmentID", requestDS.ExchangeAppointmentID ?? "", DbType.String);
 
                 int requestID = requestDS.RequestID;
                 if (requestID == 0)
                 {
                     requestID = WriteSingleRow(p, @"INSERT INTO tblRequest (customerID, queueID, locationID, status, requestedUserID, referredBy, createdBy,
-                            ticketNumber, counterID, counterName, accountID, originatingRequestID, timeIn, dateCreated, scheduledDate, note, specialReq, notifyBySMS)
+                            ticketNumber, counterID, counterName, accountID, originatingRequestID, timeIn, dateCreated, scheduledDate, note, specialReq, notifyBySMS, exchangeAppointmentID)
                         VALUES (@customerID, @queueID, @locationID, @status, @requestedUserID, @referredBy, @createdBy,
-                            @ticketNumber, @counterID, @counterName, @accountID, @originatingRequestID, @timeIn, @dateCreated, @scheduledDate, @note, @specialReq, @notifyBySMS)");
+                            @ticketNumber, @counterID, @counterName, @accountID, @originatingRequestID, @timeIn, @dateCreated, @scheduledDate, @note, @specialReq, @notifyBySMS, @exchangeAppointmentID)");
                 }
                 else
                 {
                     if (DeleteSingleRow(p, @"UPDATE tblRequest SET customerID = @customerID, queueID = @queueID, locationID = @locationID, status = @status,
                             requestedUserID = @requestedUserID, referredBy = @referredBy, createdBy = @createdBy, ticketNumber = @ticketNumber,
                             counterID = @counterID, counterName = @counterName, accountID = @accountID, originatingRequestID = @originatingRequestID,
-                            timeIn = @timeIn, dateCreated = @dateCreated, scheduledDate = @scheduledDate, note = @note, specialReq = @specialReq, notifyBySMS = @notifyBySMS
+                            timeIn = @timeIn, dateCreated = @dateCreated, scheduledDate = @scheduledDate, note = @note, specialReq = @specialReq, notifyBySMS = @notifyBySMS, exchangeAppointmentID = @exchangeAppointmentID
                         WHERE requestID = @requestID") == 0 && GetSingleRow(p, "SELECT requestID FROM tblRequest WHERE requestID = @requestID") == null)
                     {
                         return 0;
@@ -175,6 +178,7 @@ namespace GalsaRel.LobbyCentral.AppServer.Remoting
                 q.Add("@status", (int)requestDS.Status, DbType.Int32);
                 q.Add("@dateIn", queueTimeIn, DbType.DateTime);
                 q.Add("@resetQueueTime", resetQueueTime, DbType.Boolean);
+                q.Add("@timeIn", requestDS.TimeIn, DbType.DateTime);
 
                 bool leavesQueue = requestDS.Status == RequestStatusType.Completed || requestDS.Status == RequestStatusType.Abandoned
                     || (isAppointment && requestDS.Status == RequestStatusType.Appointment);
@@ -185,7 +189,7 @@ namespace GalsaRel.LobbyCentral.AppServer.Remoting
                 else
                 {
                     if (DeleteSingleRow(q, @"UPDATE tblRequest_Queue SET queueID = @queueID, locationID = @locationID, status = @status,
-                            dateIn = CASE WHEN @resetQueueTime THEN @dateIn ELSE dateIn END
+                            dateIn = CASE WHEN @resetQueueTime THEN @dateIn WHEN dateIn < @timeIn THEN @timeIn ELSE dateIn END
                         WHERE requestID = @requestID") == 0)
                     {
                         DeleteSingleRow(q, @"INSERT INTO tblRequest_Queue (requestID, queueID, locationID, status, dateIn)
