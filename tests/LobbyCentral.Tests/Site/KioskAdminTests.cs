@@ -180,7 +180,11 @@ namespace LobbyCentral.Tests.Site
                 c.PostBack("updateImage");
                 c.PostBack("saveKiosk", F("greeting", greeting, "subtitle", "Please sign in"));
                 Assert.Contains("Mobile Kiosk Settings have been saved", c.Html);
-                Assert.Equal(greeting, Lut(visitor, "greeting", "extDesc"));
+                using (var kiosk = site.NewClient())
+                {
+                    kiosk.Get("/visitorCenter/VisitorKiosk.aspx?locID=1");
+                    Assert.Equal(greeting, kiosk.Text("greeting"));
+                }
                 Assert.Equal(first, (byte[])Lut(visitor, "wallpaper", "data"));
 
                 Raise(c, "lnkRemove");
