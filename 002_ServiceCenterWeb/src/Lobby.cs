@@ -197,7 +197,7 @@ namespace ServiceCenter_Web
         {
             try
             {
-                ViewState["currentQueueType"] = (int)QueueType.GLOBAL;
+                ViewState["currentQueueType"] = (int)QueueType.Work;
                 NewCheckIn(false, false);
             }
             catch(Exception ex)

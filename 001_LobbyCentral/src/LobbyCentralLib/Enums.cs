@@ -109,7 +109,7 @@ namespace GalsaRel.LobbyCentral
         GlobalQueue = Global,
         global = Global,
         Generic = Global,
-        CALL = 3,
+        CALL = Work,
         PhoneCallQueue = CALL,
         PriorityQueue = CALL,
         External = 4,

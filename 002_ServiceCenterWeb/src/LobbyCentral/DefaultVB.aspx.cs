@@ -183,7 +183,7 @@ namespace ServiceCenter_Web
 								notes.Text,
 								Convert.ToInt32(requestedUser.SelectedItem.Value),
 								cust,
-								scheduledTime,
+								scheduledDate,
 								accountID,
 								toNextAvailableUser,
 								activeRequest,

@@ -5,7 +5,7 @@
     <script type="text/javascript">
         // Client functions the lobby's code-behind calls through RunJQueryScript and the grids' row clicks.
         function shouldPerformClickAction(target, argument) { __doPostBack(target, argument); }
-        function openRequest(title, noRebind) { $('#newRecordTitle').text(title); showModal('#newRecord'); }
+        function openRequest(title, noRebind) { closeModal('#wedge-capture'); $('#newRecordTitle').text(title); showModal('#newRecord'); }
         function showWorkRequest() { $('#workRecord').show(); $('#lobbyLists').hide(); }
         function closeWorkRequest() { $('#workRecord').hide(); $('#lobbyLists').show(); }
         function closeActivityIndicator() { if ($.unblockUI) { $.unblockUI(); } }
@@ -44,6 +44,23 @@
             if (!refreshing) { refreshing = true; refreshLater('RefreshIt'); }
         });
         $(document).on('lc:appointmentCheckIn', function () { refreshLater('RefreshAppointments'); });
+        // the agent's update method (page methods GetNotificationMethod, GetPullInterval): 1 = pull, the lists
+        // refresh every interval
+        function pageMethod(name, done) {
+            $.ajax({ type: 'POST', url: 'Lobby.aspx/' + name, data: '{}', contentType: 'application/json; charset=utf-8',
+                dataType: 'json', success: function (r) { done(r.d); } });
+        }
+        $(function () {
+            pageMethod('GetNotificationMethod', function (method) {
+                if (method !== '1') { return; }
+                pageMethod('GetPullInterval', function (ms) {
+                    setInterval(function () {
+                        if (!refreshing) { refreshing = true; $('[id$=RefreshIt]').click(); }
+                        if ($('.workQueue:visible').length && !wqRefreshing) { wqRefreshing = true; refreshLater('RefreshWorkQueues'); }
+                    }, parseInt(ms, 10) || 30000);
+                });
+            });
+        });
     </script>
 </asp:Content>
 
@@ -97,7 +114,10 @@
                 <asp:GridView ID="lstQueues" runat="server" AutoGenerateColumns="false" DataKeyNames="queueID,queueName" GridLines="None" CssClass="grid"
                     OnRowDataBound="lstQueues_RowDataBound" OnRowCommand="lstQueues_RowCommand">
                     <Columns>
-                        <asp:ButtonField CommandName="mnuSelectQueue" DataTextField="queueName" HeaderText="Queue" CausesValidation="false" />
+                        <%-- a template, not a ButtonField with DataTextField: Mono's ButtonField keeps the first table's column and fails when the grid is bound again in the same request --%>
+                        <asp:TemplateField HeaderText="Queue">
+                            <ItemTemplate><asp:LinkButton ID="lnkSelectQueue" runat="server" CommandName="mnuSelectQueue" CommandArgument='<%# Container.DataItemIndex %>' Text='<%# Eval("queueName") %>' CausesValidation="false" /></ItemTemplate>
+                        </asp:TemplateField>
                         <asp:BoundField DataField="waiting" HeaderText="Waiting" />
                         <asp:ButtonField CommandName="leaveQueue" Text="leave" CausesValidation="false" />
                     </Columns>
@@ -196,6 +216,7 @@
             <ContentTemplate>
                 <asp:Label ID="lblDisabledLocation0" runat="server" Visible="false" Text="This location is disabled: new check-ins are not allowed."></asp:Label>
                 <asp:Button ID="cmdCreate" runat="server" Text="New Check-In" OnClick="cmdCreate_Click" CausesValidation="false" />
+                <input type="button" value="Swipe Card" onclick="showModal('#wedge-capture');" />
                 <asp:HyperLink ID="lnkNewAppt" runat="server" NavigateUrl="~/Appointments.aspx">New Appointment</asp:HyperLink>
             </ContentTemplate>
         </asp:UpdatePanel>
@@ -424,7 +445,10 @@
                         <table>
                             <tr>
                                 <td>Status:</td>
-                                <td><asp:DropDownList ID="InServiceStatus" runat="server" AutoPostBack="true" OnSelectedIndexChanged="InServiceStatus_SelectedIndexChanged" CausesValidation="false"></asp:DropDownList></td>
+                                <td><asp:DropDownList ID="InServiceStatus" runat="server" AutoPostBack="true" OnSelectedIndexChanged="InServiceStatus_SelectedIndexChanged" CausesValidation="false">
+                                    <asp:ListItem Value="1">In Service</asp:ListItem>
+                                    <asp:ListItem Value="2">Completed</asp:ListItem>
+                                </asp:DropDownList></td>
                             </tr>
                             <tr>
                                 <td>Served By:</td>
@@ -831,7 +855,7 @@
         <asp:UpdatePanel ID="UpdatePanelWedge" runat="server" UpdateMode="Conditional">
             <ContentTemplate>
                 <asp:TextBox ID="wedgeCap" runat="server" Visible="false"></asp:TextBox>
-                Swipe the card: <asp:TextBox ID="wedgeInput" runat="server" autocomplete="off"></asp:TextBox>
+                Swipe the card: <asp:TextBox ID="wedgeInput" runat="server" autocomplete="off" onkeydown="if (event.keyCode == 13) { $('[id$=doWedgeCapture]').click(); return false; }"></asp:TextBox>
                 <asp:Button ID="cancelWedge" runat="server" Text="Cancel" OnClick="cancelWedge_Click" CausesValidation="false" />
             </ContentTemplate>
         </asp:UpdatePanel>

@@ -71,31 +71,33 @@ namespace ServiceCenter_Web
         }
 
         [WebMethod(EnableSession=true)]
-        public string GetNotificationMethod()
+        public static string GetNotificationMethod()
         {
             try
             {
+                SessionUser sessionUser = (SessionUser)HttpContext.Current.Session["sessionUser"];
                 int notificationMethod = sessionUser.UserDS.NotificationMethod;
                 return notificationMethod.ToString();
             }
             catch (Exception ex)
             {
-                ThrowException(ex);
+                log.Error(ex);
                 return "0";
             }
         }
 
         [WebMethod(EnableSession = true)]
-        public string GetPullInterval()
+        public static string GetPullInterval()
         {
             try
             {
+                SessionUser sessionUser = (SessionUser)HttpContext.Current.Session["sessionUser"];
                 int pullIntervalInMS = sessionUser.UserDS.PullIntervalInMS;
                 return pullIntervalInMS.ToString();
             }
             catch (Exception ex)
             {
-                ThrowException(ex);
+                log.Error(ex);
                 return "30000";
             }
         }
@@ -318,7 +320,7 @@ namespace ServiceCenter_Web
 
                     //reload menus
                     LoadCallQueues();
-                    LoadCallQueueRequests(currentQueueID, lstCallRequests.PageIndex);
+                    LoadCallQueueRequests(Convert.ToInt32(ViewState["currentWorkQueueID"]), lstCallRequests.PageIndex);
                 }
                 else
                 {
@@ -395,7 +397,7 @@ namespace ServiceCenter_Web
 
                     //reload menus
                     LoadCallQueues();
-                    LoadCallQueueRequests(currentQueueID, lstCallRequests.PageIndex);
+                    LoadCallQueueRequests(Convert.ToInt32(ViewState["currentWorkQueueID"]), lstCallRequests.PageIndex);
                 }
                 else
                 {

@@ -36,16 +36,29 @@ namespace LobbyCentral.Tests.Lobby
         public readonly string Tag = Guid.NewGuid().ToString("N").Substring(0, 8);
         public readonly int Me, Queue1, Queue2, ServiceA, ServiceB, ServiceC;
 
-        public Agent(SiteHost site)
+        public readonly int WorkQueue, WorkService;
+
+        /// <param name="workQueue">also a member of a work queue of its own (service Callback)</param>
+        /// <param name="level">its UserLevelType</param>
+        /// <param name="permissions">its permission ids</param>
+        public Agent(SiteHost site, bool workQueue = false, int level = 0, params int[] permissions)
         {
             Queue1 = Db.Exec($"INSERT INTO tblQueue (queueName, queueType, queueStatus, locationID) VALUES ('Tellers {Tag}', 0, 1, 1)");
             Queue2 = Db.Exec($"INSERT INTO tblQueue (queueName, queueType, queueStatus, locationID) VALUES ('Loans {Tag}', 0, 1, 1)");
             ServiceA = Service("Deposit", Queue1);
             ServiceB = Service("Withdrawal", Queue1);
             ServiceC = Service("Mortgage", Queue2);
-            Me = Db.Exec($"INSERT INTO tblUser (userName, password, firstName, lastName, locationID, userLevel, status, pwdChangeDate) VALUES ('a{Tag}', SHA2('pw', 256), 'Agent', '{Tag}', 1, 0, 1, NOW())");
+            Me = Db.Exec($"INSERT INTO tblUser (userName, password, firstName, lastName, locationID, userLevel, status, pwdChangeDate) VALUES ('a{Tag}', SHA2('pw', 256), 'Agent', '{Tag}', 1, {level}, 1, NOW())");
             Db.Exec($"INSERT INTO tblUserLocation (userID, locationID) VALUES ({Me}, 1)");
             Db.Exec($"INSERT INTO tblUserQueue (userID, queueID) VALUES ({Me}, {Queue1}), ({Me}, {Queue2}), ({LobbyData.OtherAgent}, {Queue1})");
+            if (workQueue)
+            {
+                WorkQueue = Db.Exec($"INSERT INTO tblQueue (queueName, queueType, queueStatus, locationID) VALUES ('Calls {Tag}', 1, 1, 1)");
+                WorkService = Service("Callback", WorkQueue);
+                Db.Exec($"INSERT INTO tblUserQueue (userID, queueID) VALUES ({Me}, {WorkQueue})");
+            }
+            foreach (int permission in permissions)
+                Db.Exec($"INSERT INTO tblUserPermission (userID, permissionID) VALUES ({Me}, {permission})");
             C = site.NewClient();
             C.Get("/Login.aspx");
             C.PostBack("cmdSubmit", new Dictionary<string, string> { { "login_username", "a" + Tag }, { "login_password", "pw" }, { "lstLocations", "1" } });
@@ -66,7 +79,7 @@ namespace LobbyCentral.Tests.Lobby
         readonly SiteHost site;
         public LobbyTests(LicensedSite site) { this.site = site; }
 
-        static Dictionary<string, string> F(params string[] kv)
+        internal static Dictionary<string, string> F(params string[] kv)
         {
             var d = new Dictionary<string, string>();
             for (int i = 0; i < kv.Length; i += 2) d[kv[i]] = kv[i + 1];
@@ -74,7 +87,7 @@ namespace LobbyCentral.Tests.Lobby
         }
 
         // a grid or list event as __doPostBack raises it (row clicks, AutoPostBack lists, link buttons)
-        static string Event(SiteClient c, string control, string argument = "", params string[] fields)
+        internal static string Event(SiteClient c, string control, string argument = "", params string[] fields)
         {
             var d = F(fields);
             d["__EVENTTARGET"] = "ctl00$MainContent$" + control;
@@ -82,14 +95,14 @@ namespace LobbyCentral.Tests.Lobby
             return c.PostBack(null, d);
         }
 
-        static void NoError(SiteClient c)
+        internal static void NoError(SiteClient c)
         {
             string error = Regex.Match(c.Html, "An error has occurred[^\"]*").Value;
             if (error != "") Assert.Fail(error);
         }
 
         /// <summary>Checks in a new walk-in through the form; returns the request ID</summary>
-        int CheckIn(SiteClient c, string first, string last, int queueID, int serviceID)
+        internal static int CheckIn(SiteClient c, string first, string last, int queueID, int serviceID)
         {
             c.PostBack("cmdCreate");
             c.PostBack("cmdSearch", F("searchString", ""));
@@ -100,16 +113,16 @@ namespace LobbyCentral.Tests.Lobby
         }
 
         /// <summary>Takes the waiting customer of that name from the pending list (the row click)</summary>
-        static void Take(SiteClient c, string name)
+        internal static void Take(SiteClient c, string name)
         {
             string html = c.Html.Substring(0, c.Html.IndexOf(">" + name + "<"));
             string row = Regex.Match(html, "cmdSelectCustomer\\$(\\d+)", RegexOptions.RightToLeft).Groups[1].Value;
             Event(c, "lstPending", "cmdSelectCustomer$" + row);
         }
 
-        static int Status(int requestID) => Convert.ToInt32(Db.Scalar($"SELECT status FROM tblRequest WHERE requestID = {requestID}"));
+        internal static int Status(int requestID) => Convert.ToInt32(Db.Scalar($"SELECT status FROM tblRequest WHERE requestID = {requestID}"));
 
-        static string LastTicket(int requestID, string column) =>
+        internal static string LastTicket(int requestID, string column) =>
             Convert.ToString(Db.Scalar($"SELECT {column} FROM tblRequestTicket WHERE requestID = {requestID} ORDER BY ticketID DESC LIMIT 1"));
 
         static int AgentStatus(int userID) => Convert.ToInt32(Db.Scalar($"SELECT statusID FROM tblUserStatus WHERE userID = {userID} AND locationID = 1"));

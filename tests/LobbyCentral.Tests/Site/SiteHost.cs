@@ -138,6 +138,10 @@ namespace LobbyCentral.Tests.Site
 
         public string Get(string path) => Send(new HttpRequestMessage(HttpMethod.Get, baseUrl + path));
 
+        /// <summary>Posts JSON to a path (page methods, web services); returns the answer</summary>
+        public string PostJson(string path, string json) =>
+            Send(new HttpRequestMessage(HttpMethod.Post, baseUrl + path) { Content = new StringContent(json, System.Text.Encoding.UTF8, "application/json") });
+
         /// <summary>Posts the last page's form, pressing the button (control ID or a field name); fields by control ID</summary>
         public string PostBack(string button, IDictionary<string, string> fields = null)
         {
