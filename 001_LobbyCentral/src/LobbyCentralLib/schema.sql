@@ -403,8 +403,51 @@ CREATE TABLE tblRestrictedAccess (
     INDEX ixRestrictedName (lastName, firstName)
 );
 
+-- ---------------------------------------------------------------- visitor center
+-- status is a Common.VisitorStatusType value (0 pending/scheduled, 1 checked in, 2 checked out);
+-- hostEmployee a userID (0 none, -1 another employee named in visitReason as "name|reason")
+CREATE TABLE tblVisitor (
+    visitorID INT AUTO_INCREMENT PRIMARY KEY,
+    customerID INT NOT NULL DEFAULT 0,
+    locationID INT NOT NULL DEFAULT 0,
+    createdBy INT NOT NULL DEFAULT 0,
+    hostEmployee INT NOT NULL DEFAULT 0,
+    status INT NOT NULL DEFAULT 0,
+    badgeNumber VARCHAR(50) NOT NULL DEFAULT '',
+    visitReason TEXT NOT NULL DEFAULT '',
+    scheduledDateTime DATETIME NOT NULL DEFAULT '1900-01-01',
+    visitDate DATETIME NOT NULL DEFAULT '1900-01-01',
+    timeIn DATETIME NOT NULL DEFAULT '1900-01-01',
+    timeSeen DATETIME NOT NULL DEFAULT '1900-01-01',
+    timeOut DATETIME NOT NULL DEFAULT '1900-01-01',
+    imageData LONGBLOB NULL,
+    INDEX ixVisitorLocation (locationID, visitDate)
+);
+
+-- ---------------------------------------------------------------- appointments: slot reservations, request attachments
+-- status is a RequestStatusType value; slotTime the appointment's date and time
+CREATE TABLE tblReservation (
+    reservationID INT AUTO_INCREMENT PRIMARY KEY,
+    requestID INT NOT NULL,
+    locationID INT NOT NULL DEFAULT 0,
+    custID INT NOT NULL DEFAULT 0,
+    queueID INT NOT NULL DEFAULT 0,
+    status INT NOT NULL DEFAULT 0,
+    slotDate DATETIME NOT NULL DEFAULT '1900-01-01',
+    slotTime DATETIME NOT NULL DEFAULT '1900-01-01',
+    INDEX ixReservationRequest (requestID)
+);
+
+-- filename: the full path of a file attached to a request (e-mailed in)
+CREATE TABLE tblAttachment (
+    attachmentID INT AUTO_INCREMENT PRIMARY KEY,
+    requestID INT NOT NULL,
+    filename VARCHAR(1000) NOT NULL DEFAULT '',
+    INDEX ixAttachmentRequest (requestID)
+);
+
 -- ---------------------------------------------------------------- seed rows of a fresh install
--- operationMode 3 = OperationMode.Router: the lobby, where Login sends every user, opens only in that mode
+-- operationMode 3 = OperationMode.Router = Active (System Options: capture time in, seen and out): the lobby, where Login sends every user, opens only in that mode
 INSERT INTO tblSystemData (dbSubVersion, companyName, personDescriptor, operationMode) VALUES ('8.4', 'LobbyCentral', 'Customer', 3);
 
 INSERT INTO tblLocation (locationID, locationName, status, timezoneID) VALUES (1, 'Main Branch', 1, 'UTC');
@@ -415,3 +458,12 @@ INSERT INTO tblUser (userID, userName, password, firstName, lastName, locationID
     VALUES (1, 'admin', SHA2('admin', 256), 'System', 'Administrator', 1, 2, 1, NOW());
 
 INSERT INTO tblUserLocation (userID, locationID) VALUES (1, 1);
+
+-- ---------------------------------------------------------------- chat (the messenger's sessions and messages; FSChat clears them)
+CREATE TABLE Session (
+    sessionID INT AUTO_INCREMENT PRIMARY KEY
+);
+
+CREATE TABLE Message (
+    messageID INT AUTO_INCREMENT PRIMARY KEY
+);

@@ -1,6 +1,8 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Net.Http;
+using System.Text;
 using System.Text.RegularExpressions;
 using System.Threading;
 using LobbyCentral.Tests.Site;
@@ -293,6 +295,8 @@ namespace LobbyCentral.Tests.Lobby
             Assert.Contains($"'Sue Sms{a.Tag}','Agent {a.Tag}'", c.Html);
         }
 
+        static StringContent Json => new StringContent("{}", Encoding.UTF8, "application/json");
+
         [Fact]
         public void PageMethodsAnswerTheAgentsUpdateSettings()
         {
@@ -300,8 +304,8 @@ namespace LobbyCentral.Tests.Lobby
             Db.Exec($"UPDATE tblUser SET notificationMethod = 1, pullIntervalInMS = 15000 WHERE userID = {a.Me}");
             c.Get("/Login.aspx");
             c.PostBack("cmdSubmit", F("login_username", "a" + a.Tag, "login_password", "pw", "lstLocations", "1"));
-            Assert.Equal("{\"d\":\"1\"}", c.PostJson("/Lobby.aspx/GetNotificationMethod", "{}"));
-            Assert.Equal("{\"d\":\"15000\"}", c.PostJson("/Lobby.aspx/GetPullInterval", "{}"));
+            Assert.Equal("{\"d\":\"1\"}", c.Post("/Lobby.aspx/GetNotificationMethod", Json));
+            Assert.Equal("{\"d\":\"15000\"}", c.Post("/Lobby.aspx/GetPullInterval", Json));
         }
     }
 }

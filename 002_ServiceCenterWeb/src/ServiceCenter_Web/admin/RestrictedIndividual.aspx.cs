@@ -10,7 +10,6 @@ using GalsaRel.LobbyCentral;
 
 namespace ServiceCenter_Web.admin
 {
-	using Utils = GalsaRel.LobbyCentral.AppServer.Remoting.Utils;
 	public partial class RestrictedIndividual : PageBase_Admin
 	{
 		protected UpdatePanel UpdatePanelPerson;
@@ -96,6 +95,7 @@ namespace ServiceCenter_Web.admin
 				if (this.ViewState["removePhoto"] != null)
 				{
 					currentDS.ImageData = null;
+					currentDS.ImageFilename = null;
 				}
 
 				int result = fsRestrictedAccess.WriteRestrictedAccess(currentDS);
