@@ -154,7 +154,12 @@ namespace LobbyCentral.Tests.Site
                 form[name == "" ? button : name] = "x";
             }
             var action = WebUtility.HtmlDecode(Regex.Match(Html, "<form[^>]*action=\"([^\"]*)\"").Groups[1].Value);
-            var req = new HttpRequestMessage(HttpMethod.Post, new Uri(Location, action)) { Content = new FormUrlEncodedContent(form) };
+            // encoded here: FormUrlEncodedContent refuses a value over 64K (e.g. a long log in a textarea)
+            var req = new HttpRequestMessage(HttpMethod.Post, new Uri(Location, action))
+            {
+                Content = new StringContent(string.Join("&", form.Select(kv => WebUtility.UrlEncode(kv.Key) + "=" + WebUtility.UrlEncode(kv.Value))),
+                    System.Text.Encoding.UTF8, "application/x-www-form-urlencoded")
+            };
             return Send(req);
         }
 
