@@ -101,5 +101,61 @@ namespace GalsaRel.DatabaseManager
                 return recs;
             }
         }
+
+        // the stateful form: open a connection on DBFactory.ConnectionString, run queries on it, close it
+
+        public MySqlConnection Connection { get; private set; }
+
+        /// <summary>
+        /// Opens the connection; true when it is open.
+        /// </summary>
+        public bool OpenConnection()
+        {
+            Connection = Open(null);
+            return Connection.State == ConnectionState.Open;
+        }
+
+        public void CloseConnection()
+        {
+            if (Connection != null)
+            {
+                Connection.Close();
+                Connection = null;
+            }
+        }
+
+        public IDataReader ExecuteSingleQuery(string sql, CommandType commandType, ParamHash paramHash)
+        {
+            return CreateCommand(Connection, sql, commandType, paramHash).ExecuteReader();
+        }
+
+        public DataTable ExecuteDisconnectedSingleQuery(string sql, CommandType commandType, ParamHash paramHash)
+        {
+            DataSet ds = ExecuteFillQuery(sql, commandType, paramHash);
+            return ds.Tables.Count > 0 ? ds.Tables[0] : new DataTable();
+        }
+
+        public DataSet ExecuteFillQuery(string sql, CommandType commandType, ParamHash paramHash)
+        {
+            using (MySqlDataAdapter adapter = new MySqlDataAdapter(CreateCommand(Connection, sql, commandType, paramHash)))
+            {
+                DataSet ds = new DataSet();
+                adapter.Fill(ds);
+                return ds;
+            }
+        }
+
+        public int ExecuteNonQuery(string sql, CommandType commandType, ParamHash paramHash)
+        {
+            return CreateCommand(Connection, sql, commandType, paramHash).ExecuteNonQuery();
+        }
+
+        public int ExecuteNonQuery(out object id, string sql, CommandType commandType, ParamHash paramHash)
+        {
+            MySqlCommand command = CreateCommand(Connection, sql, commandType, paramHash);
+            int recs = command.ExecuteNonQuery();
+            id = (int)command.LastInsertedId;
+            return recs;
+        }
     }
 }

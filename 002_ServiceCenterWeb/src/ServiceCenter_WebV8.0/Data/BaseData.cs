@@ -1,5 +1,6 @@
 using System;
 using System.Data;
+using GalsaRel.DatabaseManager;
 
 namespace ServiceCenter_Web.Data
 {
