@@ -88,7 +88,8 @@ namespace LobbyCentral.Tests.Lobby
             var a = new Agent(site); var c = a.C;
             string last = "Appt" + a.Tag;
             int customer = Db.Exec($"INSERT INTO tblCustomer (firstName, lastName, status) VALUES ('Ann', '{last}', 1)");
-            int requestID = Db.Exec($"INSERT INTO tblRequest (customerID, queueID, locationID, status, requestedUserID, dateCreated, timeIn, scheduledDate, note) VALUES ({customer}, {a.Queue1}, 1, 5, {a.Me}, NOW(), NOW(), NOW() + INTERVAL 1 MINUTE, 'Bring papers')");
+            // at midnight: first in the location's list of the day
+            int requestID = Db.Exec($"INSERT INTO tblRequest (customerID, queueID, locationID, status, requestedUserID, dateCreated, timeIn, scheduledDate, note) VALUES ({customer}, {a.Queue1}, 1, 5, {a.Me}, NOW(), NOW(), CURDATE(), 'Bring papers')");
             Db.Exec($"INSERT INTO tblRequest_Service (requestID, serviceID, ordinal, serviceDescOvrd) VALUES ({requestID}, {a.ServiceA}, 1, '')");
             c.PostBack("RefreshAppointments");
             Assert.Contains($"<td>Ann {last}</td><td>Deposit {a.Tag}</td>", c.Html);
