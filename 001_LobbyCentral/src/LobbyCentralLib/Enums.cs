@@ -208,9 +208,7 @@ namespace GalsaRel.LobbyCentral
         CheckInKiosk = 26,
         VisitorKioskSettings = CheckInKiosk,
         ReportDownloadTask = 27,
-        DailyReport = ReportDownloadTask,
-        SummaryReportTask = 28,
-        MonthlyReport = SummaryReportTask
+        SummaryReportTask = 28
     }
 
     public enum LookupTableType

@@ -22,10 +22,5 @@ namespace GalsaRel.DatabaseManager
         {
             Add(new Param() { Name = name.StartsWith("@") ? name : "@" + name, Value = value ?? DBNull.Value, Type = type });
         }
-
-        public void Add(string name, object value)
-        {
-            Add(name, value, value is int ? DbType.Int32 : value is DateTime ? DbType.DateTime : value is bool ? DbType.Boolean : DbType.String);
-        }
     }
 }

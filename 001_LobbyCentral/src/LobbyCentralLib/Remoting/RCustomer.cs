@@ -260,15 +260,5 @@ namespace GalsaRel.LobbyCentral.AppServer.Remoting
                 throw new Exception(string.Format("{0}.{1}: {2}", MethodBase.GetCurrentMethod().DeclaringType.FullName, MethodBase.GetCurrentMethod().Name, e.Message));
             }
         }
-
-        /// <summary>
-        /// A custom field value of the customer (see RCustomField.GetFieldValue).
-        /// </summary>
-        public string GetFieldValue(int customerID, int fieldID, out string fieldName)
-        {
-            RCustomField rcf = new RCustomField();
-            rcf.PrimaryConnect = PrimaryConnect;
-            return rcf.GetFieldValue(customerID, fieldID, out fieldName);
-        }
     }
 }
