@@ -97,7 +97,6 @@ CREATE TABLE tblLUT (
     itemTypeID INT NOT NULL DEFAULT 0,
     extDesc TEXT NOT NULL DEFAULT '',
     data LONGBLOB NULL,
-    langID INT NOT NULL DEFAULT 0,
     INDEX ixLUTTable (lutTableID, itemName)
 );
 

@@ -38,7 +38,7 @@ namespace GalsaRel.LobbyCentral.AppServer.Remoting
                 ParamHash p = new ParamHash();
                 p.Add("@lutTableID", (long)lutTableID, DbType.Int64);
                 p.Add("@itemName", itemName ?? "", DbType.String);
-                LookupTableModel model = ToModel(GetSingleRow(p, "SELECT * FROM tblLUT WHERE lutTableID = @lutTableID AND itemName = @itemName ORDER BY lutID LIMIT 1"));
+                LookupTableModel model = GetItem(p, "lutTableID = @lutTableID AND itemName = @itemName ORDER BY lutID");
                 if (model.LutItemID == 0)
                 {
                     model.LutTableID = (long)lutTableID;
@@ -53,7 +53,7 @@ namespace GalsaRel.LobbyCentral.AppServer.Remoting
         }
 
         /// <summary>
-        /// Inserts the item (LutItemID 0) or updates it, in the given language (tblLUT.langID).
+        /// Inserts the item (LutItemID 0) or updates it; every caller names the default language (langID 0).
         /// </summary>
         public void WriteLUTItem(LookupTableModel model, int langID)
         {
@@ -68,17 +68,16 @@ namespace GalsaRel.LobbyCentral.AppServer.Remoting
                 p.Add("@itemTypeID", model.ItemTypeID, DbType.Int32);
                 p.Add("@extDesc", model.ExtDesc ?? "", DbType.String);
                 p.Add("@data", model.Data, DbType.Binary);
-                p.Add("@langID", langID, DbType.Int32);
 
                 if (model.LutItemID > 0)
                 {
                     DeleteSingleRow(p, @"UPDATE tblLUT SET lutTableID = @lutTableID, itemName = @itemName, itemValue = @itemValue, itemStatus = @itemStatus,
-                        itemTypeID = @itemTypeID, extDesc = @extDesc, data = @data, langID = @langID WHERE lutID = @lutID");
+                        itemTypeID = @itemTypeID, extDesc = @extDesc, data = @data WHERE lutID = @lutID");
                 }
                 else
                 {
-                    model.LutItemID = WriteSingleRow(p, @"INSERT INTO tblLUT (lutTableID, itemName, itemValue, itemStatus, itemTypeID, extDesc, data, langID)
-                        VALUES (@lutTableID, @itemName, @itemValue, @itemStatus, @itemTypeID, @extDesc, @data, @langID)");
+                    model.LutItemID = WriteSingleRow(p, @"INSERT INTO tblLUT (lutTableID, itemName, itemValue, itemStatus, itemTypeID, extDesc, data)
+                        VALUES (@lutTableID, @itemName, @itemValue, @itemStatus, @itemTypeID, @extDesc, @data)");
                 }
             }
             catch (Exception e)
@@ -99,26 +98,6 @@ namespace GalsaRel.LobbyCentral.AppServer.Remoting
             {
                 throw new Exception(string.Format("{0}.{1}: {2}", MethodBase.GetCurrentMethod().DeclaringType.FullName, MethodBase.GetCurrentMethod().Name, e.Message));
             }
-        }
-
-        /// <summary>
-        /// The model of a tblLUT row (an empty model for null).
-        /// </summary>
-        public static LookupTableModel ToModel(DataRow row)
-        {
-            LookupTableModel model = new LookupTableModel();
-            if (row != null)
-            {
-                model.LutItemID = GetDataRowForType<int>(row, "lutID");
-                model.LutTableID = GetDataRowForType<long>(row, "lutTableID");
-                model.ItemName = GetDataRowForType<string>(row, "itemName");
-                model.ItemValue = GetDataRowForType<string>(row, "itemValue");
-                model.ItemStatus = GetDataRowForType<long>(row, "itemStatus");
-                model.ItemTypeID = GetDataRowForType<int>(row, "itemTypeID");
-                model.ExtDesc = GetDataRowForType<string>(row, "extDesc");
-                model.Data = row["data"] == DBNull.Value ? null : (byte[])row["data"];
-            }
-            return model;
         }
     }
 }

@@ -23,7 +23,7 @@ namespace GalsaRel.LobbyCentral.AppServer.Remoting
                 p.Add("@lutTableID", (long)lutTableID, DbType.Int64);
                 p.Add("@itemName", itemName ?? "", DbType.String);
                 p.Add("@itemTypeID", itemTypeID, DbType.Int32);
-                return ToModel(GetSingleRow(p, "SELECT * FROM tblLUT WHERE lutTableID = @lutTableID AND itemName = @itemName AND itemTypeID = @itemTypeID ORDER BY lutID LIMIT 1"));
+                return GetItem(p, "lutTableID = @lutTableID AND itemName = @itemName AND itemTypeID = @itemTypeID ORDER BY lutID");
             }
             catch (Exception e)
             {

@@ -57,22 +57,9 @@ namespace GalsaRel.LobbyCentral.AppServer.Remoting
             }
         }
 
-        /// <summary>
-        /// An item of a table by its name; LutItemID is 0 when there is none.
-        /// </summary>
         public LookupTableModel GetItem(int lutTableID, string itemName)
         {
-            try
-            {
-                ParamHash p = new ParamHash();
-                p.Add("@lutTableID", lutTableID, DbType.Int64);
-                p.Add("@itemName", itemName ?? "", DbType.String);
-                return GetItem(p, "lutTableID = @lutTableID AND itemName = @itemName");
-            }
-            catch (Exception e)
-            {
-                throw new Exception(string.Format("{0}.{1}: {2}", MethodBase.GetCurrentMethod().DeclaringType.FullName, MethodBase.GetCurrentMethod().Name, e.Message));
-            }
+            return GetItem((LUTTableID)lutTableID, itemName);
         }
     }
 }
