@@ -17,16 +17,7 @@ namespace GalsaRel.LobbyCentral.AppServer.Remoting
             {
                 ParamHash p = new ParamHash();
                 p.Add("@accountID", accountID, DbType.Int32);
-                DataRow row = GetSingleRow(p, "SELECT * FROM tblAccount WHERE accountID = @accountID");
-                AccountDS ds = new AccountDS();
-                ds.AccountNumber = "";
-                if (row != null)
-                {
-                    ds.AccountID = GetDataRowForType<int>(row, "accountID");
-                    ds.AccountNumber = GetDataRowForType<string>(row, "accountNumber");
-                    ds.AccountType = GetDataRowForType<int>(row, "accountType");
-                }
-                return ds;
+                return ToAccount(GetSingleRow(p, "SELECT * FROM tblAccount WHERE accountID = @accountID"));
             }
             catch (Exception e)
             {

@@ -11,6 +11,19 @@ namespace GalsaRel.LobbyCentral.AppServer.Remoting
     /// </summary>
     public partial class RAccount : RBase
     {
+        static AccountDS ToAccount(DataRow row)
+        {
+            AccountDS ds = new AccountDS();
+            ds.AccountNumber = "";
+            if (row != null)
+            {
+                ds.AccountID = GetDataRowForType<int>(row, "accountID");
+                ds.AccountNumber = GetDataRowForType<string>(row, "accountNumber");
+                ds.AccountType = GetDataRowForType<int>(row, "accountType");
+            }
+            return ds;
+        }
+
         /// <summary>
         /// The account with that number; AccountID is 0 when there is none.
         /// </summary>
@@ -20,16 +33,7 @@ namespace GalsaRel.LobbyCentral.AppServer.Remoting
             {
                 ParamHash p = new ParamHash();
                 p.Add("@accountNumber", accountNumber, DbType.String);
-                DataRow row = GetSingleRow(p, "SELECT * FROM tblAccount WHERE accountNumber = @accountNumber LIMIT 1");
-                AccountDS ds = new AccountDS();
-                ds.AccountNumber = "";
-                if (row != null)
-                {
-                    ds.AccountID = GetDataRowForType<int>(row, "accountID");
-                    ds.AccountNumber = GetDataRowForType<string>(row, "accountNumber");
-                    ds.AccountType = GetDataRowForType<int>(row, "accountType");
-                }
-                return ds;
+                return ToAccount(GetSingleRow(p, "SELECT * FROM tblAccount WHERE accountNumber = @accountNumber LIMIT 1"));
             }
             catch (Exception e)
             {

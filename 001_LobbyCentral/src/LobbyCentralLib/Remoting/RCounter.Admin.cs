@@ -40,18 +40,7 @@ namespace GalsaRel.LobbyCentral.AppServer.Remoting
             {
                 ParamHash p = new ParamHash();
                 p.Add("@counterID", counterID, DbType.Int32);
-                DataRow row = GetSingleRow(p, "SELECT * FROM tblCounter WHERE counterID = @counterID");
-                if (row == null)
-                {
-                    return null;
-                }
-                CounterDS ds = new CounterDS();
-                ds.CounterID = GetDataRowForType<int>(row, "counterID");
-                ds.CounterName = GetDataRowForType<string>(row, "counterName");
-                ds.LocationID = GetDataRowForType<int>(row, "locationID");
-                ds.AssignedTo = GetDataRowForType<int>(row, "assignedTo");
-                ds.Status = GetDataRowForType<GeneralStatusType>(row, "status");
-                return ds;
+                return ToCounter(GetSingleRow(p, "SELECT * FROM tblCounter WHERE counterID = @counterID"));
             }
             catch (Exception e)
             {

@@ -11,6 +11,21 @@ namespace GalsaRel.LobbyCentral.AppServer.Remoting
     /// </summary>
     public partial class RCounter : RBase
     {
+        static CounterDS ToCounter(DataRow row)
+        {
+            if (row == null)
+            {
+                return null;
+            }
+            CounterDS counter = new CounterDS();
+            counter.CounterID = GetDataRowForType<int>(row, "counterID");
+            counter.CounterName = GetDataRowForType<string>(row, "counterName");
+            counter.LocationID = GetDataRowForType<int>(row, "locationID");
+            counter.AssignedTo = GetDataRowForType<int>(row, "assignedTo");
+            counter.Status = GetDataRowForType<GeneralStatusType>(row, "status");
+            return counter;
+        }
+
         /// <summary>
         /// The active counter assigned to the user at the location, or null
         /// </summary>
@@ -21,18 +36,7 @@ namespace GalsaRel.LobbyCentral.AppServer.Remoting
                 ParamHash ph = new ParamHash();
                 ph.Add("@locationID", locationID, DbType.Int32);
                 ph.Add("@userID", userID, DbType.Int32);
-                DataRow row = GetSingleRow(ph, "SELECT * FROM tblCounter WHERE locationID = @locationID AND assignedTo = @userID AND status = 1 ORDER BY counterID LIMIT 1");
-                if (row == null)
-                {
-                    return null;
-                }
-                CounterDS counter = new CounterDS();
-                counter.CounterID = GetDataRowForType<int>(row, "counterID");
-                counter.CounterName = GetDataRowForType<string>(row, "counterName");
-                counter.LocationID = GetDataRowForType<int>(row, "locationID");
-                counter.AssignedTo = GetDataRowForType<int>(row, "assignedTo");
-                counter.Status = GetDataRowForType<GeneralStatusType>(row, "status");
-                return counter;
+                return ToCounter(GetSingleRow(ph, "SELECT * FROM tblCounter WHERE locationID = @locationID AND assignedTo = @userID AND status = 1 ORDER BY counterID LIMIT 1"));
             }
             catch (Exception ex)
             {

@@ -15,7 +15,7 @@ namespace GalsaRel.LobbyCentral.AppServer.Remoting
         /// <summary>
         /// The fields of a screen, or every field when screenID is null.
         /// </summary>
-        public DataSet GetFields(ScreenTypeID? screenID)
+        public DataSet GetFields(ScreenTypeID? screenID = null)
         {
             try
             {

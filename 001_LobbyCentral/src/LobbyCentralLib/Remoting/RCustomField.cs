@@ -10,32 +10,6 @@ namespace GalsaRel.LobbyCentral.AppServer.Remoting
     /// </summary>
     public partial class RCustomField : RBase
     {
-        public DataSet GetFields()
-        {
-            try
-            {
-                return GetRows(new ParamHash(), "SELECT * FROM tblCustomField ORDER BY fieldName");
-            }
-            catch (Exception e)
-            {
-                throw new Exception(string.Format("{0}.{1}: {2}", MethodBase.GetCurrentMethod().DeclaringType.FullName, MethodBase.GetCurrentMethod().Name, e.Message));
-            }
-        }
-
-        public DataSet GetFields(ScreenTypeID screenID)
-        {
-            try
-            {
-                ParamHash p = new ParamHash();
-                p.Add("@screenID", (int)screenID, DbType.Int32);
-                return GetRows(p, "SELECT * FROM tblCustomField WHERE screenID = @screenID ORDER BY fieldName");
-            }
-            catch (Exception e)
-            {
-                throw new Exception(string.Format("{0}.{1}: {2}", MethodBase.GetCurrentMethod().DeclaringType.FullName, MethodBase.GetCurrentMethod().Name, e.Message));
-            }
-        }
-
         /// <summary>
         /// The field values of a customer or a request.
         /// </summary>

@@ -49,6 +49,23 @@ namespace GalsaRel.LobbyCentral.AppServer.Remoting
         }
 
         /// <summary>
+        /// The queues of a type at every location, with their location's name.
+        /// </summary>
+        public DataTable GetQueues(QueueType queueType)
+        {
+            try
+            {
+                ParamHash p = new ParamHash();
+                p.Add("@queueType", (int)queueType, DbType.Int32);
+                return GetTable(p, queueSelect + "WHERE Q.queueType = @queueType ORDER BY Q.queueName");
+            }
+            catch (Exception e)
+            {
+                throw new Exception(string.Format("{0}.{1}: {2}", MethodBase.GetCurrentMethod().DeclaringType.FullName, MethodBase.GetCurrentMethod().Name, e.Message));
+            }
+        }
+
+        /// <summary>
         /// A queue; QueueID is 0 and QueueName "" when there is none.
         /// </summary>
         public LMQueueDS GetQueue(int queueID)
@@ -76,6 +93,14 @@ namespace GalsaRel.LobbyCentral.AppServer.Remoting
             {
                 throw new Exception(string.Format("{0}.{1}: {2}", MethodBase.GetCurrentMethod().DeclaringType.FullName, MethodBase.GetCurrentMethod().Name, e.Message));
             }
+        }
+
+        /// <summary>
+        /// The queue's name ("" when there is no such queue)
+        /// </summary>
+        public string GetQueueName(int queueID)
+        {
+            return GetQueue(queueID).QueueName;
         }
 
         /// <summary>
@@ -221,9 +246,10 @@ namespace GalsaRel.LobbyCentral.AppServer.Remoting
         {
             try
             {
+                DeleteQueueMembers(queueID);
+                DeleteQueueServices(queueID);
                 ParamHash p = new ParamHash();
                 p.Add("@queueID", queueID, DbType.Int32);
-                DeleteSingleRow(p, "DELETE FROM tblUserQueue WHERE queueID = @queueID; DELETE FROM tblQueueService WHERE queueID = @queueID");
                 return DeleteSingleRow(p, "DELETE FROM tblQueue WHERE queueID = @queueID") > 0;
             }
             catch (Exception e)

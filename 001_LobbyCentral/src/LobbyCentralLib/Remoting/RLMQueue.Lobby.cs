@@ -2,7 +2,6 @@ using System;
 using System.Data;
 using System.Reflection;
 using GalsaRel.DatabaseManager;
-using GalsaRel.LobbyCentral.AppServer.Remoting.DataStruct;
 
 namespace GalsaRel.LobbyCentral.AppServer.Remoting
 {
@@ -11,23 +10,6 @@ namespace GalsaRel.LobbyCentral.AppServer.Remoting
     /// </summary>
     public partial class RLMQueue : RBase
     {
-        /// <summary>
-        /// The queues the user is a member of, whatever their status.
-        /// </summary>
-        public DataTable GetAllUserQueues(int userID)
-        {
-            try
-            {
-                ParamHash p = new ParamHash();
-                p.Add("@userID", userID, DbType.Int32);
-                return GetTable(p, @"SELECT Q.* FROM tblUserQueue AS UQ JOIN tblQueue AS Q ON Q.queueID = UQ.queueID WHERE UQ.userID = @userID");
-            }
-            catch (Exception e)
-            {
-                throw new Exception(string.Format("{0}.{1}: {2}", MethodBase.GetCurrentMethod().DeclaringType.FullName, MethodBase.GetCurrentMethod().Name, e.Message));
-            }
-        }
-
         public void WriteUserQueue(int userID, int queueID)
         {
             try

@@ -26,5 +26,13 @@ namespace GalsaRel.LobbyCentral.AppServer.Remoting
                 throw new Exception(string.Format("{0}.{1}: {2}", MethodBase.GetCurrentMethod().DeclaringType.FullName, MethodBase.GetCurrentMethod().Name, ex.Message));
             }
         }
+
+        /// <summary>
+        /// The queues the user is a member of, whatever their status.
+        /// </summary>
+        public DataTable GetAllUserQueues(int userID)
+        {
+            return GetUserQueues(userID).Table;
+        }
     }
 }

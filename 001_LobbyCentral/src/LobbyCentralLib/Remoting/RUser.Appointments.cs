@@ -1,9 +1,6 @@
-using System;
 using System.Collections.Generic;
 using System.Data;
-using System.Reflection;
 using System.Web.Script.Serialization;
-using GalsaRel.DatabaseManager;
 using GalsaRel.LobbyCentral.AppServer.Remoting.DataStruct;
 
 namespace GalsaRel.LobbyCentral.AppServer.Remoting
@@ -18,17 +15,7 @@ namespace GalsaRel.LobbyCentral.AppServer.Remoting
         /// </summary>
         public string GetUserName(int userID)
         {
-            try
-            {
-                ParamHash ph = new ParamHash();
-                ph.Add("@userID", userID, DbType.Int32);
-                DataRow row = GetSingleRow(ph, "SELECT CONCAT(firstName, ' ', lastName) AS userName FROM tblUser WHERE userID = @userID");
-                return row != null ? GetDataRowForType<string>(row, "userName") : "";
-            }
-            catch (Exception ex)
-            {
-                throw new Exception(string.Format("{0}.{1}: {2}", MethodBase.GetCurrentMethod().DeclaringType.FullName, MethodBase.GetCurrentMethod().Name, ex.Message));
-            }
+            return GetUserFullname(userID);
         }
 
         /// <summary>
