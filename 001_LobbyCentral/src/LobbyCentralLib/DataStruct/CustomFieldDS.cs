@@ -9,6 +9,7 @@ namespace GalsaRel.LobbyCentral.AppServer.Remoting
     [Serializable]
     public partial class CustomFieldDS
     {
+        public int FieldID { get; set; }
         public string FieldName { get; set; }
         public CustomFieldType FieldType { get; set; }
         public ScreenTypeID ScreenID { get; set; }

@@ -9,6 +9,7 @@ namespace GalsaRel.LobbyCentral.AppServer.Remoting.DataStruct
     [Serializable]
     public partial class LMQueueDS
     {
+        public int QueueID { get; set; }
         public string QueueName { get; set; }
         public QueueType QueueType { get; set; }
         public GeneralStatusType QueueStatus { get; set; }

@@ -24,11 +24,12 @@ namespace GalsaRel.LobbyCentral.AppServer.Remoting.DataStruct
     }
 
     /// <summary>
-    /// The kiosk description kept as JSON in a service's notes.
+    /// The service's notes and kiosk description, kept as JSON in tblService.notes.
     /// </summary>
     [Serializable]
     public partial class NoteJSON
     {
+        public string Notes { get; set; }
         public string KioskDescription { get; set; }
         public bool IsDefaultKioskDesc { get; set; }
     }

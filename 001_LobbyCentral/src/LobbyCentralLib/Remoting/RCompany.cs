@@ -45,16 +45,8 @@ namespace GalsaRel.LobbyCentral.AppServer.Remoting
         /// </summary>
         public CompanyDS GetCompany(string companyName)
         {
-            try
-            {
-                ParamHash p = new ParamHash();
-                p.Add("@companyName", (companyName ?? "").Trim(), DbType.String);
-                return ToCompany(GetSingleRow(p, "SELECT * FROM tblCompany WHERE companyName = @companyName ORDER BY companyID LIMIT 1"));
-            }
-            catch (Exception e)
-            {
-                throw new Exception(string.Format("{0}.{1}: {2}", MethodBase.GetCurrentMethod().DeclaringType.FullName, MethodBase.GetCurrentMethod().Name, e.Message));
-            }
+            DataTable companies = FindCompanies(companyName);
+            return ToCompany(companies.Rows.Count > 0 ? companies.Rows[0] : null);
         }
 
         /// <summary>

@@ -34,16 +34,13 @@ namespace GalsaRel.LobbyCentral.AppServer.Remoting
                     LEFT JOIN (SELECT userID, MAX(loginDateTime) AS lastSeen FROM tblLoginSession GROUP BY userID) L ON L.userID = S.userID
                     WHERE S.statusID <> @off AND GREATEST(S.activityTimestamp, IFNULL(L.lastSeen, '1900-01-01')) < @expire");
 
+                RUser users = new RUser() { PrimaryConnect = PrimaryConnect };
                 foreach (DataRow row in expired.Rows)
                 {
+                    users.UpdateUserStatus(Convert.ToInt32(row["userID"]), Convert.ToInt32(row["locationID"]), LoginStatus.Off, 0);
                     ParamHash user = new ParamHash();
-                    user.Add("@off", (int)LoginStatus.Off, DbType.Int32);
                     user.Add("@userID", row["userID"], DbType.Int32);
-                    user.Add("@locationID", row["locationID"], DbType.Int32);
-                    user.Add("@now", DateTime.Now, DbType.DateTime);
-                    DeleteSingleRow(user, @"UPDATE tblUserStatus SET statusID = @off, customStatus = '', activityTimestamp = @now WHERE userID = @userID AND locationID = @locationID;
-                        INSERT INTO tblUserActivity (userID, locationID, statusID, customStatus, activityTimestamp) VALUES (@userID, @locationID, @off, '', @now);
-                        DELETE FROM tblLoginSession WHERE userID = @userID;");
+                    DeleteSingleRow(user, "DELETE FROM tblLoginSession WHERE userID = @userID");
                 }
                 return expired.Rows.Count;
             }
