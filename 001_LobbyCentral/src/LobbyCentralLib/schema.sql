@@ -263,7 +263,6 @@ CREATE TABLE tblRequest (
     specialReq VARCHAR(500) NOT NULL DEFAULT '',
     notifyBySMS BOOLEAN NOT NULL DEFAULT 0,
     imageFilename VARCHAR(500) NOT NULL DEFAULT '',
-    imageData LONGBLOB NULL,
     exchangeAppointmentID VARCHAR(500) NOT NULL DEFAULT '',
     INDEX ixRequestTimeIn (timeIn),
     INDEX ixRequestCustomer (customerID)
