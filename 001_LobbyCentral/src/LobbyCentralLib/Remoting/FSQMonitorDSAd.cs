@@ -82,14 +82,8 @@ namespace GalsaRel.LobbyCentral.AppServer.Remoting
         {
             try
             {
-                path = path.Replace('\\', Path.DirectorySeparatorChar);
-                string folder = Path.GetDirectoryName(path);
-                if (!string.IsNullOrEmpty(folder) && !Directory.Exists(folder))
-                {
-                    Directory.CreateDirectory(folder);
-                }
-                File.WriteAllBytes(path, data);
-                return Path.GetFileName(path);
+                new FSFileSystemFactory().UploadFile(data, path);
+                return Path.GetFileName(path.Replace('\\', Path.DirectorySeparatorChar));
             }
             catch (Exception ex)
             {
