@@ -170,6 +170,26 @@ namespace LobbyCentral.Tests.Lobby
         }
 
         [Fact]
+        public void CheckInSavesADropDownCustomField()
+        {
+            var a = new Agent(site); var c = a.C;
+            int field = Db.Exec($"INSERT INTO tblCustomField (fieldName, fieldType, screenID, enabled, fieldValues) VALUES ('Visit {a.Tag}', 4, 1, 1, '{{\"FieldValues\":\"First|Repeat\"}}')");
+            try
+            {
+                c.PostBack("cmdCreate");
+                c.PostBack("cmdSearch", F("searchString", ""));
+                Event(c, "lstQueue", "", "firstName", "Dora", "lastName", "Drop" + a.Tag, "lstQueue", a.Queue1 + "|0");
+                c.PostBack("cmdSubmit", F("lstService", a.ServiceA.ToString(), "cf" + field, "Repeat"));
+                NoError(c);
+                Assert.Equal("Repeat", Db.Scalar($"SELECT V.fieldValue FROM tblCustomField_Value V JOIN tblRequest R ON R.requestID = V.relationID JOIN tblCustomer C ON C.customerID = R.customerID WHERE V.fieldID = {field} AND C.lastName = 'Drop{a.Tag}'"));
+            }
+            finally
+            {
+                Db.Exec($"UPDATE tblCustomField SET enabled = 0 WHERE fieldID = {field}");
+            }
+        }
+
+        [Fact]
         public void ServeTakesThePendingCustomer()
         {
             var a = new Agent(site); var c = a.C; int me = a.Me;

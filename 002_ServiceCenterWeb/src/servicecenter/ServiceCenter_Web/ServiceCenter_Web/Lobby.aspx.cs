@@ -129,11 +129,11 @@ namespace ServiceCenter_Web
                     //Otherwise, if loading for a service request, show only fields for service requests that are enabled.
                     if (isEdit | isReadOnly)
                     {
-                        dv.RowFilter = string.Format("enabled = 1 AND (screenID={0} OR screenID={1} OR screenID={2})", (Int32)ScreenTypeID.All, (Int32)ScreenTypeID.RequestWindow, (Int32)ScreenTypeID.ServiceWindow);
+                        dv.RowFilter = string.Format("enabled = 1 AND (screenID={0} OR screenID={1} OR screenID={2})", (Int32)CustomFieldScreen.NewRequest, (Int32)CustomFieldScreen.Lobby, (Int32)CustomFieldScreen.LobbyEditOnly);
                     }
                     else
                     {
-                        dv.RowFilter = string.Format("enabled = 1 AND (screenID={0} OR screenID={1})", (Int32)ScreenTypeID.All, (Int32)ScreenTypeID.RequestWindow);
+                        dv.RowFilter = string.Format("enabled = 1 AND (screenID={0} OR screenID={1})", (Int32)CustomFieldScreen.NewRequest, (Int32)CustomFieldScreen.Lobby);
                     }
 
                     bool fieldsFound = false;
