@@ -289,6 +289,22 @@ namespace LobbyCentral.Tests.Appointments
         }
 
         [Fact]
+        public void RequestDetail_DownloadsAnAttachment()
+        {
+            var d = new Desk(site); var c = d.C;
+            int id = Served(d, "Grace", "Hopper" + d.Tag);
+            string file = System.IO.Path.Combine(System.IO.Path.GetTempPath(), $"notes{d.Tag}.txt");
+            System.IO.File.WriteAllText(file, "Attached " + d.Tag);
+            int attachment = Db.Exec($"INSERT INTO tblAttachment (requestID, filename) VALUES ({id}, '{file}')");
+            c.Get($"/RequestDetail.aspx?id={id}");
+            Assert.Contains($"notes{d.Tag}.txt", c.Html);
+            Event(c, "lstAttachments", "cmdDownload$0");
+            Assert.Contains($"downloadFile({attachment})", c.Html);
+            string url = Regex.Match(c.Get("/scripts/site.js"), "function downloadFile[^']*'([^']*)'").Groups[1].Value;
+            Assert.Equal("Attached " + d.Tag, c.Get(url + attachment));
+        }
+
+        [Fact]
         public void NewAppointment_NewCustomerEmployeeAndFreeSlot_SavedAndMailedWithIcs_SlotThenTaken()
         {
             var d = new Desk(site); var c = d.C;

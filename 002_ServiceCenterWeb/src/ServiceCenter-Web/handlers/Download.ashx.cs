@@ -1,3 +1,4 @@
+using GalsaRel.LobbyCentral.AppServer.Remoting;
 using log4net;
 using System;
 using System.IO;
@@ -9,7 +10,7 @@ namespace ServiceCenter_Web.handlers
 {
     /// <summary>
     /// Sends a report file of the report manager (~/reports/reportManager/files) to a logged-in user:
-    /// ?filename=full path, as the report manager links to it.
+    /// ?filename=full path, as the report manager links to it; or a request's attachment: ?attachmentID=id (RequestDetail).
     /// </summary>
     public class Download : IHttpHandler, IReadOnlySessionState
     {
@@ -21,7 +22,18 @@ namespace ServiceCenter_Web.handlers
             {
                 SessionUser su = (SessionUser)context.Session["sessionUser"];
                 string filesPath = Path.GetFullPath(context.Server.MapPath("~/reports/reportManager/files")) + Path.DirectorySeparatorChar;
-                string filename = Path.GetFullPath(context.Request.QueryString["filename"] ?? "");
+                string filename;
+                if (su != null && context.Request.QueryString["attachmentID"] != null)
+                {
+                    FSAttachment attachment = new FSAttachment();
+                    attachment.PrimaryConnect = ((DBConnector)context.Session["dbConnector"]).GetConnectionString();
+                    filesPath = "";
+                    filename = attachment.GetAttachment(Convert.ToInt32(context.Request.QueryString["attachmentID"])).Filename;
+                }
+                else
+                {
+                    filename = Path.GetFullPath(context.Request.QueryString["filename"] ?? "");
+                }
 
                 if (su != null && filename.StartsWith(filesPath) && File.Exists(filename))
                 {

@@ -49,6 +49,11 @@ function showHelpBox(message) {
     showDialogBox('Help', message, '', 0, '');
 }
 
+/* RequestDetail's attachments: handlers/Download.ashx sends the file */
+function downloadFile(attachmentID) {
+    window.location.href = '/handlers/Download.ashx?attachmentID=' + attachmentID;
+}
+
 /* the busy overlay while a postback runs */
 function blockUI() {
     if ($('#busy-overlay').length === 0) {
