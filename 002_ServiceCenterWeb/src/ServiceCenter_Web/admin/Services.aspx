@@ -67,6 +67,7 @@
                 <asp:TextBox ID="emailList" runat="server" TextMode="MultiLine" Rows="3" /><br />
                 Add to queue:
                 <cc:OptGroupControl ID="lstQueue" runat="server" AutoPostBack="true" OnSelectedIndexChanged="lstQueue_SelectedIndexChanged" />
+                <asp:Button ID="cmdAddQueue" runat="server" Text="Add" OnClick="lstQueue_SelectedIndexChanged" CausesValidation="false" /><br />
                 <asp:Label ID="lblQueueList" runat="server" Text="Queues offering this service:" />
                 <asp:GridView ID="queueList" runat="server" AutoGenerateColumns="false" OnRowCommand="queueList_RowCommand">
                     <Columns>
