@@ -458,6 +458,8 @@ INSERT INTO tblUser (userID, userName, password, firstName, lastName, locationID
     VALUES (1, 'admin', SHA2('admin', 256), 'System', 'Administrator', 1, 2, 1, NOW());
 
 INSERT INTO tblUserLocation (userID, locationID) VALUES (1, 1);
+-- the administrator may view metrics and access, administer and upload reports (UserPermissionType 1-4)
+INSERT INTO tblUserPermission (userID, permissionID) VALUES (1, 1), (1, 2), (1, 3), (1, 4);
 
 -- ---------------------------------------------------------------- chat (the messenger's sessions and messages; FSChat clears them)
 CREATE TABLE Session (
