@@ -448,7 +448,11 @@ CREATE TABLE tblAttachment (
 
 -- ---------------------------------------------------------------- seed rows of a fresh install
 -- operationMode 3 = OperationMode.Router = Active (System Options: capture time in, seen and out): the lobby, where Login sends every user, opens only in that mode
-INSERT INTO tblSystemData (dbSubVersion, companyName, personDescriptor, operationMode) VALUES ('8.4', 'LobbyCentral', 'Customer', 3);
+-- the product-interest titles and the folders are required settings of System Options
+INSERT INTO tblSystemData (dbSubVersion, companyName, personDescriptor, operationMode, interestSectionTitle, interestColHeader1,
+    interestColHeader2, interestColHeader3, interestColHeader4, qMonitorAdFolder, imageCaptureFolder)
+    VALUES ('8.4', 'LobbyCentral', 'Customer', 3, 'Product Interest', 'Already Has', 'Considering', 'Not Interested', 'Purchased',
+    '/tmp/lobbycentral-data/qmonitor', '/tmp/lobbycentral-data/imageCap');
 
 INSERT INTO tblLocation (locationID, locationName, status, timezoneID) VALUES (1, 'Main Branch', 1, 'UTC');
 
