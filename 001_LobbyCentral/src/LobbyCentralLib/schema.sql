@@ -446,7 +446,11 @@ CREATE TABLE tblAttachment (
 
 -- ---------------------------------------------------------------- seed rows of a fresh install
 -- operationMode 3 = OperationMode.Router = Active (System Options: capture time in, seen and out): the lobby, where Login sends every user, opens only in that mode
-INSERT INTO tblSystemData (dbSubVersion, companyName, personDescriptor, operationMode) VALUES ('8.4', 'LobbyCentral', 'Customer', 3);
+-- the product-interest titles and the folders are required settings of System Options
+INSERT INTO tblSystemData (dbSubVersion, companyName, personDescriptor, operationMode, interestSectionTitle, interestColHeader1,
+    interestColHeader2, interestColHeader3, interestColHeader4, qMonitorAdFolder, imageCaptureFolder)
+    VALUES ('8.4', 'LobbyCentral', 'Customer', 3, 'Product Interest', 'Already Has', 'Considering', 'Not Interested', 'Purchased',
+    '/tmp/lobbycentral-data/qmonitor', '/tmp/lobbycentral-data/imageCap');
 
 INSERT INTO tblLocation (locationID, locationName, status, timezoneID) VALUES (1, 'Main Branch', 1, 'UTC');
 
@@ -456,6 +460,8 @@ INSERT INTO tblUser (userID, userName, password, firstName, lastName, locationID
     VALUES (1, 'admin', SHA2('admin', 256), 'System', 'Administrator', 1, 2, 1, NOW());
 
 INSERT INTO tblUserLocation (userID, locationID) VALUES (1, 1);
+-- the administrator may view metrics and access, administer and upload reports (UserPermissionType 1-4)
+INSERT INTO tblUserPermission (userID, permissionID) VALUES (1, 1), (1, 2), (1, 3), (1, 4);
 
 -- ---------------------------------------------------------------- chat (the messenger's sessions and messages; FSChat clears them)
 CREATE TABLE Session (
