@@ -9,7 +9,7 @@ root=$(cd "$(dirname "$0")/.." && pwd)
 port=3306
 db=${LC_DB_NAME:-lobbycentral}
 data=${LC_DB_DATA:-$root/.data/mariadb}
-sock=$data/mysqld.sock
+sock=/tmp/lobbycentral-mariadb-$port.sock  # short: a socket path may not pass ~100 characters
 schema=$root/001_LobbyCentral/src/LobbyCentralLib/schema.sql
 sql() { mariadb --protocol=socket -S "$sock" -uroot "$@"; }
 
