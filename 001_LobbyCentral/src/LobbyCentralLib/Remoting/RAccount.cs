@@ -99,5 +99,71 @@ namespace GalsaRel.LobbyCentral.AppServer.Remoting
                 throw new Exception(string.Format("{0}.{1}: {2}", MethodBase.GetCurrentMethod().DeclaringType.FullName, MethodBase.GetCurrentMethod().Name, e.Message));
             }
         }
+
+        /// <summary>
+        /// An account by its id; AccountID is 0 when there is none.
+        /// </summary>
+        public AccountDS GetAccount(int accountID)
+        {
+            try
+            {
+                ParamHash p = new ParamHash();
+                p.Add("@accountID", accountID, DbType.Int32);
+                return ToAccount(GetSingleRow(p, "SELECT * FROM tblAccount WHERE accountID = @accountID"));
+            }
+            catch (Exception e)
+            {
+                throw new Exception(string.Format("{0}.{1}: {2}", MethodBase.GetCurrentMethod().DeclaringType.FullName, MethodBase.GetCurrentMethod().Name, e.Message));
+            }
+        }
+
+        /// <summary>
+        /// Removes the link between a customer and an account (the account stays).
+        /// </summary>
+        public void DeleteCustomerAccount(int customerID, int accountID)
+        {
+            try
+            {
+                ParamHash p = new ParamHash();
+                p.Add("@customerID", customerID, DbType.Int32);
+                p.Add("@accountID", accountID, DbType.Int32);
+                DeleteSingleRow(p, "DELETE FROM tblCustomerAccount WHERE customerID = @customerID AND accountID = @accountID");
+            }
+            catch (Exception e)
+            {
+                throw new Exception(string.Format("{0}.{1}: {2}", MethodBase.GetCurrentMethod().DeclaringType.FullName, MethodBase.GetCurrentMethod().Name, e.Message));
+            }
+        }
+
+        /// <summary>
+        /// Imports an account of a customer: creates it when no account has that number, and links it to the customer.
+        /// </summary>
+        /// <returns>The new accountID, or 0 when the account already existed (or there is no customer).</returns>
+        public int ImportAccount(int customerID, string accountNumber, int accountType)
+        {
+            try
+            {
+                if (customerID <= 0)
+                {
+                    return 0;
+                }
+
+                int created = 0;
+                AccountDS account = GetAccount(accountNumber);
+                if (account.AccountID == 0)
+                {
+                    account.AccountNumber = accountNumber;
+                    account.AccountType = accountType;
+                    account.AccountID = WriteAccount(account);
+                    created = account.AccountID;
+                }
+                WriteCustomerAccount(customerID, account.AccountID);
+                return created;
+            }
+            catch (Exception e)
+            {
+                throw new Exception(string.Format("{0}.{1}: {2}", MethodBase.GetCurrentMethod().DeclaringType.FullName, MethodBase.GetCurrentMethod().Name, e.Message));
+            }
+        }
     }
 }

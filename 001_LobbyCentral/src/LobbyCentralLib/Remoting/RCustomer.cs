@@ -260,5 +260,153 @@ namespace GalsaRel.LobbyCentral.AppServer.Remoting
                 throw new Exception(string.Format("{0}.{1}: {2}", MethodBase.GetCurrentMethod().DeclaringType.FullName, MethodBase.GetCurrentMethod().Name, e.Message));
             }
         }
+
+        // the customer-screen custom fields, whose values belong to the customer (relationID = customerID)
+        const string customerFieldIDs = "SELECT fieldID FROM tblCustomField WHERE screenID = @customerScreen";
+
+        /// <summary>
+        /// Customers of any status whose name contains the text, or whose customer number, scan ID, phone, mobile,
+        /// e-mail or account number is the text.
+        /// </summary>
+        public DataSet FindCustomers(string text)
+        {
+            try
+            {
+                ParamHash p = new ParamHash();
+                p.Add("@text", text.Trim(), DbType.String);
+                p.Add("@like", string.Format("%{0}%", text.Trim()), DbType.String);
+                return GetRows(p, customerListSelect + @"WHERE CONCAT(C.firstName, ' ', C.lastName) LIKE @like
+                        OR CONCAT(C.firstName, ' ', C.middleName, ' ', C.lastName) LIKE @like
+                        OR CONCAT(C.lastName, ', ', C.firstName) LIKE @like
+                        OR (@text <> '' AND (C.internalCustomerID = @text OR C.scanID = @text OR C.phone = @text OR C.mobile = @text OR C.email = @text))
+                        OR C.customerID IN (SELECT CA.customerID FROM tblCustomerAccount AS CA JOIN tblAccount AS A ON A.accountID = CA.accountID
+                            WHERE A.accountNumber = @text)");
+            }
+            catch (Exception e)
+            {
+                throw new Exception(string.Format("{0}.{1}: {2}", MethodBase.GetCurrentMethod().DeclaringType.FullName, MethodBase.GetCurrentMethod().Name, e.Message));
+            }
+        }
+
+        /// <summary>
+        /// Deletes a customer with its service requests (their queue places, services, tickets and cross-sell answers),
+        /// its links to accounts and its custom field values.
+        /// </summary>
+        public void DeleteCustomer(int customerID)
+        {
+            try
+            {
+                ParamHash p = new ParamHash();
+                p.Add("@customerID", customerID, DbType.Int32);
+                p.Add("@customerScreen", (int)ScreenTypeID.CustomerProfile, DbType.Int32);
+                DeleteSingleRow(p, @"DELETE FROM tblRequest_Queue WHERE requestID IN (SELECT requestID FROM tblRequest WHERE customerID = @customerID);
+                    DELETE FROM tblRequest_Service WHERE requestID IN (SELECT requestID FROM tblRequest WHERE customerID = @customerID);
+                    DELETE FROM tblRequestTicket WHERE requestID IN (SELECT requestID FROM tblRequest WHERE customerID = @customerID);
+                    DELETE FROM tblCrossSell WHERE requestID IN (SELECT requestID FROM tblRequest WHERE customerID = @customerID);
+                    DELETE FROM tblCustomField_Value WHERE fieldID NOT IN (" + customerFieldIDs + @")
+                        AND relationID IN (SELECT requestID FROM tblRequest WHERE customerID = @customerID);
+                    DELETE FROM tblRequest WHERE customerID = @customerID;
+                    DELETE FROM tblCustomerAccount WHERE customerID = @customerID;
+                    DELETE FROM tblCustomField_Value WHERE relationID = @customerID AND fieldID IN (" + customerFieldIDs + @");
+                    DELETE FROM tblCustomer WHERE customerID = @customerID;");
+            }
+            catch (Exception e)
+            {
+                throw new Exception(string.Format("{0}.{1}: {2}", MethodBase.GetCurrentMethod().DeclaringType.FullName, MethodBase.GetCurrentMethod().Name, e.Message));
+            }
+        }
+
+        /// <summary>
+        /// Moves a customer's requests (with their reservations), visits and accounts to another customer, and the custom
+        /// field values the other one lacks.
+        /// The customer itself stays (DeleteCustomer removes it).
+        /// </summary>
+        public void MergeCustomer(int fromCustomerID, int intoCustomerID)
+        {
+            try
+            {
+                ParamHash p = new ParamHash();
+                p.Add("@fromID", fromCustomerID, DbType.Int32);
+                p.Add("@intoID", intoCustomerID, DbType.Int32);
+                p.Add("@customerScreen", (int)ScreenTypeID.CustomerProfile, DbType.Int32);
+                DeleteSingleRow(p, @"UPDATE tblRequest SET customerID = @intoID WHERE customerID = @fromID;
+                    UPDATE tblReservation SET custID = @intoID WHERE custID = @fromID;
+                    UPDATE tblVisitor SET customerID = @intoID WHERE customerID = @fromID;
+                    UPDATE tblCustomerAccount AS CA
+                        LEFT JOIN tblCustomerAccount AS HAS ON HAS.customerID = @intoID AND HAS.accountID = CA.accountID
+                        SET CA.customerID = @intoID
+                        WHERE CA.customerID = @fromID AND HAS.customerAccountID IS NULL;
+                    UPDATE tblCustomField_Value AS V
+                        LEFT JOIN tblCustomField_Value AS HAS ON HAS.relationID = @intoID AND HAS.fieldID = V.fieldID
+                        SET V.relationID = @intoID
+                        WHERE V.relationID = @fromID AND HAS.valueID IS NULL AND V.fieldID IN (" + customerFieldIDs + ");");
+            }
+            catch (Exception e)
+            {
+                throw new Exception(string.Format("{0}.{1}: {2}", MethodBase.GetCurrentMethod().DeclaringType.FullName, MethodBase.GetCurrentMethod().Name, e.Message));
+            }
+        }
+
+        /// <summary>
+        /// Imports a customer: an existing one (same internal customer ID, or else same name and date of birth) is kept
+        /// unless allowDuplicate.
+        /// </summary>
+        /// <returns>{"1", customerID} when created, {"-1", customerID} when it exists, {"0", reason} when refused.</returns>
+        public string[] ImportCustomer(CustomerDS customerDS, bool allowDuplicate)
+        {
+            try
+            {
+                if (string.IsNullOrEmpty(customerDS.LastName))
+                {
+                    return new string[] { "0", "last name missing" };
+                }
+
+                if (!allowDuplicate)
+                {
+                    ParamHash p = new ParamHash();
+                    p.Add("@internalCustomerID", customerDS.InternalCustomerID ?? "", DbType.String);
+                    p.Add("@firstName", customerDS.FirstName ?? "", DbType.String);
+                    p.Add("@lastName", customerDS.LastName, DbType.String);
+                    p.Add("@dateOfBirth", customerDS.DateOfBirth < new DateTime(1900, 1, 1) ? new DateTime(1900, 1, 1) : customerDS.DateOfBirth, DbType.DateTime);
+                    object existing = GetSingleValue(p, @"SELECT customerID FROM tblCustomer
+                        WHERE (@internalCustomerID <> '' AND internalCustomerID = @internalCustomerID)
+                            OR (@internalCustomerID = '' AND firstName = @firstName AND lastName = @lastName AND dateOfBirth = @dateOfBirth)
+                        ORDER BY customerID LIMIT 1", "customerID");
+                    if (existing != null)
+                    {
+                        return new string[] { "-1", existing.ToString() };
+                    }
+                }
+
+                customerDS.CustomerID = 0;
+                return new string[] { "1", WriteCustomer(customerDS).ToString() };
+            }
+            catch (Exception e)
+            {
+                throw new Exception(string.Format("{0}.{1}: {2}", MethodBase.GetCurrentMethod().DeclaringType.FullName, MethodBase.GetCurrentMethod().Name, e.Message));
+            }
+        }
+
+        /// <summary>
+        /// Active customers of that first and last name at that company (by its name; no company when it is empty).
+        /// </summary>
+        public DataSet FindCustomersByCompany(string firstName, string lastName, string companyName)
+        {
+            try
+            {
+                ParamHash p = new ParamHash();
+                p.Add("@firstName", (firstName ?? "").Trim(), DbType.String);
+                p.Add("@lastName", (lastName ?? "").Trim(), DbType.String);
+                p.Add("@companyName", (companyName ?? "").Trim(), DbType.String);
+                p.Add("@status", (int)CustomerStatus.Active, DbType.Int32);
+                return GetRows(p, customerListSelect + @"LEFT JOIN tblCompany AS CO ON CO.companyID = C.companyID
+                    WHERE C.status = @status AND C.firstName = @firstName AND C.lastName = @lastName AND IFNULL(CO.companyName, '') = @companyName
+                    ORDER BY C.customerID");
+            }
+            catch (Exception e)
+            {
+                throw new Exception(string.Format("{0}.{1}: {2}", MethodBase.GetCurrentMethod().DeclaringType.FullName, MethodBase.GetCurrentMethod().Name, e.Message));
+            }
+        }
     }
 }

@@ -50,5 +50,74 @@ namespace GalsaRel.LobbyCentral.AppServer.Remoting
                 throw new Exception(string.Format("{0}.{1}: {2}", MethodBase.GetCurrentMethod().DeclaringType.FullName, MethodBase.GetCurrentMethod().Name, ex.Message));
             }
         }
+
+        /// <summary>
+        /// Inserts the location (LocationID 0) or updates it.
+        /// </summary>
+        public bool WriteLocation(LocationDS location)
+        {
+            try
+            {
+                ParamHash p = new ParamHash();
+                p.Add("@locationID", location.LocationID, DbType.Int32);
+                p.Add("@locationName", location.LocationName ?? "", DbType.String);
+                p.Add("@status", location.Status, DbType.Int32);
+                p.Add("@timezoneID", location.TimezoneID ?? "", DbType.String);
+                p.Add("@timezone", location.Timezone, DbType.Int32);
+                p.Add("@maxWaitTime", location.MaxWaitTime, DbType.Int32);
+
+                if (location.LocationID > 0)
+                {
+                    DeleteSingleRow(p, @"UPDATE tblLocation SET locationName = @locationName, status = @status, timezoneID = @timezoneID,
+                        timezone = @timezone, maxWaitTime = @maxWaitTime WHERE locationID = @locationID");
+                }
+                else
+                {
+                    location.LocationID = WriteSingleRow(p, @"INSERT INTO tblLocation (locationName, status, timezoneID, timezone, maxWaitTime)
+                        VALUES (@locationName, @status, @timezoneID, @timezone, @maxWaitTime)");
+                }
+                return location.LocationID > 0;
+            }
+            catch (Exception e)
+            {
+                throw new Exception(string.Format("{0}.{1}: {2}", MethodBase.GetCurrentMethod().DeclaringType.FullName, MethodBase.GetCurrentMethod().Name, e.Message));
+            }
+        }
+
+        /// <summary>
+        /// True when a queue, user, counter or request refers to the location.
+        /// </summary>
+        public bool IsLocationInUse(int locationID)
+        {
+            try
+            {
+                ParamHash p = new ParamHash();
+                p.Add("@locationID", locationID, DbType.Int32);
+                object inUse = GetSingleValue(p, @"SELECT (EXISTS (SELECT 1 FROM tblQueue WHERE locationID = @locationID)
+                    OR EXISTS (SELECT 1 FROM tblUser WHERE locationID = @locationID)
+                    OR EXISTS (SELECT 1 FROM tblUserLocation WHERE locationID = @locationID)
+                    OR EXISTS (SELECT 1 FROM tblCounter WHERE locationID = @locationID)
+                    OR EXISTS (SELECT 1 FROM tblRequest WHERE locationID = @locationID)) AS inUse", "inUse");
+                return Convert.ToInt32(inUse) != 0;
+            }
+            catch (Exception e)
+            {
+                throw new Exception(string.Format("{0}.{1}: {2}", MethodBase.GetCurrentMethod().DeclaringType.FullName, MethodBase.GetCurrentMethod().Name, e.Message));
+            }
+        }
+
+        public bool DeleteLocation(int locationID)
+        {
+            try
+            {
+                ParamHash p = new ParamHash();
+                p.Add("@locationID", locationID, DbType.Int32);
+                return DeleteSingleRow(p, "DELETE FROM tblLocation WHERE locationID = @locationID") > 0;
+            }
+            catch (Exception e)
+            {
+                throw new Exception(string.Format("{0}.{1}: {2}", MethodBase.GetCurrentMethod().DeclaringType.FullName, MethodBase.GetCurrentMethod().Name, e.Message));
+            }
+        }
     }
 }

@@ -491,5 +491,266 @@ namespace GalsaRel.LobbyCentral.AppServer.Remoting
                 throw new Exception(string.Format("{0}.{1}: {2}", MethodBase.GetCurrentMethod().DeclaringType.FullName, MethodBase.GetCurrentMethod().Name, e.Message));
             }
         }
+
+        // An appointment with its customer, location, queue, requested user and (last) service.
+        const string appointmentSelect = @"SELECT R.requestID, R.customerID, R.queueID, R.locationID, R.status, R.requestedUserID, R.createdBy,
+                R.scheduledDate, R.timeIn, R.note, C.firstName, C.middleName, C.lastName,
+                IFNULL(L.locationName, '') AS locationName, IFNULL(Q.queueName, '') AS queueName,
+                IFNULL(CONCAT(U.firstName, ' ', U.lastName), 'First Available') AS requestedUserName,
+                IFNULL(RS.serviceID, 0) AS serviceID, IFNULL(RS.serviceDescOvrd, '') AS serviceDescOvrd, IFNULL(S.serviceName, '') AS serviceName,
+                CASE WHEN RS.serviceID > 0 THEN IFNULL(S.serviceName, '') ELSE IFNULL(RS.serviceDescOvrd, '') END AS serviceDescription
+            FROM tblRequest AS R
+            LEFT JOIN tblCustomer AS C ON C.customerID = R.customerID
+            LEFT JOIN tblLocation AS L ON L.locationID = R.locationID
+            LEFT JOIN tblQueue AS Q ON Q.queueID = R.queueID
+            LEFT JOIN tblUser AS U ON U.userID = R.requestedUserID
+            LEFT JOIN tblRequest_Service AS RS ON RS.reqServID = (SELECT MAX(reqServID) FROM tblRequest_Service WHERE requestID = R.requestID)
+            LEFT JOIN tblService AS S ON S.serviceID = RS.serviceID ";
+
+        /// <summary>
+        /// The appointments (confirmed or awaiting approval) scheduled from the start day to the end day.
+        /// </summary>
+        /// <param name="locationID">The location (0 = all).</param>
+        public DataView GetAppointments(DateTime startDate, DateTime endDate, int locationID)
+        {
+            try
+            {
+                return GetAppointments(startDate, endDate, locationID, "R.status IN (@confirmed, @awaiting)", RequestStatusType.All);
+            }
+            catch (Exception ex)
+            {
+                throw new Exception(string.Format("{0}.{1}: {2}", MethodBase.GetCurrentMethod().DeclaringType.FullName, MethodBase.GetCurrentMethod().Name, ex.Message));
+            }
+        }
+
+        /// <summary>
+        /// The appointments with this status scheduled from the start day to the end day; 1900-01-01 for both: any day.
+        /// </summary>
+        /// <param name="locationID">The location (0 = all).</param>
+        public DataView GetAppointments(DateTime startDate, DateTime endDate, int locationID, RequestStatusType status)
+        {
+            try
+            {
+                return GetAppointments(startDate, endDate, locationID, "R.status = @status", status);
+            }
+            catch (Exception ex)
+            {
+                throw new Exception(string.Format("{0}.{1}: {2}", MethodBase.GetCurrentMethod().DeclaringType.FullName, MethodBase.GetCurrentMethod().Name, ex.Message));
+            }
+        }
+
+        DataView GetAppointments(DateTime startDate, DateTime endDate, int locationID, string statusFilter, RequestStatusType status)
+        {
+            DateTime noDate = new DateTime(1900, 1, 1);
+            ParamHash ph = new ParamHash();
+            ph.Add("@locationID", locationID, DbType.Int32);
+            ph.Add("@status", (int)status, DbType.Int32);
+            ph.Add("@confirmed", (int)RequestStatusType.New, DbType.Int32);
+            ph.Add("@awaiting", (int)RequestStatusType.AwaitingApproval, DbType.Int32);
+            ph.Add("@anyDay", startDate.Date == noDate && endDate.Date == noDate, DbType.Boolean);
+            ph.Add("@startDate", startDate.Date, DbType.DateTime);
+            ph.Add("@endDate", endDate.Date.AddDays(1), DbType.DateTime);
+            return GetTable(ph, appointmentSelect + "WHERE " + statusFilter + @" AND (@locationID = 0 OR R.locationID = @locationID)
+                    AND (@anyDay OR (R.scheduledDate >= @startDate AND R.scheduledDate < @endDate))
+                ORDER BY R.scheduledDate").DefaultView;
+        }
+
+        /// <summary>
+        /// The requests of a search: by request ID (SearchBucket3) alone, or by time in (from the start day to the end day),
+        /// first name (SearchBucket1), last name (SearchBucket2) and location (0 = all). currentUserID is the user of the
+        /// request's last ticket.
+        /// </summary>
+        public DataTable SearchRequests(SearchParam param)
+        {
+            try
+            {
+                int requestID = 0;
+                bool byID = !string.IsNullOrEmpty(param.SearchBucket3) && int.TryParse(param.SearchBucket3, out requestID);
+                ParamHash ph = new ParamHash();
+                ph.Add("@byID", byID, DbType.Boolean);
+                ph.Add("@requestID", requestID, DbType.Int32);
+                ph.Add("@startDate", param.StartDate.Date, DbType.DateTime);
+                ph.Add("@endDate", param.EndDate.Date.AddDays(1), DbType.DateTime);
+                ph.Add("@firstName", param.SearchBucket1 ?? "", DbType.String);
+                ph.Add("@lastName", param.SearchBucket2 ?? "", DbType.String);
+                ph.Add("@locationID", param.LocationID, DbType.Int32);
+                return GetTable(ph, @"SELECT R.requestID, R.customerID, R.status, R.timeIn, R.queueID, R.locationID,
+                        C.firstName, C.lastName, IFNULL(Q.queueName, '') AS queueName, IFNULL(Q.queueType, 0) AS queueType,
+                        IFNULL(RT.userID, 0) AS currentUserID,
+                        IFNULL(RS.serviceID, 0) AS serviceID, IFNULL(RS.serviceDescOvrd, '') AS serviceDescOvrd, IFNULL(S.serviceName, '') AS serviceName
+                    FROM tblRequest AS R
+                    LEFT JOIN tblCustomer AS C ON C.customerID = R.customerID
+                    LEFT JOIN tblQueue AS Q ON Q.queueID = R.queueID
+                    LEFT JOIN tblRequestTicket AS RT ON RT.ticketID = (SELECT MAX(ticketID) FROM tblRequestTicket WHERE requestID = R.requestID)
+                    LEFT JOIN tblRequest_Service AS RS ON RS.reqServID = (SELECT MAX(reqServID) FROM tblRequest_Service WHERE requestID = R.requestID)
+                    LEFT JOIN tblService AS S ON S.serviceID = RS.serviceID
+                    WHERE (@byID AND R.requestID = @requestID)
+                        OR (NOT @byID AND R.timeIn >= @startDate AND R.timeIn < @endDate
+                            AND (@firstName = '' OR C.firstName LIKE CONCAT(@firstName, '%'))
+                            AND (@lastName = '' OR C.lastName LIKE CONCAT(@lastName, '%'))
+                            AND (@locationID = 0 OR R.locationID = @locationID))");
+            }
+            catch (Exception ex)
+            {
+                throw new Exception(string.Format("{0}.{1}: {2}", MethodBase.GetCurrentMethod().DeclaringType.FullName, MethodBase.GetCurrentMethod().Name, ex.Message));
+            }
+        }
+
+        /// <summary>
+        /// The request's cross-sell answers with the item's name (key crossSellID).
+        /// </summary>
+        public DataTable GetCrossSellItemsByRequest(int requestID)
+        {
+            try
+            {
+                ParamHash ph = new ParamHash();
+                ph.Add("@requestID", requestID, DbType.Int32);
+                return GetTable(ph, @"SELECT X.crossSellID, X.requestID, X.itemID, X.status, X.sellDate, X.comments,
+                        IFNULL(I.itemName, '') AS itemName, IFNULL(CONCAT(U.firstName, ' ', U.lastName), '') AS userName
+                    FROM tblCrossSell AS X
+                    LEFT JOIN tblLUT AS I ON I.lutID = X.itemID
+                    LEFT JOIN tblUser AS U ON U.userID = X.userID
+                    WHERE X.requestID = @requestID
+                    ORDER BY X.crossSellID");
+            }
+            catch (Exception ex)
+            {
+                throw new Exception(string.Format("{0}.{1}: {2}", MethodBase.GetCurrentMethod().DeclaringType.FullName, MethodBase.GetCurrentMethod().Name, ex.Message));
+            }
+        }
+
+        /// <returns>true when the item was removed</returns>
+        public bool DeleteCrossSellItem(int crossSellID)
+        {
+            try
+            {
+                ParamHash ph = new ParamHash();
+                ph.Add("@crossSellID", crossSellID, DbType.Int32);
+                return DeleteSingleRow(ph, "DELETE FROM tblCrossSell WHERE crossSellID = @crossSellID") > 0;
+            }
+            catch (Exception ex)
+            {
+                throw new Exception(string.Format("{0}.{1}: {2}", MethodBase.GetCurrentMethod().DeclaringType.FullName, MethodBase.GetCurrentMethod().Name, ex.Message));
+            }
+        }
+
+        public void DeleteAllRequestService(int requestID)
+        {
+            try
+            {
+                ParamHash ph = new ParamHash();
+                ph.Add("@requestID", requestID, DbType.Int32);
+                DeleteSingleRow(ph, "DELETE FROM tblRequest_Service WHERE requestID = @requestID");
+            }
+            catch (Exception ex)
+            {
+                throw new Exception(string.Format("{0}.{1}: {2}", MethodBase.GetCurrentMethod().DeclaringType.FullName, MethodBase.GetCurrentMethod().Name, ex.Message));
+            }
+        }
+
+        /// <summary>
+        /// Places in a queue (pending or in service) that the lobby cannot show: the request, its customer or its queue
+        /// no longer exists, the request has no service, or the request is already closed; newest first.
+        /// </summary>
+        public DataView ReturnBrokenPendingServiceRequests()
+        {
+            try
+            {
+                return GetTable(new ParamHash(), @"SELECT RQ.requestID, RQ.queueID, RQ.locationID, RQ.dateIn, R.timeIn, R.status,
+                        IFNULL(C.firstName, '') AS firstName, IFNULL(C.lastName, '') AS lastName, IFNULL(Q.queueName, '') AS queueName
+                    FROM tblRequest_Queue AS RQ
+                    LEFT JOIN tblRequest AS R ON R.requestID = RQ.requestID
+                    LEFT JOIN tblCustomer AS C ON C.customerID = R.customerID
+                    LEFT JOIN tblQueue AS Q ON Q.queueID = RQ.queueID
+                    WHERE R.requestID IS NULL OR C.customerID IS NULL OR Q.queueID IS NULL
+                        OR R.status IN (2, 3, 4)
+                        OR NOT EXISTS (SELECT 1 FROM tblRequest_Service AS RS WHERE RS.requestID = RQ.requestID)
+                    ORDER BY RQ.dateIn DESC").DefaultView;
+            }
+            catch (Exception e)
+            {
+                throw new Exception(string.Format("{0}.{1}: {2}", MethodBase.GetCurrentMethod().DeclaringType.FullName, MethodBase.GetCurrentMethod().Name, e.Message));
+            }
+        }
+
+        /// <summary>
+        /// Completed or abandoned requests whose closed tickets say the customer was seen before checking in (waitTime,
+        /// in minutes, below 0) or was served for less than no time (serviceTime, the minutes of those tickets, below 0); newest first.
+        /// </summary>
+        public DataView GetMismatchRequests()
+        {
+            try
+            {
+                return GetTable(new ParamHash(), @"SELECT R.requestID, R.timeIn, R.status, C.firstName, C.lastName,
+                        MIN(RT.timeSeen) AS timeSeen, MAX(RT.timeOut) AS timeOut,
+                        TIMESTAMPDIFF(MINUTE, R.timeIn, MIN(RT.timeSeen)) AS waitTime,
+                        SUM(TIMESTAMPDIFF(MINUTE, RT.timeSeen, RT.timeOut)) AS serviceTime
+                    FROM tblRequest AS R
+                    JOIN tblRequestTicket AS RT ON RT.requestID = R.requestID AND RT.timeSeen > '1900-01-01' AND RT.timeOut > '1900-01-01'
+                    LEFT JOIN tblCustomer AS C ON C.customerID = R.customerID
+                    WHERE R.status IN (2, 3)
+                    GROUP BY R.requestID, R.timeIn, R.status, C.firstName, C.lastName
+                    HAVING waitTime < 0 OR serviceTime < 0
+                    ORDER BY R.timeIn DESC").DefaultView;
+            }
+            catch (Exception e)
+            {
+                throw new Exception(string.Format("{0}.{1}: {2}", MethodBase.GetCurrentMethod().DeclaringType.FullName, MethodBase.GetCurrentMethod().Name, e.Message));
+            }
+        }
+
+        /// <summary>
+        /// Completed or abandoned requests that have no ticket (no one is recorded as having served them); newest first.
+        /// </summary>
+        public DataView GetClosedRequestsWithoutTicket()
+        {
+            try
+            {
+                return GetTable(new ParamHash(), @"SELECT R.requestID, R.timeIn, R.status, C.firstName, C.lastName, IFNULL(Q.queueName, '') AS queueName
+                    FROM tblRequest AS R
+                    LEFT JOIN tblCustomer AS C ON C.customerID = R.customerID
+                    LEFT JOIN tblQueue AS Q ON Q.queueID = R.queueID
+                    WHERE R.status IN (2, 3)
+                        AND NOT EXISTS (SELECT 1 FROM tblRequestTicket AS RT WHERE RT.requestID = R.requestID)
+                    ORDER BY R.timeIn DESC").DefaultView;
+            }
+            catch (Exception e)
+            {
+                throw new Exception(string.Format("{0}.{1}: {2}", MethodBase.GetCurrentMethod().DeclaringType.FullName, MethodBase.GetCurrentMethod().Name, e.Message));
+            }
+        }
+
+        /// <summary>
+        /// The visitors signed in at a location in the range who have not signed out yet (their requests still in a queue),
+        /// with their company, host and reason for the visit (the service).
+        /// </summary>
+        public DataView GetActiveVisitorRequests(int locationID, DateTime fromDate, DateTime toDate)
+        {
+            try
+            {
+                ParamHash p = new ParamHash();
+                p.Add("@locationID", locationID, DbType.Int32);
+                p.Add("@fromDate", fromDate.Date, DbType.DateTime);
+                p.Add("@toDate", toDate.Date.AddDays(1), DbType.DateTime);
+                return GetTable(p, @"SELECT R.requestID, R.customerID, R.queueID, R.locationID, R.status, R.requestedUserID, R.timeIn, R.note,
+                        C.firstName, C.middleName, C.lastName, IFNULL(CO.companyName, '') AS companyName, Q.queueName,
+                        IFNULL(CONCAT(U.firstName, ' ', U.lastName), '') AS requestedUserName,
+                        IFNULL(RS.serviceID, 0) AS serviceID, IFNULL(RS.serviceDescOvrd, '') AS serviceDescOvrd, IFNULL(S.serviceName, '') AS serviceName
+                    FROM tblRequest_Queue AS RQ
+                    JOIN tblRequest AS R ON R.requestID = RQ.requestID
+                    LEFT JOIN tblCustomer AS C ON C.customerID = R.customerID
+                    LEFT JOIN tblCompany AS CO ON CO.companyID = C.companyID
+                    LEFT JOIN tblQueue AS Q ON Q.queueID = R.queueID
+                    LEFT JOIN tblUser AS U ON U.userID = R.requestedUserID
+                    LEFT JOIN tblRequest_Service AS RS ON RS.reqServID = (SELECT MAX(reqServID) FROM tblRequest_Service WHERE requestID = R.requestID)
+                    LEFT JOIN tblService AS S ON S.serviceID = RS.serviceID
+                    WHERE RQ.locationID = @locationID AND R.timeIn >= @fromDate AND R.timeIn < @toDate
+                    ORDER BY R.timeIn").DefaultView;
+            }
+            catch (Exception e)
+            {
+                throw new Exception(string.Format("{0}.{1}: {2}", MethodBase.GetCurrentMethod().DeclaringType.FullName, MethodBase.GetCurrentMethod().Name, e.Message));
+            }
+        }
     }
 }

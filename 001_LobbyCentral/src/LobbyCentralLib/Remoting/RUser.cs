@@ -1,6 +1,8 @@
 using System;
+using System.Collections.Generic;
 using System.Data;
 using System.Reflection;
+using System.Web.Script.Serialization;
 using GalsaRel.DatabaseManager;
 using GalsaRel.LobbyCentral.AppServer.Remoting.DataStruct;
 using GalsaRel.Utils.Security;
@@ -277,5 +279,155 @@ namespace GalsaRel.LobbyCentral.AppServer.Remoting
             "INSERT INTO tblUserStatus (userID, locationID, statusID, customStatus, activityTimestamp) VALUES (@userID, @locationID, @statusID, @customStatus, @activityTimestamp); " +
             "INSERT INTO tblUserActivity (userID, locationID, statusID, customStatus, activityTimestamp) VALUES (@userID, @locationID, @statusID, @customStatus, @activityTimestamp); " +
             "DELETE FROM tblUserActivity WHERE userID = @userID AND @retain > 0 AND activityTimestamp < DATE_SUB(@activityTimestamp, INTERVAL @retain DAY)";
+
+        /// <summary>
+        /// The users assigned to a location (their home location or one of tblUserLocation); inactive ones only when includeInactive.
+        /// </summary>
+        public DataTable GetUsers(int locationID, bool includeInactive)
+        {
+            try
+            {
+                ParamHash p = new ParamHash();
+                p.Add("@locationID", locationID, DbType.Int32);
+                p.Add("@includeInactive", includeInactive, DbType.Boolean);
+                return GetTable(p, @"SELECT * FROM tblUser AS U
+                    WHERE (U.locationID = @locationID OR EXISTS (SELECT 1 FROM tblUserLocation AS UL WHERE UL.userID = U.userID AND UL.locationID = @locationID))
+                    AND (@includeInactive OR U.status = 1) ORDER BY U.firstName, U.lastName");
+            }
+            catch (Exception e)
+            {
+                throw new Exception(string.Format("{0}.{1}: {2}", MethodBase.GetCurrentMethod().DeclaringType.FullName, MethodBase.GetCurrentMethod().Name, e.Message));
+            }
+        }
+
+        /// <summary>
+        /// The user's first and last name ("" when there is no such user)
+        /// </summary>
+        public string GetUserName(int userID)
+        {
+            return GetUserFullname(userID);
+        }
+
+        /// <summary>
+        /// The working hours kept in tblUser.workingHours: a JSON list of WorkingScheduleModel
+        /// (e.g. [{"Day":1,"StarTime":"09:00","EndTime":"17:00"}]); none when it is empty
+        /// </summary>
+        static List<WorkingScheduleModel> ReadWorkingHours(DataRow row)
+        {
+            string json = GetDataRowForType<string>(row, "workingHours");
+            if (!IsJSON(json))
+            {
+                return new List<WorkingScheduleModel>();
+            }
+            return new JavaScriptSerializer().Deserialize<List<WorkingScheduleModel>>(json);
+        }
+
+        // a user with the status of his last activity at the location (LoginStatus 0 = logged out when there is none)
+        const string userStatusSelect = @"SELECT U.userID, U.firstName, U.lastName, U.status, U.userLevel,
+                IFNULL(US.statusID, 0) AS loginStatus, IFNULL(US.statusID, 0) AS statusID, IFNULL(US.customStatus, '') AS customStatus
+            FROM tblUser AS U
+            LEFT JOIN tblUserStatus AS US ON US.userID = U.userID AND US.locationID = {0} ";
+
+        /// <summary>
+        /// The users assigned to a location.
+        /// </summary>
+        public DataTable GetUsers(int locationID)
+        {
+            try
+            {
+                ParamHash p = new ParamHash();
+                p.Add("@locationID", locationID, DbType.Int32);
+                return GetTable(p, "SELECT * FROM tblUser WHERE locationID = @locationID");
+            }
+            catch (Exception e)
+            {
+                throw new Exception(string.Format("{0}.{1}: {2}", MethodBase.GetCurrentMethod().DeclaringType.FullName, MethodBase.GetCurrentMethod().Name, e.Message));
+            }
+        }
+
+        /// <summary>
+        /// The members of a queue with their login status at the queue's location.
+        /// </summary>
+        public DataTable GetQueueUserWithLoginStatus(int queueID)
+        {
+            try
+            {
+                ParamHash p = new ParamHash();
+                p.Add("@queueID", queueID, DbType.Int32);
+                return GetTable(p, string.Format(userStatusSelect, "(SELECT locationID FROM tblQueue WHERE queueID = @queueID)") +
+                    "WHERE U.status = 1 AND U.userID IN (SELECT userID FROM tblUserQueue WHERE queueID = @queueID)");
+            }
+            catch (Exception e)
+            {
+                throw new Exception(string.Format("{0}.{1}: {2}", MethodBase.GetCurrentMethod().DeclaringType.FullName, MethodBase.GetCurrentMethod().Name, e.Message));
+            }
+        }
+
+        /// <summary>
+        /// The active users of a location with their login status there.
+        /// </summary>
+        public DataView GetLocationUsersWithLoginStatus(int locationID)
+        {
+            try
+            {
+                ParamHash p = new ParamHash();
+                p.Add("@locationID", locationID, DbType.Int32);
+                return GetTable(p, string.Format(userStatusSelect, "@locationID") + "WHERE U.status = 1 AND U.locationID = @locationID").DefaultView;
+            }
+            catch (Exception e)
+            {
+                throw new Exception(string.Format("{0}.{1}: {2}", MethodBase.GetCurrentMethod().DeclaringType.FullName, MethodBase.GetCurrentMethod().Name, e.Message));
+            }
+        }
+
+        /// <summary>
+        /// The status of the queue's members at the location.
+        /// </summary>
+        public DataTable GetUserStatusByQueue(int queueID, int locationID)
+        {
+            try
+            {
+                ParamHash p = new ParamHash();
+                p.Add("@queueID", queueID, DbType.Int32);
+                p.Add("@locationID", locationID, DbType.Int32);
+                return GetTable(p, string.Format(userStatusSelect, "@locationID") + "WHERE U.status = 1 AND U.userID IN (SELECT userID FROM tblUserQueue WHERE queueID = @queueID)");
+            }
+            catch (Exception e)
+            {
+                throw new Exception(string.Format("{0}.{1}: {2}", MethodBase.GetCurrentMethod().DeclaringType.FullName, MethodBase.GetCurrentMethod().Name, e.Message));
+            }
+        }
+
+        /// <summary>
+        /// The status of the users at the location.
+        /// </summary>
+        public DataTable GetUserStatuses(int locationID)
+        {
+            try
+            {
+                ParamHash p = new ParamHash();
+                p.Add("@locationID", locationID, DbType.Int32);
+                return GetTable(p, string.Format(userStatusSelect, "@locationID") + "WHERE U.status = 1 AND US.userID IS NOT NULL");
+            }
+            catch (Exception e)
+            {
+                throw new Exception(string.Format("{0}.{1}: {2}", MethodBase.GetCurrentMethod().DeclaringType.FullName, MethodBase.GetCurrentMethod().Name, e.Message));
+            }
+        }
+
+        public string GetUserFullname(int userID)
+        {
+            try
+            {
+                ParamHash p = new ParamHash();
+                p.Add("@userID", userID, DbType.Int32);
+                object name = GetSingleValue(p, "SELECT CONCAT(firstName, ' ', lastName) AS fullName FROM tblUser WHERE userID = @userID", "fullName");
+                return name == null || name == DBNull.Value ? "" : name.ToString();
+            }
+            catch (Exception e)
+            {
+                throw new Exception(string.Format("{0}.{1}: {2}", MethodBase.GetCurrentMethod().DeclaringType.FullName, MethodBase.GetCurrentMethod().Name, e.Message));
+            }
+        }
     }
 }
