@@ -31,7 +31,8 @@ namespace LobbyCentral.Tests
             string config = Path.Combine(target, exe + ".config");
             File.WriteAllText(config, File.ReadAllText(config)
                 .Replace("key=\"dbName\" value=\"lobbycentral\"", "key=\"dbName\" value=\"" + Db.Name + "\"")
-                .Replace("key=\"password\" value=\"lobbycentral\"", "key=\"password\" value=\"" + password + "\""));
+                .Replace("key=\"password\" value=\"lobbycentral\"", "key=\"password\" value=\"" + password + "\"")
+                .Replace("/tmp/lobbycentral-log/", target + "/"));
             return Path.Combine(target, exe);
         }
 
@@ -159,6 +160,7 @@ namespace LobbyCentral.Tests
                 Thread.Sleep(500);
             }
             Assert.Equal((int)LoginStatus.Off, StatusOf(lapsed));
+            Assert.Contains("Cleaned up", File.ReadAllText(Path.Combine(Path.GetDirectoryName(exe), "LobbyCentral.log")));
 
             int pid = int.Parse(File.ReadAllText(lockFile).Trim());
             Process.Start("kill", pid.ToString()).WaitForExit();

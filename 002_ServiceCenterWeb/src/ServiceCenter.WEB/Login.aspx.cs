@@ -78,7 +78,7 @@ namespace ServiceCenter_Web {
 
                 if (Session["reseller"] != null) {
                     isReseller = true;
-                    if (Session["hasLicense"] == null) {
+                    if (Session["hasLicense"] == null || !Convert.ToBoolean(Session["hasLicense"])) {
                         checkLicense = false;
                         Response.Redirect("~/Default.aspx", false);
                     }

@@ -2701,7 +2701,7 @@ namespace ServiceCenter_Web
                                     {
                                         if ((sd.Date == compDate.Date) && (sd.TimeOfDay == start.TimeOfDay))
                                         {
-                                            if (empIDint > 0 && ((empIDint == Convert.ToInt32(row["requestedUserID"]))))
+                                            if (empIDint > 0 && ((empIDint == Convert.ToInt32(row["requestedUserID"]))) && Convert.ToInt32(row["requestID"]) != exReqID)
                                             {
                                                 slotAvailable = false;
                                             }

@@ -565,6 +565,7 @@ namespace ServiceCenter_Web
                             cmdComplete.Enabled = true;
                             lnkAddService.Enabled = true;
                             UpdatePanelWorkRecord.Update();
+                            ViewState["isEditingCustomer"] = true;
                             LoadCustomer(activeRequest.RequestDS.CustomerID, true);
                             this.OpenModal("Customer");
                             ShowDialogBox("Required Fields", "Before this request can be closed, you must complete the missing customer information.");

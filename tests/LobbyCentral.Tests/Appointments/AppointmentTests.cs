@@ -180,6 +180,7 @@ namespace LobbyCentral.Tests.Appointments
             // cancel
             c.PostBack("cmdSubmit", F("startDate", Desk.Tomorrow, "endDate", Desk.Tomorrow, "lastNameSearch", "Liskov" + d.Tag));
             Event(c, "lstAppointments", RowCommand(c, "cmdUpdate", "Liskov" + d.Tag));
+            Assert.Contains("selected=\"selected\" value=\"11:30 AM\"", c.Html);
             Event(c, "lnkDeleteTicket", "");
             NoError(c);
             Assert.Contains("Appointment has been canceled", c.Html);

@@ -39,12 +39,6 @@ namespace LobbyCentral.Tests.Lobby
             c.PostBack(null, F(name + ".x", "1", name + ".y", "1"));
         }
 
-        static string Wait(Func<string> read)
-        {
-            for (int i = 0; i < 50 && string.IsNullOrEmpty(read()); i++) Thread.Sleep(100);
-            return read();
-        }
-
         [Fact]
         public void WorkQueueTicketIsCreatedEditedOpenedAndPaged()
         {
@@ -203,14 +197,17 @@ namespace LobbyCentral.Tests.Lobby
                 Assert.Equal("Springfield", Db.Scalar($"SELECT city FROM tblCustomer WHERE customerID = {customer}"));
                 Assert.Equal("Silver", Db.Scalar($"SELECT fieldValue FROM tblCustomField_Value WHERE fieldID = {field} AND relationID = {customer}"));
 
-                // a date of birth is required (N/A allowed): the check-out is refused until the record says N/A
+                // a date of birth is required (N/A allowed): the check-out is refused until the record says N/A; the
+                // record's custom fields are kept
                 Db.Exec("INSERT INTO tblLUT (lutTableID, itemName, itemValue, itemStatus, extDesc) VALUES (25, '', '', 1, '[{\"Field\":2,\"Condition\":1,\"HideField\":false,\"AllowNA\":true}]')");
+                c.Get("/Lobby.aspx");
                 c.PostBack("cmdComplete", F("ctl00$MainContent$comments", "Done"));
                 Assert.Equal(1, Status(requestID));
                 Assert.Contains("ctl00$MainContent$naDOB", c.Html);
                 c.PostBack(null, F("__EVENTTARGET", "ctl00$MainContent$naDOB", "ctl00$MainContent$naDOB", "on"));
                 c.PostBack("cmdSaveCustomer");
                 Assert.True(Convert.ToBoolean(Db.Scalar($"SELECT naDOB FROM tblCustomer WHERE customerID = {customer}")));
+                Assert.Equal("Silver", Db.Scalar($"SELECT fieldValue FROM tblCustomField_Value WHERE fieldID = {field} AND relationID = {customer}"));
                 c.PostBack("cmdComplete", F("ctl00$MainContent$comments", "Done"));
                 NoError(c);
                 Assert.Equal(2, Status(requestID));

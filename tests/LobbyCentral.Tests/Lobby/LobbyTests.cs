@@ -120,6 +120,12 @@ namespace LobbyCentral.Tests.Lobby
             Event(c, "lstPending", "cmdSelectCustomer$" + row);
         }
 
+        internal static string Wait(Func<string> read)
+        {
+            for (int i = 0; i < 50 && string.IsNullOrEmpty(read()); i++) System.Threading.Thread.Sleep(100);
+            return read();
+        }
+
         internal static int Status(int requestID) => Convert.ToInt32(Db.Scalar($"SELECT status FROM tblRequest WHERE requestID = {requestID}"));
 
         internal static string LastTicket(int requestID, string column) =>
@@ -270,7 +276,13 @@ namespace LobbyCentral.Tests.Lobby
         [Fact]
         public void AbandonReassignReturnHandOverAndDelete()
         {
-            var a = new Agent(site); var c = a.C; int me = a.Me;
+            Db.Exec("UPDATE tblSystemData SET smtpServer = 'localhost', smtpSender = 'lobbycentral@localhost' WHERE smtpServer = ''");
+            Db.Exec("UPDATE tblSystemData SET notifyOnDelete = 1");
+            Agent a;
+            try { a = new Agent(site); }
+            finally { Db.Exec("UPDATE tblSystemData SET notifyOnDelete = 0"); }
+            var c = a.C; int me = a.Me;
+            Db.Exec($"UPDATE tblUser SET email = 'del{a.Tag}@example.com' WHERE userID = {me}");
 
             int abandon = CheckIn(c, "Abe", "Abandon" + a.Tag, a.Queue1, a.ServiceA);
             Take(c, "Abe Abandon" + a.Tag);
@@ -319,6 +331,7 @@ namespace LobbyCentral.Tests.Lobby
             NoError(c);
             Assert.Null(Db.Scalar($"SELECT requestID FROM tblRequest WHERE requestID = {delete}"));
             Assert.Equal(1, AgentStatus(me));
+            Assert.Contains($"from queue Tellers {a.Tag}.", Wait(() => site.Mails().Select(SystemTests.Decode).FirstOrDefault(m => m.Contains($"To: del{a.Tag}@example.com"))));
         }
 
         [Fact]

@@ -226,6 +226,7 @@ namespace LobbyCentral.Tests.Site
                 $"Ann|Q|Imp{s.N}|A{s.N}-2|2|1 Main St|Town|NY|10001|US||01/02/1980|123|555|ann@example.com|||0|I{s.N}"
             });
 
+            Db.Exec($"INSERT INTO tblUserQueue (userID, queueID) VALUES ({s.User}, {s.Queue})");
             using (var c = Login(s))
             {
                 c.Get($"/TestImport.ashx?file={file}&queue={s.Queue}&service={s.Service}");
@@ -235,6 +236,9 @@ namespace LobbyCentral.Tests.Site
                     $"WHERE C.lastName = 'Imp{s.N}' GROUP BY C.customerID ORDER BY C.firstName").Rows.Cast<System.Data.DataRow>().Select(r => $"{r[0]} {r[1]} {r[2]}")));
                 Assert.Equal(3L, Convert.ToInt64(Db.Scalar($"SELECT COUNT(*) FROM tblRequest R JOIN tblRequest_Service RS ON RS.requestID = R.requestID " +
                     $"WHERE R.queueID = {s.Queue} AND R.createdBy = {s.User} AND RS.serviceID = {s.Service} AND RS.serviceDescOvrd = 'Imported'")));
+                // the tickets wait in the queue at its location, where the lobby lists them
+                c.Get("/Lobby.aspx");
+                Assert.Contains($">Bob Imp{s.N}<", c.Html);
 
                 File.WriteAllText(file, "just|two\n");
                 c.Get($"/TestImport.ashx?file={file}&queue=0&service=0");

@@ -50,6 +50,27 @@ namespace LobbyCentral.Tests.Site
         }
 
         [Fact]
+        public void Reseller_RefusedLicence_LoginReturnsToTheCompanyForm()
+        {
+            string branding = System.IO.Path.Combine(site.WebRoot, "includes/whitelabel/branding.json");
+            System.IO.Directory.CreateDirectory(System.IO.Path.GetDirectoryName(branding));
+            System.IO.File.WriteAllText(branding, "{\"ProductName\":\"Acme Lobby\",\"SupportPhone\":\"555-0100\",\"PrivateKey\":\"acme\",\"Instances\":[{\"CompanyID\":\"acme\"," +
+                $"\"DBServer\":\"127.0.0.1\",\"DBName\":\"{Db.Name}\",\"DBUsername\":\"lobbycentral\",\"DBPassword\":\"lobbycentral\",\"License\":\"{GalsaRel.Utils.Security.Crypto.Encrypt("acme", "ACME-KEY", false)}\"}}]}}");
+            try
+            {
+                using (var c = site.NewClient())
+                {
+                    c.Get("/Default.aspx");
+                    c.PostBack("submit", F("companyID", "acme"));
+                    Assert.Contains("The license is missing or is invalid", c.Html);
+                    c.PostBack("Button1");
+                    Assert.Equal("/Default.aspx", c.Location.AbsolutePath);
+                }
+            }
+            finally { System.IO.File.Delete(branding); }
+        }
+
+        [Fact]
         public void MissingDatabaseSettings_NotReadyShowsReason_SavingThemStartsSite()
         {
             using (var host = new SiteHost(false, F("dbServer", "")))

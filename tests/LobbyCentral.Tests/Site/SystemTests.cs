@@ -78,7 +78,7 @@ namespace LobbyCentral.Tests.Site
         }
 
         /// <summary>The .eml text with a base64 body decoded</summary>
-        static string Decode(string eml)
+        internal static string Decode(string eml)
         {
             int body = eml.IndexOf("\r\n\r\n");
             if (body < 0 || !eml.Substring(0, body).Contains("Content-Transfer-Encoding: base64")) return eml;

@@ -711,6 +711,8 @@ namespace ServiceCenter_Web
                             activeRequest.RequestDS = s;
                             activeRequest.CustomerDS = cDS;
                             activeRequest.ServiceTicketDS = rvDS;
+                            activeRequest.IsGlobalQueue = ((lm.QueueType == QueueType.Global) ? true : false);
+                            activeRequest.QueueName = lm.QueueName;
                             ViewState["activeRequest"] = activeRequest;
 
                             bool isGlobalQueue = false;

@@ -336,7 +336,7 @@ namespace ServiceCenter_Web.admin
 
 				if (categoryID > 0)
 				{
-					dv.RowFilter = "categoryID = " + categoryID.ToString();
+					dv.RowFilter += " AND categoryID = " + categoryID.ToString();
 				}
 
 				lstServices.DataSource = dv;

@@ -560,7 +560,7 @@ namespace ServiceCenter_Web.admin
 						markup.Append("<span style=\"color:red;background-color:yellow\">");
 					}
 					markup.Append(HttpUtility.HtmlEncode(s));
-					if ((crLen == length || crLen == arr.Count) && start)
+					if ((crLen - position == length || crLen == arr.Count) && start)
 					{
 						end = true;
 						markup.Append("</span>");

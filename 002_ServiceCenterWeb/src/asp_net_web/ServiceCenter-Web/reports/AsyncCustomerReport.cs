@@ -227,6 +227,9 @@ namespace ServiceCenter_Web
                 reqDS.AccountID = 0;
                 reqDS.Status = RequestStatusType.@new;
                 reqDS.QueueID = queueID;
+                RLMQueue rQueue = new RLMQueue();
+                rQueue.PrimaryConnect = ConnectionString;
+                reqDS.LocationID = rQueue.GetQueue(queueID).LocationID;
                 reqDS.Note = "";
                 reqDS.ScheduledDate = new DateTime(1900, 1, 1);
                 reqDS.RequestedUserID = 0;
