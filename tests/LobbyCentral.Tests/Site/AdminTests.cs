@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Data;
+using System.Linq;
 using System.Net.Http;
 using System.Reflection;
 using System.Text;
@@ -190,7 +191,9 @@ namespace LobbyCentral.Tests.Site
         [Fact]
         public void Queues_CreateWithMembersAndServices_ListCopyEditDelete_InUseRefused()
         {
-            int service = Db.Exec($"INSERT INTO tblService (serviceName, status) VALUES ('Qsvc {tag}', 1)");
+            int category = Db.Exec($"INSERT INTO tblLUT (lutTableID, itemName, itemStatus) VALUES (5, 'Qcat {tag}', 1)");
+            int service = Db.Exec($"INSERT INTO tblService (serviceName, status, categoryID) VALUES ('Qsvc {tag}', 1, {category})");
+            Db.Exec($"INSERT INTO tblService (serviceName, status, categoryID) VALUES ('Qold {tag}', 0, {category})");
             int loc2 = Db.Exec($"INSERT INTO tblLocation (locationName, status, timezoneID) VALUES ('Qloc {tag}', 1, 'UTC')");
             string name = "Queue " + tag;
             var c = Admin("Queues.aspx");
@@ -199,6 +202,10 @@ namespace LobbyCentral.Tests.Site
             Post(c, "cmdAddMember", "lstUsers", "1");
             Post(c, "cmdAddMember", "lstUsers", "1");
             Assert.Contains("already a member of the queue", c.Html);
+            // a category offers its active services only
+            Event(c, "lstCategory", "", "lstCategory", category.ToString());
+            Assert.Contains($">Qsvc {tag}<", c.Html);
+            Assert.DoesNotContain($"Qold {tag}", c.Html);
             Post(c, "cmdAddService", "lstServices", service.ToString());
             Post(c, "cmdSubmit", "queueName", name, "lstLocation", "1", "maxWaitTime", "20");
             Dialog(c, "Queue Saved");
@@ -378,6 +385,34 @@ namespace LobbyCentral.Tests.Site
             Command(c, "lstRules", name + "b", "deleteRule");
             Dialog(c, "Rule Deleted");
             Assert.Null(Db.Scalar($"SELECT lutID FROM tblLUT WHERE lutID = {rule["lutID"]}"));
+        }
+
+        [Fact]
+        public void Sections_ReachedByTheHeaderLinks_AdministrationListsEachPage()
+        {
+            var c = site.NewClient();
+            c.Get("/Login.aspx");
+            c.PostBack("cmdSubmit", F("login_username", "admin", "login_password", "admin", "lstLocations", "1"));
+            Assert.Equal("/Lobby.aspx", c.Location.AbsolutePath);
+            Func<string, string[]> links = list => Regex.Matches(Regex.Match(c.Html, "class=\"" + list + "\".*?</(span|ul)>", RegexOptions.Singleline).Value,
+                "href=\"([^\"]*)\"").Cast<Match>().Select(m => m.Groups[1].Value).ToArray();
+            string[] header = links("header-links");
+            Assert.Equal(14, header.Length);
+            foreach (string link in header.Where(l => !l.Contains("logout")))
+            {
+                c.Get(link);   // each page keeps its own check (the visitor center, outside its mode, returns to the lobby)
+                Assert.NotEqual("/SystemFailure.aspx", c.Location.AbsolutePath);
+                NoError(c);
+            }
+            c.Get(header.Single(l => l.StartsWith("/admin/")));
+            string[] admin = links("admin-menu");
+            Assert.Equal(21, admin.Length);
+            foreach (string link in admin)
+            {
+                c.Get("/admin/" + link);
+                Assert.Equal("/admin/" + link, c.Location.AbsolutePath);
+                NoError(c);
+            }
         }
 
         [Fact]

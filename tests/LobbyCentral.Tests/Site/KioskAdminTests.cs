@@ -212,12 +212,19 @@ namespace LobbyCentral.Tests.Site
                 Assert.Contains("<span style=\"color:red;background-color:yellow\">DOE</span>/JOHN", c.Html);
                 Raise(c, "mapFN", "", "mapFN", "1");
                 Raise(c, "FNPos", "", "FNPos", "4");
+                Raise(c, "FNLength", "", "FNLength", "3");
+                Assert.Contains("DOE/<span style=\"color:red;background-color:yellow\">JOH</span>N", c.Html);
                 c.PostBack("saveProfile");
                 Assert.Contains("Card Profile Saved", c.Html);
 
                 var row = Db.Query($"SELECT lutID, extDesc FROM tblLUT WHERE lutTableID = 22 AND itemName = '{name}'").Rows[0];
                 Assert.Contains("{\"Type\":1,\"Index\":1,\"Data\":\"DOE/JOHN\",\"Position\":0,\"Length\":3", (string)row["extDesc"]);
-                c.Get("/admin/CardCaptureProfile.aspx?id=" + row["lutID"]);
+                // OK goes to the list, which holds it and the other saved profiles; each opens its profile
+                Db.Exec($"INSERT INTO tblLUT (lutTableID, itemName, itemStatus, extDesc) VALUES (22, 'Other {name}', 1, '{{\"Name\":\"Other {name}\",\"Delimiter\":\"^\"}}')");
+                c.Get("/admin/" + Regex.Match(c.Html, "showDialogBox\\(\"Card Profile Saved\",\"[^\"]*\",\"\",0,\"([^\"]*)\"").Groups[1].Value);
+                Assert.Contains($">Other {name}</a>", c.Html);
+                c.Get("/admin/" + WebUtility.HtmlDecode(Regex.Match(c.Html, "href=\"([^\"]*)\">" + name + "</a>").Groups[1].Value));
+                Assert.Equal(row["lutID"].ToString(), c.Location.Query.Substring(4));
                 Assert.Equal("4", Value(c, "FNPos"));
                 Assert.Equal("3", Value(c, "LNLen"));
             }

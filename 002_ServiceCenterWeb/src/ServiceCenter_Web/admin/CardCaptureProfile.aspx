@@ -1,9 +1,9 @@
 <%@ Page Language="C#" MasterPageFile="~/Site.Master" AutoEventWireup="true" Inherits="ServiceCenter_Web.admin.CardCaptureProfile" Title="Card Capture Profile" %>
 <asp:Content ID="Content1" ContentPlaceHolderID="MainContent" runat="server">
     <h2>Card Capture Profile</h2>
-    <asp:UpdatePanel ID="UpdateProfile" runat="server" UpdateMode="Conditional">
-        <ContentTemplate>
-            <div class="panel-box">
+    <div class="panel-box">
+        <asp:UpdatePanel ID="UpdateProfile" runat="server" UpdateMode="Conditional">
+            <ContentTemplate>
                 <div class="form-row"><asp:Label ID="lblName" runat="server" AssociatedControlID="name" Text="Profile name:" /><asp:TextBox ID="name" runat="server" MaxLength="50" />
                     <asp:RequiredFieldValidator ID="RequiredFieldValidator1" runat="server" ControlToValidate="name" ValidationGroup="profile" ErrorMessage="Name is required" CssClass="validator" Display="Dynamic" /></div>
                 <div class="form-row"><asp:Label ID="lblDelim" runat="server" AssociatedControlID="delim" Text="Field delimiter:" /><asp:TextBox ID="delim" runat="server" Width="30" />
@@ -15,14 +15,16 @@
                         <asp:TextBox ID="wedgeInput" runat="server" TextMode="MultiLine" Rows="3" Width="480" /></div>
                     <asp:TextBox ID="cardData" runat="server" Visible="false" />
                 </asp:Panel>
+            </ContentTemplate>
+        </asp:UpdatePanel>
                 <asp:UpdatePanel ID="UpdatePanelDoCapture" runat="server" UpdateMode="Conditional">
                     <ContentTemplate>
                         <asp:Button ID="doWedgeCapture" runat="server" Text="Read Card" ValidationGroup="capture" OnClick="doWedgeCapture_Click" />
                     </ContentTemplate>
                 </asp:UpdatePanel>
-                <asp:Panel ID="DataMappingPanel" runat="server" Visible="false">
-                    <asp:UpdatePanel ID="UpdatePanelMap" runat="server" UpdateMode="Conditional">
-                        <ContentTemplate>
+                <asp:UpdatePanel ID="UpdatePanelMap" runat="server" UpdateMode="Conditional">
+                    <ContentTemplate>
+                        <asp:Panel ID="DataMappingPanel" runat="server" Visible="false">
                             <table class="grid">
                                 <tr><th>Field</th><th>Card field</th><th>Position</th><th>Length</th><th>Match on</th><th>Ignore padding</th><th>Result</th></tr>
                         <tr>
@@ -107,11 +109,9 @@
                             <td><asp:Label ID="InternalVisual" runat="server" /></td>
                         </tr>
                             </table>
-                        </ContentTemplate>
-                    </asp:UpdatePanel>
-                </asp:Panel>
-                <asp:Button ID="saveProfile" runat="server" Text="Save Profile" Enabled="false" ValidationGroup="profile" OnClick="saveProfile_Click" />
-            </div>
-        </ContentTemplate>
-    </asp:UpdatePanel>
+                        </asp:Panel>
+                        <asp:Button ID="saveProfile" runat="server" Text="Save Profile" Enabled="false" ValidationGroup="profile" OnClick="saveProfile_Click" />
+                    </ContentTemplate>
+                </asp:UpdatePanel>
+    </div>
 </asp:Content>
