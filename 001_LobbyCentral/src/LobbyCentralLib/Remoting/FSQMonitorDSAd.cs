@@ -76,14 +76,15 @@ namespace GalsaRel.LobbyCentral.AppServer.Remoting
         }
 
         /// <summary>
-        /// Writes the image to the path (a folder and a file name); returns the file name, or "" when it could not be written.
+        /// Writes the image into the ad folder under the path's file name; returns the file name, or "" when it could not be written.
         /// </summary>
         public string UploadAdImage(byte[] data, string path)
         {
             try
             {
-                new FSFileSystemFactory().UploadFile(data, path);
-                return Path.GetFileName(path.Replace('\\', Path.DirectorySeparatorChar));
+                string file = Path.GetFileName(path.Replace('\\', Path.DirectorySeparatorChar));
+                new FSFileSystemFactory().UploadFile(data, GetAdPath(file));
+                return file;
             }
             catch (Exception ex)
             {
@@ -138,7 +139,7 @@ namespace GalsaRel.LobbyCentral.AppServer.Remoting
                     return false;
                 }
                 DeleteSingleRow(p, "DELETE FROM tblLUT WHERE lutID = @lutID AND lutTableID = @lutTableID");
-                string path = GetAdPath(file.ToString());
+                string path = GetAdPath(Path.GetFileName(file.ToString().Replace('\\', Path.DirectorySeparatorChar)));
                 if (File.Exists(path))
                 {
                     File.Delete(path);
