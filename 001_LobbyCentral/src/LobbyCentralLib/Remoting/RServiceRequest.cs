@@ -545,7 +545,7 @@ namespace GalsaRel.LobbyCentral.AppServer.Remoting
             ParamHash ph = new ParamHash();
             ph.Add("@locationID", locationID, DbType.Int32);
             ph.Add("@status", (int)status, DbType.Int32);
-            ph.Add("@confirmed", (int)RequestStatusType.New, DbType.Int32);
+            ph.Add("@confirmed", (int)RequestStatusType.Appointment, DbType.Int32);
             ph.Add("@awaiting", (int)RequestStatusType.AwaitingApproval, DbType.Int32);
             ph.Add("@anyDay", startDate.Date == noDate && endDate.Date == noDate, DbType.Boolean);
             ph.Add("@startDate", startDate.Date, DbType.DateTime);
