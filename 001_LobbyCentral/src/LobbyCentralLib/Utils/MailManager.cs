@@ -60,6 +60,8 @@ namespace GalsaRel.Utils.Mail
             {
                 using (MailMessage message = new MailMessage())
                 {
+                    try
+                    {
                     message.From = string.IsNullOrEmpty(FriendlySenderName) ? new MailAddress(smtpSender) : new MailAddress(smtpSender, FriendlySenderName);
                     foreach (string address in to)
                     {
@@ -96,6 +98,17 @@ namespace GalsaRel.Utils.Mail
                         client.Credentials = new NetworkCredential(smtpUser, smtpPass);
                     }
                     SmtpSettings.Apply(client).Send(message);
+                    }
+                    finally
+                    {
+                        if (Attachments != null)
+                        {
+                            foreach (Attachment attachment in Attachments)
+                            {
+                                message.Attachments.Remove(attachment);
+                            }
+                        }
+                    }
                 }
             }
             catch (Exception ex)
