@@ -75,6 +75,7 @@ namespace AppServerService
             {
                 eventLog1.WriteEntry("Remoting service could not be started.", EventLogEntryType.Error);
                 eventLog1.WriteEntry(ex.Message, EventLogEntryType.Error);
+                throw;
             }
         }
 
