@@ -307,7 +307,7 @@ public partial class Lobby : PageBase_LoggedIn
 
             if (!noReferred)
             {
-                lblReferredBy.Text = (activeRequest.RequestDS.ReferredBy > 0) ? aRemoteUserObject.GetUserFullname(activeRequest.RequestDS.ReferredBy) : "None";
+                lblReferredBy.Text = (activeRequest.RequestDS.ReferredBy > 0) ? HttpUtility.HtmlEncode(aRemoteUserObject.GetUserFullname(activeRequest.RequestDS.ReferredBy)) : "None";
             }
             //populate more actions drop-down
 
@@ -328,7 +328,7 @@ public partial class Lobby : PageBase_LoggedIn
 
             if (activeRequest.RequestDS.CreatedBy > 0)
             {
-                lblCreatedBy.Text = aRemoteUserObject.GetUserFullname(activeRequest.RequestDS.CreatedBy);
+                lblCreatedBy.Text = HttpUtility.HtmlEncode(aRemoteUserObject.GetUserFullname(activeRequest.RequestDS.CreatedBy));
             }
             else
             {
