@@ -152,6 +152,8 @@ namespace ServiceCenter_Web
 
                                 targetControl = lstCFValue;
                                 break;
+                            default:
+                                continue;
                         }
 
                         if (Common.GetDataRowForType<bool>(drv, "isRequired"))
