@@ -241,7 +241,7 @@ namespace ServiceCenter_Web
                     {
                         JavaScriptSerializer js = new JavaScriptSerializer();
                         ExtendedCustData customerExtData = js.Deserialize<ExtendedCustData>(extData);
-                        e.Row.Cells[2].Text = customerExtData.TicklerMessage;
+                        e.Row.Cells[2].Text = HttpUtility.HtmlEncode(customerExtData.TicklerMessage);
                     }
                 }
             }
@@ -417,7 +417,7 @@ namespace ServiceCenter_Web
                     string firstName = GetGridDataStringValue(e, "FirstName");
                     string lastName = GetGridDataStringValue(e, "LastName");
 
-                    e.Row.Cells[0].Text = string.Format("{0} {1}", firstName, lastName);
+                    e.Row.Cells[0].Text = HttpUtility.HtmlEncode(string.Format("{0} {1}", firstName, lastName));
                 }
             }
             catch (Exception ex)
