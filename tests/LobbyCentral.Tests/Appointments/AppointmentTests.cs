@@ -277,6 +277,9 @@ namespace LobbyCentral.Tests.Appointments
             Event(c, "lstCrossSell", "cmdRemovedXSell$0");
             Assert.Contains("Item has been removed", c.Html);
             Assert.Null(Db.Scalar($"SELECT crossSellID FROM tblCrossSell WHERE requestID = {id}"));
+            c.PostBack("cmdEdit");
+            c.PostBack("cmdSumbitEdit", F("action" + ticket, "remove"));
+            Assert.NotNull(Db.Scalar($"SELECT ticketID FROM tblRequestTicket WHERE ticketID = {ticket}"));
 
             c.PostBack("cmdClose");
             Assert.Equal("/Search.aspx?action=return", c.Location.PathAndQuery);

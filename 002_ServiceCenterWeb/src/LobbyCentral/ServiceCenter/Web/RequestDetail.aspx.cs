@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Data;
 using System.IO;
 using System.Web.UI;
@@ -216,7 +217,7 @@ namespace ServiceCenter_Web
                 if (reqDS.RequestID > 0)
                 {
                     reqID.Text = reqDS.RequestID.ToString();
-                    name.Text = cust.GetCustomerName(reqDS.CustomerID);
+                    name.Text = Server.HtmlEncode(cust.GetCustomerName(reqDS.CustomerID));
                     requestDate.Text = reqDS.TimeIn.ToShortDateString();
                     serviceQueue.Text = queueDS.QueueName;
                     queueType = queueDS.QueueType;
@@ -1214,6 +1215,8 @@ namespace ServiceCenter_Web
 
                 bool foundCompletedStatus = false;
                 bool validRecords = false;
+                List<int> ticketsToDelete = new List<int>();
+                List<RequestTicketDS> ticketsToWrite = new List<RequestTicketDS>();
                     
                 // Each of these represents a row in the ticket table
                 foreach (DataRow dRow in dTable.Select())
@@ -1231,8 +1234,6 @@ namespace ServiceCenter_Web
                         outDS.UserID = Convert.ToInt32(dRow["userID"]);
                         outDS.Comments = dRow["comments"].ToString();
                         outDS.QueueID = Convert.ToInt32(dRow["queueID"]);
-
-                    validRecords = true;
 
 
                     bool deleteTicket = false;
@@ -1265,6 +1266,7 @@ namespace ServiceCenter_Web
                     
                     if (!deleteTicket)
                     {
+                        validRecords = true;
                         bool validDateTime = false;
 
                         // Time seen - date
@@ -1344,15 +1346,15 @@ namespace ServiceCenter_Web
 
                                 if (isOK)
                                 {
-                                    // Write the record!!!
-                                    outTicket.WriteRequestTicket(outDS);
+                                    // Queue the record to write
+                                    ticketsToWrite.Add(outDS);
                                 }
                             }
                         }
                     }
                     else 
                     {
-                        outTicket.DeleteRequestTicket(outDS.TicketID);
+                        ticketsToDelete.Add(outDS.TicketID);
                     }
                 }
 
@@ -1375,6 +1377,11 @@ namespace ServiceCenter_Web
                     
                     if (validStatus)
                     {
+                        foreach (int delID in ticketsToDelete)
+                            outTicket.DeleteRequestTicket(delID);
+                        foreach (RequestTicketDS writeDS in ticketsToWrite)
+                            outTicket.WriteRequestTicket(writeDS);
+
                         // update the request/service times
                         // Completed by
                         RequestTicketDS ticketDS = outTicket.GetLastTicket(reqDS.RequestID);
@@ -1587,7 +1594,7 @@ namespace ServiceCenter_Web
                     if (dFieldValues.Count > 0)
                     {
                         string val = dFieldValues[0]["fieldValue"].ToString();
-                        value.Text = val;
+                        value.Text = Server.HtmlEncode(val);
                     }
 
                     tc.Controls.Add(value);
