@@ -37,7 +37,7 @@ namespace ServiceCenter_Web
                 servername.Text = Common.GetConfigValue("dbServer");
                 database.Text = Common.GetConfigValue("dbName");
                 username.Text = Common.GetConfigValue("dbUsername");
-                password.Attributes["value"] = Common.GetConfigValue("dbPassword");
+                password.Attributes.Remove("value");
                 addtlCon.Text = Common.GetConfigValue("adtlConnParam");
                 string trustedConn = Common.GetConfigValue("trustedConnection");
                 if(!trustedConn.Equals(""))

@@ -79,6 +79,7 @@ namespace LobbyCentral.Tests.Site
                 c.Get("/Login.aspx");
                 Assert.EndsWith("/NotReady.aspx", c.Location.AbsolutePath);
                 Assert.Contains("Missing database parameters", c.Text("lblError"));
+                Assert.DoesNotContain("value=", System.Text.RegularExpressions.Regex.Match(c.Html, "<input[^>]*\\$password\"[^>]*>").Value);
 
                 c.PostBack("cmdSave", F("servername", "127.0.0.1", "database", Db.Name, "username", "lobbycentral", "password", "lobbycentral"));
                 Assert.DoesNotContain("NotReady", c.Location.AbsolutePath);
