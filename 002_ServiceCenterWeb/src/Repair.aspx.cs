@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Data;
 using System.Web;
 using System.Web.UI;
@@ -583,6 +584,8 @@ namespace ServiceCenter_Web
         {
             try
             {
+                if (e.CommandName.Equals("Page"))
+                    return;
                 int requestID = Convert.ToInt32(lstMismatch.DataKeys[Convert.ToInt32(e.CommandArgument)].Value);
                 switch (e.CommandName)
                 {
@@ -673,6 +676,8 @@ namespace ServiceCenter_Web
         {
             try
             {
+                if (e.CommandName.Equals("Page"))
+                    return;
                 int requestID = Convert.ToInt32(lstClosed.DataKeys[Convert.ToInt32(e.CommandArgument)].Value);
                 switch (e.CommandName)
                 {
@@ -877,14 +882,19 @@ namespace ServiceCenter_Web
         {
             try
             {
+                List<int> requestIDs = new List<int>();
                 foreach (GridViewRow row in lstEdit.Rows)
                 {
                     if (row.RowType == DataControlRowType.DataRow)
                     {
                         string[] keys = lstEdit.DataKeys[row.RowIndex].Value.ToString().Split(',');
                         int requestID = Convert.ToInt32(keys[0]);
-                        DeleteActiveRequest(requestID, 0);
+                        requestIDs.Add(requestID);
                     }
+                }
+                foreach (int requestID in requestIDs)
+                {
+                    DeleteActiveRequest(requestID, 0);
                 }
                 LoadEditingRequests(0);
                 SetBadges();

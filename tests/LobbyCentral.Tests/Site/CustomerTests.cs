@@ -228,10 +228,14 @@ namespace LobbyCentral.Tests.Site
             Assert.Equal(DateTime.Today.AddHours(8.25), Convert.ToDateTime(Q($"SELECT dateIn FROM tblRequest_Queue WHERE requestID = {waiting}")));
             Assert.Equal(waiting2, Convert.ToInt32(Rows(c, "lstResults").Single().Split('|')[0]));
 
+            int[] edits = { Queued(7, "NOW()"), Queued(7, "NOW()"), Queued(7, "NOW()") };
+
             // another location: all six tabs follow it
             Event(c, "lstLocations", "", "lstLocations", loc2.ToString());
             Assert.Equal(inService2, Convert.ToInt32(Rows(c, "lstInService").Single().Split('|')[0]));
             Event(c, "lstLocations", "", "lstLocations", loc.ToString());
+            Post(c, "deleteAllInEdit");
+            Assert.Equal(0L, Q($"SELECT COUNT(*) FROM tblRequest WHERE requestID IN ({string.Join(",", edits)})"));
 
             // delete one, delete all, and the lobby's "delete this broken request" link
             Event(c, "lstClosed", "cmdDelete$" + Row(c, "lstClosed", closed));
