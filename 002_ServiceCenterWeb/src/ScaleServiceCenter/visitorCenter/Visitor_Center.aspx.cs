@@ -276,7 +276,7 @@ namespace ServiceCenter_Web
                         {
                             string val = fieldValuesView[0]["fieldValue"].ToString();
                             if (string.IsNullOrEmpty(val)) val = "n/a";
-                            larg.Text = val;
+                            larg.Text = Server.HtmlEncode(val);
                         }
                         else
                         {
@@ -340,7 +340,7 @@ namespace ServiceCenter_Web
                         }
                     }
 
-                    e.Row.Cells[1].Text = fullName;
+                    e.Row.Cells[1].Text = Server.HtmlEncode(fullName);
                     object so = GetGridDataValue(e, "serviceID");
                     string service = "";
                     int serviceID = Convert.ToInt32(so);
@@ -529,8 +529,8 @@ namespace ServiceCenter_Web
                         }
                     }
 
-                    e.Row.Cells[0].Text = fullName;
-                    e.Row.Cells[1].Text = GetGridDataStringValue(e, "companyName");
+                    e.Row.Cells[0].Text = Server.HtmlEncode(fullName);
+                    e.Row.Cells[1].Text = Server.HtmlEncode(GetGridDataStringValue(e, "companyName"));
 
                     JavaScriptSerializer serializer = new JavaScriptSerializer();
                     string scData = GetGridDataValue(e, "extData").ToString();
@@ -545,7 +545,7 @@ namespace ServiceCenter_Web
                         tickler = scData;
                     }
 
-                    e.Row.Cells[2].Text = tickler;
+                    e.Row.Cells[2].Text = Server.HtmlEncode(tickler);
                 }
             }
             catch (Exception ex)
