@@ -452,7 +452,14 @@ namespace ServiceCenter_Web.admin
                     color = "#" + colorCode.Text;
                 }
 
-                bgColorTester.BackColor = System.Drawing.ColorTranslator.FromHtml(color);
+                try
+                {
+                    bgColorTester.BackColor = System.Drawing.ColorTranslator.FromHtml(color);
+                }
+                catch (Exception)
+                {
+                    bgColorTester.BackColor = System.Drawing.Color.White;
+                }
 
             }
 
