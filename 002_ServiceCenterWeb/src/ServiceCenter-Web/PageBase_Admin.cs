@@ -26,7 +26,7 @@ namespace ServiceCenter_Web
         {
             if (Session["sessionUser"] == null)
             {
-                Response.Redirect("~/Default.aspx", false);
+                Response.Redirect("~/Default.aspx", true);
             }
             else
             {
