@@ -380,7 +380,7 @@ namespace ServiceCenter_Web
                     data.LocationID = locationID;
                     data.CustomerName = name;
                     data.RequestID = requestID;
-                    data.NotifyType = 2;
+                    data.NotifyType = (int)notifyType;
                     data.UserID = notifyUserID;
 
                     string channel = string.Format("/location{0}", locationID);
@@ -392,7 +392,7 @@ namespace ServiceCenter_Web
                 }
                 else
                 {
-                    RunJQueryScript("sendAppointmentCheckInAlert", string.Format("{0},{1},{2},'{3}',{4}", notifyUserID, locationID, requestID, name, (int)notifyType));
+                    RunJQueryScript("sendAppointmentCheckInAlert", string.Format("{0},{1},{2},'{3}',{4}", notifyUserID, locationID, requestID, HttpUtility.JavaScriptStringEncode(name), (int)notifyType));
                 }
 
             }
