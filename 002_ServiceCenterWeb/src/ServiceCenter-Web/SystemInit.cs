@@ -116,7 +116,7 @@ namespace ServiceCenter_Web
                 }
 
 
-                if (dbServer.Equals("") || dbName.Equals("") || dbUsername.Equals("") || dbPassword.Equals(""))
+                if (dbServer.Equals("") || dbName.Equals("") || (!string.Equals(dbTrusted, "true", StringComparison.OrdinalIgnoreCase) && (dbUsername.Equals("") || dbPassword.Equals(""))))
                 {
                     result = false;
                     error = "Missing database parameters in CustomerSettings.config";
