@@ -253,6 +253,7 @@ namespace ServiceCenter_Web
                 LoadHistory(whCustomerID, 0);
                 LoadAccounts(whCustomerID, 0);
                 LoadCustomerComments(whCustomerID, 0);
+                tblCustomFields.Rows.Clear();
                 LoadCustomRequestFields(whCustomerID);
 
                 //Open the modal popup

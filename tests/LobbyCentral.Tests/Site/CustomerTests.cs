@@ -100,6 +100,8 @@ namespace LobbyCentral.Tests.Site
             Assert.StartsWith($"A1-{tag}|", Rows(c, "lstAccounts").Single());
             Assert.Equal($"3/1/2024|{req}|wants a loanDeposited", Rows(c, "lstCommentHist").Single());
             Assert.Contains($"name=\"{P}cf{field}\"", c.Html);
+            Event(c, "lstResults", "openCustomer$0");
+            Assert.Single(Regex.Matches(c.Html, Regex.Escape($"name=\"{P}cf{field}\"")));
             Event(c, "lstHistory", "viewRequest$0");
             Assert.Equal("Completed", c.Text("requestStatus"));
             Assert.Equal("Deposited", c.Text("comments"));
