@@ -68,6 +68,9 @@ namespace ServiceCenter_Web {
         [DllImport("ADVAPI32.DLL")]
         public static extern bool LogonUser(string lpszUsername, string lpszDomain, string lpszPassword, int dwLogonType, int dwLogonProvider, out int phToken);
 
+        [DllImport("KERNEL32.DLL")]
+        private static extern bool CloseHandle(IntPtr hObject);
+
         /// <summary>
         /// This is the initial server-side event handler for the Login page.
         /// </summary>
@@ -586,6 +589,10 @@ namespace ServiceCenter_Web {
                 loginResult = LogonUser(userName, domain, login_password.Text, 2, 0, out token1);
                 log.Debug("Result = " + loginResult.ToString());
                 log.Debug("PHToken = " + token1.ToString());
+                if (token1 != 0)
+                {
+                    CloseHandle(new IntPtr(token1));
+                }
                 return loginResult;
             }
             catch (Exception ex) {
