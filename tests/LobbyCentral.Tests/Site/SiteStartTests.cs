@@ -129,7 +129,9 @@ namespace LobbyCentral.Tests.Site
 
                 c.Get("/UserPref.aspx");
                 Assert.Contains("value=\"Pat\"", c.Html);
-                c.PostBack("cmdSave", F("firstName", "Patricia", "password", "new2", "confirmPassword", "new2"));
+                c.PostBack("cmdSave", F("firstName", "Patricia", "password", "new2", "confirmPassword", "new2", "mobilePhone", "555-0100"));
+                Assert.Contains("Please correct the errors", c.Html);
+                c.PostBack("cmdSave", F("firstName", "Patricia", "password", "new2", "confirmPassword", "new2", "mobilePhone", ""));
                 Assert.Contains("Changes have been saved", c.Html);
                 var row = Db.Query("SELECT firstName, password = SHA2('new2', 256) AS pwOk FROM tblUser WHERE userID = " + id).Rows[0];
                 Assert.Equal("Patricia", row["firstName"]);

@@ -176,6 +176,7 @@ namespace ServiceCenter_Web
                 bool okayToWrite = true; // assume we are okay until proven otherwise
 
                 valProvider.Visible = false;
+                string newPassword = null;
                 // this is done here to ensure any new password entry is processed BEFORE we clear the text input fields
                 if (!password.Text.Equals(""))  // check passowrd
                 {
@@ -183,15 +184,8 @@ namespace ServiceCenter_Web
 
                     if (!compare.Equals(sessionUser.UserDS.Password))  // Now compare them
                     {
-                        Session["passwordReset"] = null;
-                        user.Password = compare;
-                        user.PwdChangeDate = GetLocalDateTime();
+                        newPassword = compare;
                         lblInvalidPass.Visible = false;
-
-                        trans.TranDateTime = DateTime.Now;
-                        trans.UserID = sessionUser.UserDS.UserID;
-                        trans.Activity = "User changed password";
-                        tran.WriteTransaction(trans);
                     }
                     else    // error on same pwd
                     {
@@ -208,6 +202,18 @@ namespace ServiceCenter_Web
 
                 if (okayToWrite)
                 {
+                    if (newPassword != null)
+                    {
+                        Session["passwordReset"] = null;
+                        user.Password = newPassword;
+                        user.PwdChangeDate = GetLocalDateTime();
+
+                        trans.TranDateTime = DateTime.Now;
+                        trans.UserID = sessionUser.UserDS.UserID;
+                        trans.Activity = "User changed password";
+                        tran.WriteTransaction(trans);
+                    }
+
                     // fill in the data
                     user.NotificationMethod = Convert.ToInt32(notificationMethod.SelectedItem.Value);
                     user.PullIntervalInMS = Convert.ToInt32(pullInterval.SelectedItem.Value);
