@@ -252,7 +252,7 @@ namespace ServiceCenter_Web
                     CustomerDS custDS = rc.GetCustomer(reqDS.CustomerID);
 
                     mod_view_requestID.Text = reqDS.RequestID.ToString();
-                    mod_view_name.Text = reqDS.CustomerName;
+                    mod_view_name.Text = Server.HtmlEncode(reqDS.CustomerName);
                     mod_view_email.Text = !string.IsNullOrEmpty(custDS.Email) ? custDS.Email : "Not available";
                     mod_view_phone.Text = !string.IsNullOrEmpty(custDS.Phone) ? custDS.Phone : "Not available";
                     mod_view_confcode.Text = GenerateConfirmationID(reqDS.RequestID, custDS.FirstName, custDS.LastName);
@@ -341,7 +341,7 @@ namespace ServiceCenter_Web
                             {
                                 setFieldValue = "n/a";
                             }
-                            rowLabel.Text = setFieldValue;
+                            rowLabel.Text = Server.HtmlEncode(setFieldValue);
                         }
                         else
                         {
@@ -953,7 +953,7 @@ namespace ServiceCenter_Web
                                 sb.AppendFormat("&requestID={0}", activeRequest.RequestDS.RequestID);
                                 sb.AppendFormat("&locID={0}", locationID);
                                 sb.AppendFormat("&status={0}", 1);
-                                sb.AppendFormat("&service={0}", service);
+                                sb.AppendFormat("&service={0}", HttpUtility.UrlEncode(service));
                                 string theUrlString = string.Format("{0}?action=updateAppt{1}", url, sb.ToString());
                                 HttpWebRequest request = (HttpWebRequest)WebRequest.Create(theUrlString);
                                 request.Method = "GET";
@@ -1158,6 +1158,7 @@ namespace ServiceCenter_Web
 
 
                             dateScheduled.Text = curRequest.RequestDS.ScheduledDate.ToShortDateString();
+                            SetDropDownListSelection(curRequest.RequestDS.LocationID.ToString(), scheduledLocation);
                             LoadQueues(Convert.ToInt32(scheduledLocation.SelectedItem.Value));
                             lstQueue.ClearSelection();
                             foreach (ListItem li in lstQueue.Items)
@@ -1200,6 +1201,8 @@ namespace ServiceCenter_Web
                             }
 
                             // load custom fields
+                            tblCustomFields.Rows.Clear();
+                            customFieldsLoaded.Remove(tblCustomFields.ID);
                             LoadCustomRequestFields(true, false, tblCustomFields, curRequest.RequestDS.RequestID, true);
                             
 
@@ -2262,6 +2265,7 @@ namespace ServiceCenter_Web
                 {
                     isEdit = true;
                     requestDS = activeRequest.RequestDS;
+                    requestDS.LocationID = locationID;
                 }
 
                 requestDS.Status = requestStatus;
@@ -2782,6 +2786,12 @@ namespace ServiceCenter_Web
 
                 RUser rEmp = new RUser();
                 rEmp.PrimaryConnect = dbConnector.GetConnectionString();
+                if (string.IsNullOrEmpty(empID))
+                {
+                    timeScheduledDD.Items.Add(new ListItem("---", ""));
+                    UpdatePanelAppointment.Update();
+                    return;
+                }
                 UserModel um = rEmp.GetUser(Convert.ToInt32(empID));
 
                 bool isEM = false;
@@ -2864,6 +2874,10 @@ namespace ServiceCenter_Web
                                                 availSlot = false;
                                             }
                                             if (endOfSlot.TimeOfDay > ei.StartTime.TimeOfDay && endOfSlot.TimeOfDay < ei.EndTime.TimeOfDay)
+                                            {
+                                                availSlot = false;
+                                            }
+                                            if (ei.StartTime.TimeOfDay >= workStart.TimeOfDay && ei.StartTime.TimeOfDay < endOfSlot.TimeOfDay)
                                             {
                                                 availSlot = false;
                                             }
