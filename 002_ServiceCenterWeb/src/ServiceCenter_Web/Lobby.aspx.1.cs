@@ -672,6 +672,7 @@ namespace ServiceCenter_Web
 
                 DateTime dtNow = GetLocalDateTime();
                 DateTime dtDate = new DateTime(dtNow.Year, dtNow.Month, dtNow.Day, dtNow.Hour, dtNow.Minute, 0, 0);
+                int newUserID = Convert.ToInt32(lstTransferAgent.SelectedItem.Value);
 
                 //close call ticket
                 activeRequest.RequestTicketDS.TimeOut = dtDate;
@@ -690,7 +691,7 @@ namespace ServiceCenter_Web
                 requestTicketDS.TicketAction = TicketActionType.CalledBack;
                 requestTicketDS.TimeSeen = dtDate;
                 requestTicketDS.TimeOut = new DateTime(1900, 1, 1);
-                requestTicketDS.UserID = Convert.ToInt32(lstTransferAgent.SelectedItem.Value);
+                requestTicketDS.UserID = newUserID;
                 requestTicketDS.Comments = "";
                 requestTicket.WriteRequestTicket(requestTicketDS);
 

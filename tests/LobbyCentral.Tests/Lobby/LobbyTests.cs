@@ -320,6 +320,9 @@ namespace LobbyCentral.Tests.Lobby
             Take(c, "Hal Handover" + a.Tag);
             c.PostBack("actionHandler", F("actionID", "5"));
             Assert.Contains("Agent" + LobbyData.Tag, c.Html);
+            string working = LastTicket(hand, "ticketAction");
+            c.PostBack("transferToAgent", F("lstTransferAgent", ""));
+            Assert.Equal(working, LastTicket(hand, "ticketAction"));
             c.PostBack("transferToAgent", F("lstTransferAgent", LobbyData.OtherAgent.ToString()));
             NoError(c);
             Assert.Equal(LobbyData.OtherAgent.ToString(), LastTicket(hand, "userID"));
@@ -331,7 +334,7 @@ namespace LobbyCentral.Tests.Lobby
             NoError(c);
             Assert.Null(Db.Scalar($"SELECT requestID FROM tblRequest WHERE requestID = {delete}"));
             Assert.Equal(1, AgentStatus(me));
-            Assert.Contains($"from queue Tellers {a.Tag}.", Wait(() => site.Mails().Select(SystemTests.Decode).FirstOrDefault(m => m.Contains($"To: del{a.Tag}@example.com"))));
+            Assert.Contains($"from queue Tellers {a.Tag}.", Wait(() => site.Mails().Select(SystemTests.Decode).FirstOrDefault(m => m.Contains($"To: del{a.Tag}@example.com") && m.Contains("permanently removed"))));
         }
 
         [Fact]
