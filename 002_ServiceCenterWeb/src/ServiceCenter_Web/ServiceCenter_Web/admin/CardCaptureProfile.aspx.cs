@@ -616,7 +616,7 @@ namespace ServiceCenter_Web.admin
 				cp.Name = name.Text;
 				cp.Delimiter = delim.Text;
 				List<string> joins = new List<string>();
-				string[] lines = fieldJoins.Text.Split('\n');
+				string[] lines = fieldJoins.Text.Split(new char[] { '\r', '\n' });
 				foreach (var line in lines)
 				{
 					if (!string.IsNullOrEmpty(line))
