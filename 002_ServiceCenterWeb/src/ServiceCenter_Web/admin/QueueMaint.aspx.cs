@@ -257,6 +257,7 @@ namespace ServiceCenter_Web.admin
 						queueType.SelectedIndex = 1;
 						break;
 					case QueueType.GlobalQueue:
+						queueType.Items.Add(new ListItem("Global Queue", ((int)QueueType.GlobalQueue).ToString()));
 						queueType.SelectedIndex = 2;
 						break;
 				}
