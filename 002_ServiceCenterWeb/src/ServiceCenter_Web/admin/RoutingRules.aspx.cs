@@ -581,6 +581,9 @@ namespace ServiceCenter_Web.admin
                 this.ruleName.Text = "";
                 this.lstLocation.ClearSelection();
                 this.lstLocation.SelectedIndex = 0;
+                this.conditionService.ClearSelection();
+                this.conditionService.Items.Clear();
+                this.LoadServices(this.conditionService);
                 this.condition.ClearSelection();
                 this.condition.SelectedIndex = 0;
                 this.condition1.Text = "";
