@@ -146,7 +146,9 @@ namespace LobbyCentral.Tests.Site
             {
                 c.PostBack(P + "ServiceLevels1$Button1", F("ServiceLevels1$lstService", s.Service.ToString()));
                 Assert.Equal($"Metrics {s.N}|2|1|00h 12m|00h 10m|1|1|1", Rows(c.Html, "ServiceLevels1_lstLevels")[1]);
-                Assert.Equal(new[] { "Customers per half hour|member_count", "09:00|2", "09:30|1" }, Rows(c.Html, "ServiceLevels1_hourlyActivity"));
+                var hourly = Rows(c.Html, "ServiceLevels1_hourlyActivity");
+                Assert.Equal(49, hourly.Count);
+                Assert.Equal(new[] { "Customers per half hour|member_count", "09:00|2", "09:30|1" }, hourly.Where(r => !r.EndsWith("|0")));
                 Assert.Equal($"Service {s.N}|3", Rows(c.Html, "ServiceLevels1_servicesProvided")[1]);
             }
         }

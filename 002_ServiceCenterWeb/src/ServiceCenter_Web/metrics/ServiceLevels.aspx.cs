@@ -138,10 +138,11 @@ namespace ServiceCenter_Web.metrics
                 LEFT JOIN tblRequest AS R ON DATE_FORMAT(R.timeIn, '%H:%i') BETWEEN CONCAT(Hrs.h, Sep.s, Mins.begin_min) AND CONCAT(Hrs.h, Sep.s, Mins.end_min) and  R.timeIn >= @startDate 
                 AND R.timeIn < DATE_ADD(@endDate, INTERVAL 1 DAY) AND
                 (R.status = 2 OR R.status = 3 )
+                AND (@locationID=0 OR R.queueID IN (SELECT queueID FROM tblQueue WHERE queueType = 0 AND locationID=@locationID))
+                AND (@serviceID=0 OR @serviceID IN (SELECT serviceID FROM tblRequest_Service WHERE requestID=R.requestID AND serviceID=@serviceID))
                 LEFT JOIN tblRequestTicket AS RT ON (RT.requestID = R.requestID AND rt.timeSeen > '1900-01-01' AND RT.ticketAction=1)
                 LEFT JOIN tblQueue AS Q ON (Q.queueID = R.queueID AND Q.queueType = 0) 
                 LEFT JOIN tblLocation AS L on L.locationID = Q.locationID 
-                WHERE  (L.locationID=@locationID  OR @locationID=0) AND (@serviceID=0 OR @serviceID IN (SELECT serviceID FROM tblRequest_Service WHERE requestID=R.requestID AND serviceID=@serviceID))
                 GROUP BY  CONCAT(Hrs.h, Sep.s, Mins.begin_min) 
                 ORDER BY CONCAT(Hrs.h, Sep.s, Mins.begin_min)";
 
