@@ -75,11 +75,12 @@ namespace ServiceCenter_Web.metrics
                             FROM tblRequest_Service AS RS 
                             LEFT JOIN tblService AS S ON S.serviceID=RS.serviceID
                             LEFT JOIN tblRequest AS R ON R.requestID = RS.requestID
-                            LEFT JOIN tblQueue AS Q ON (Q.queueID = R.queueID AND Q.queueType=@queueType)
+                            LEFT JOIN tblQueue AS Q ON (Q.queueID = R.queueID)
                             LEFT JOIN tblLocation AS L ON L.locationID = Q.locationID                     
                             WHERE cast(DATE_FORMAT(R.timeIn, '%Y%m%d') AS datetime) >= @startDate 
                             AND cast(DATE_FORMAT(R.timeIn, '%Y%m%d') AS datetime) <= @endDate
                             AND (Q.locationID=@locationID OR @locationID=0)
+                            AND Q.queueType=@queueType
                             AND (R.status = 2 OR R.status = 3)
                             GROUP BY RS.serviceID, serviceName, L.locationName
                             ORDER BY serviceName";
