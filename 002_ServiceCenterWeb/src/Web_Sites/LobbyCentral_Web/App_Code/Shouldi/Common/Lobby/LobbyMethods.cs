@@ -186,7 +186,7 @@ namespace ServiceCenter_Web
                         fullName = String.Format("{0} {1} {2}", firstName, midName, lastName);
                     }
 
-                    e.Row.Cells[0].Text = fullName;
+                    e.Row.Cells[0].Text = Server.HtmlEncode(fullName);
 
 
                     LinkButton lb = (LinkButton)e.Row.Cells[6].Controls[0];
@@ -243,7 +243,7 @@ namespace ServiceCenter_Web
                         case "cmdSelectCustomer":
 
                             // save name for updated alert
-                            string customerName = lstAppointments.Rows[rowIndex].Cells[0].Text;
+                            string customerName = Server.HtmlDecode(lstAppointments.Rows[rowIndex].Cells[0].Text);
 
                             RServiceRequest service = new RServiceRequest();
                             service.PrimaryConnect = dbConnector.GetConnectionString();
@@ -294,7 +294,7 @@ namespace ServiceCenter_Web
                 if (reqDS.RequestID > 0)
                 {
                     mod_view_requestID.Text = reqDS.RequestID.ToString();
-                    mod_view_name.Text = reqDS.CustomerName;
+                    mod_view_name.Text = Server.HtmlEncode(reqDS.CustomerName);
                     mod_view_timeIn.Text = reqDS.TimeIn.ToString("MM/dd/yyyy hh:mm:ss");
 
                     if (!String.IsNullOrEmpty(reqDS.ImageFilename))
@@ -390,7 +390,7 @@ namespace ServiceCenter_Web
                             {
                                 cfValue = "Not Provided";
                             }
-                            lbl.Text = cfValue;
+                            lbl.Text = Server.HtmlEncode(cfValue);
                         }
                         else
                         {
