@@ -10,13 +10,20 @@ namespace ServiceCenter_Web.admin.ws
     public class FileUploader : IHttpHandler, IRequiresSessionState
     {
         private static readonly log4net.ILog log = log4net.LogManager.GetLogger("PrimaryLog");
+
+        private static bool IsUnderFolder(string baseFolder, string path)
+        {
+            string root = Path.GetFullPath(baseFolder).TrimEnd('\\') + "\\";
+            return (Path.GetFullPath(path).TrimEnd('\\') + "\\").StartsWith(root, StringComparison.OrdinalIgnoreCase);
+        }
+
         public void ProcessRequest(HttpContext context)
         {
             var ret = "0";
             try
             { 
-                HttpPostedFile file = context.Request.Files[0];
-                if (file != null)
+                HttpPostedFile file = context.Request.Files.Count > 0 ? context.Request.Files[0] : null;
+                if (file != null || context.Request.Headers["Wijmo-RequestType"] == "XMLHttpRequest")
                 {
                     string fileType = context.Request.QueryString["type"];
 
@@ -26,7 +33,12 @@ namespace ServiceCenter_Web.admin.ws
                         {
                             string storageFolder = Common.GetConfigValue(Common.ConfigFileType.Application, "attachmentStorage");
                             string workOrderId = context.Request.QueryString["storage"];
+                            string baseFolder = storageFolder;
                             storageFolder = string.Format("{0}\\{1}", storageFolder, workOrderId);
+                            if (!IsUnderFolder(baseFolder, storageFolder))
+                            {
+                                throw new ArgumentException("storage");
+                            }
                             if (!Directory.Exists(storageFolder))
                             {
                                 Directory.CreateDirectory(storageFolder);
@@ -36,7 +48,7 @@ namespace ServiceCenter_Web.admin.ws
 
                             if (!string.IsNullOrEmpty(requestType) && requestType == "XMLHttpRequest")
                             {
-                                string filename = cf_request.Headers["Wijmo-FileName"];
+                                string filename = Path.GetFileName(cf_request.Headers["Wijmo-FileName"]);
                                 string savepath = string.Format("{0}\\{1}", storageFolder, filename);
                                 if (File.Exists(savepath))
                                 {
@@ -60,7 +72,7 @@ namespace ServiceCenter_Web.admin.ws
                                 {
                                     for (int i = 0; i < fileCollection.Count; i++)
                                     {
-                                        filename = fileCollection[i].FileName;
+                                        filename = Path.GetFileName(fileCollection[i].FileName);
                                         var slashLocation = filename.LastIndexOf("\\");
                                         if (slashLocation > -1) {
                                             filename = filename.Substring(slashLocation);
