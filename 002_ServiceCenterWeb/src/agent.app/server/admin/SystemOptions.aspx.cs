@@ -151,6 +151,7 @@ namespace ServiceCenter_Web.admin
                         }
                         break;
                     case OperationMode.Off:
+                        operationMode.Items.Add(new ListItem("Off", ((int)OperationMode.Off).ToString()));
                         operationMode.SelectedIndex = 2;
                         break;
                 }
