@@ -223,6 +223,7 @@ namespace LobbyCentral.Tests.Site
             {
                 $"Ann|Q|Imp{s.N}|A{s.N}-1|1|1 Main St|Town|NY|10001|US||01/02/1980|123|555|ann@example.com|||0|I{s.N}",
                 $"Bob||Imp{s.N}||||||||||||||||",
+                $"Cy|||A{s.N}-3|||||||||||||||",
                 $"Ann|Q|Imp{s.N}|A{s.N}-2|2|1 Main St|Town|NY|10001|US||01/02/1980|123|555|ann@example.com|||0|I{s.N}"
             });
 

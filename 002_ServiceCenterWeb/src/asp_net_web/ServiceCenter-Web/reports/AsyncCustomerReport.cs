@@ -153,6 +153,10 @@ namespace ServiceCenter_Web
                                 {
                                     customerID = Convert.ToInt32(result[1]);
                                 }
+                                else
+                                {
+                                    continue;
+                                }
 
                                 string accountNumber = dr["accountNumber"].ToString().Trim();
                                 if (!accountNumber.Equals(""))
