@@ -60,7 +60,7 @@ namespace ServiceCenter_Web
 
                 sql.Append(" FROM tblRequest ");
                 sql.Append(" LEFT JOIN tblRequestTicket ON tblRequestTicket.requestID = tblRequest.requestID ");
-                if (selColumns.Contains("tblCustomer") || ReportDS.ReportFields.Exists(f => f.CustomFieldID > 0 && f.CFScreenType == ScreenTypeID.customer)) sql.Append(" LEFT JOIN tblCustomer ON tblCustomer.customerID = tblRequest.customerID ");
+                if (selColumns.Contains("tblCustomer") || selColumns.Contains("tblCompany") || ReportDS.ReportFields.Exists(f => f.CustomFieldID > 0 && f.CFScreenType == ScreenTypeID.customer)) sql.Append(" LEFT JOIN tblCustomer ON tblCustomer.customerID = tblRequest.customerID ");
                 if (selColumns.Contains("tblRequest_Service"))
                 {
                     sql.Append(" LEFT JOIN tblRequest_Service ON (tblRequest_Service.requestID = tblRequest.requestID AND tblRequest_Service.ordinal = 0) ");
