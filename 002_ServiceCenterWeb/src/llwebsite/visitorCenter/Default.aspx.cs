@@ -228,7 +228,7 @@ namespace ServiceCenter_Web.visitorCenter
                     visitorDS.BadgeNumber = "";
                 }
 
-                visitorDS.LocationID = sessionUser.LocationID;
+                visitorDS.LocationID = Convert.ToInt32(lstVisitLocation.SelectedItem.Value);
                 visitorDS.CreatedBy = this.sessionUser.UserDS.UserID;
 
                 int userID = Convert.ToInt32(lstEmployee.SelectedItem.Value);
@@ -871,8 +871,8 @@ namespace ServiceCenter_Web.visitorCenter
 
                     if (visitorDS.HostEmployee == -1)
                     {
-                        this.meetingWith.Text = unpacked[0];
-                        this.visitReason.Text = unpacked[1];
+                        this.meetingWith.Text = unpacked.Length > 1 ? unpacked[0] : "";
+                        this.visitReason.Text = unpacked.Length > 1 ? unpacked[1] : unpacked[0];
                         this.meetingWith.Visible = true;
                     }
                     else
