@@ -160,7 +160,10 @@ namespace ServiceCenter_Web.reportManager
                 switch (e.CommandName)
                 {
                     case "cmdDelete":
-                        DeleteReport(r.FullPath);
+                        if (sessionUser.UserPermissionTable.Contains((int)GalsaRel.LobbyCentral.UserPermissionType.CanAdministerReports)
+                        || sessionUser.UserDS.UserLevel == GalsaRel.LobbyCentral.UserLevelType.SuperUser
+                        || sessionUser.UserDS.UserLevel == GalsaRel.LobbyCentral.UserLevelType.Provider)
+                            DeleteReport(r.FullPath);
                         break;
                     case "cmdRun":
                         Response.Redirect(string.Format("ViewReport.aspx?id={0}", Server.UrlEncode(r.FullPath)), false);
