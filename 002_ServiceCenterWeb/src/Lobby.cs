@@ -345,7 +345,7 @@ namespace ServiceCenter_Web
                 RestrictedAccessDS rec = rFSRestrictedAccess.GetRestrictedIndividual(uid);
                 if (rec != null)
                 {
-                    ralName.Text = string.Format("{0} {1}", rec.FirstName, rec.LastName);
+                    ralName.Text = HttpUtility.HtmlEncode(string.Format("{0} {1}", rec.FirstName, rec.LastName));
                     ralInstructions.Text = rec.Instructions;
                     ralComments.Text = rec.Comments;
                     if (!string.IsNullOrEmpty(rec.ImageFilename))

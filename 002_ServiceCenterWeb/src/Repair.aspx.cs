@@ -146,7 +146,7 @@ namespace ServiceCenter_Web
                         }
 
                         string customer = String.Format("{0} {1}", GetGridDataStringValue(e, "firstName"), GetGridDataStringValue(e, "lastName"));
-                        e.Row.Cells[2].Text = customer;
+                        e.Row.Cells[2].Text = Server.HtmlEncode(customer);
 
                         int serviceID = Convert.ToInt32(GetGridDataValue(e, "serviceID"));
                         if (serviceID > 0)
@@ -750,7 +750,7 @@ namespace ServiceCenter_Web
                     try
                     {
                         string customer = String.Format("{0} {1}", GetGridDataStringValue(e, "firstName"), GetGridDataStringValue(e, "lastName"));
-                        e.Row.Cells[2].Text = customer;
+                        e.Row.Cells[2].Text = Server.HtmlEncode(customer);
 
                         int serviceID = Convert.ToInt32(GetGridDataValue(e, "serviceID"));
                         if (serviceID > 0)

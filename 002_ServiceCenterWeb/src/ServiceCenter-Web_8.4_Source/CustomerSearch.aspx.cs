@@ -564,7 +564,7 @@ namespace ServiceCenter_Web
                 if (sr.RequestID > 0)
                 {
                     reqID.Text = sr.RequestID.ToString();
-                    name.Text = rCustomer.GetCustomerName(sr.CustomerID);
+                    name.Text = HttpUtility.HtmlEncode(rCustomer.GetCustomerName(sr.CustomerID));
                     requestDate.Text = sr.TimeIn.ToShortDateString();
                     timeIn.Text = sr.TimeIn.ToShortTimeString();
                     serviceQueue.Text = rQueue.GetQueueName(sr.QueueID);

@@ -763,7 +763,7 @@ namespace ServiceCenter_Web
                                     }
                                     else
                                     {
-                                        customerName = lstCustomers.Rows[lstCustomers.SelectedIndex].Cells[0].Text;
+                                        customerName = Server.HtmlDecode(lstCustomers.Rows[lstCustomers.SelectedIndex].Cells[0].Text);
                                     }
                                 }
                                 else
@@ -1153,7 +1153,7 @@ namespace ServiceCenter_Web
                             email.Text = curRequest.CustomerDS.Email;
 
                             SelectedCustomerPanel.Visible = true;
-                            lblCustomer.Text = string.Format("{0} {1}", curRequest.CustomerDS.FirstName, curRequest.CustomerDS.LastName);
+                            lblCustomer.Text = Server.HtmlEncode(string.Format("{0} {1}", curRequest.CustomerDS.FirstName, curRequest.CustomerDS.LastName));
                             lblCustomer.Visible = true;
 
 
@@ -1654,7 +1654,7 @@ namespace ServiceCenter_Web
                     {
                         name = string.Format("{0} {1} {2}", fName, mName, lName);
                     }
-                    e.Row.Cells[0].Text = name;
+                    e.Row.Cells[0].Text = Server.HtmlEncode(name);
 
                 }
             }
@@ -1776,7 +1776,7 @@ namespace ServiceCenter_Web
                     if (cDS.CustomerID > 0)
                     {
                         SelectedCustomerPanel.Visible = true;
-                        lblCustomer.Text = string.Format("{0} {1}", cDS.FirstName, cDS.LastName);
+                        lblCustomer.Text = Server.HtmlEncode(string.Format("{0} {1}", cDS.FirstName, cDS.LastName));
                         contactPhone.Text = string.Format("{0:000-000-0000}", cDS.Phone);
                         email.Text = cDS.Email;
                         lastName.Text = cDS.LastName;

@@ -495,7 +495,7 @@ namespace ServiceCenter_Web
 
                                         LoadAssignToList(sessionUser.LocationDS.LocationID, serviceQueueID, systemData.ShowAllUsersAtLocation, requestedUser, QueueType.MasterNumberedQueue, false);
                                         lblCustomer.Visible = true;
-                                        lblCustomer.Text = activeRequest.CustomerDS.FirstName + " " + activeRequest.CustomerDS.LastName;
+                                        lblCustomer.Text = HttpUtility.HtmlEncode(activeRequest.CustomerDS.FirstName + " " + activeRequest.CustomerDS.LastName);
                                         ChangeCustomer.Visible = false;
                                         newCustomerPanel.Visible = false;
                                         SetAjaxFocus(lstQueue);

@@ -203,7 +203,7 @@ namespace ServiceCenter_Web
                 if (srds.RequestID > 0)
                 {
                     this.mod_view_requestID.Text = srds.RequestID.ToString();
-                    this.mod_view_name.Text = srds.CustomerName;
+                    this.mod_view_name.Text = Server.HtmlEncode(srds.CustomerName);
                     this.mod_view_timeIn.Text = srds.TimeIn.ToString("MM/dd/yyyy hh:mm:ss");
 
                     if (srds.ImageData != null)
@@ -1786,7 +1786,7 @@ namespace ServiceCenter_Web
                         }
                     }
 
-                    e.Row.Cells[0].Text = fullName;
+                    e.Row.Cells[0].Text = Server.HtmlEncode(fullName);
                 }
             }
             catch (Exception ex)
@@ -1848,7 +1848,7 @@ namespace ServiceCenter_Web
                 RestrictedAccessDS rads = app.GetRestrictedIndividual(uid);
                 if (rads != null)
                 {
-                    this.ralName.Text = string.Format("{0} {1}", rads.FirstName, rads.LastName);
+                    this.ralName.Text = Server.HtmlEncode(string.Format("{0} {1}", rads.FirstName, rads.LastName));
                     this.ralInstructions.Text = rads.Instructions;
                     this.ralComments.Text = rads.Comments;
                     if (rads.ImageData != null)
@@ -1925,7 +1925,7 @@ namespace ServiceCenter_Web
                 {
                     string fname = GetGridDataStringValue(e, "FirstName");
                     string lname = GetGridDataStringValue(e, "LastName");
-                    e.Row.Cells[0].Text = string.Format("{0} {1}", fname, lname);
+                    e.Row.Cells[0].Text = Server.HtmlEncode(string.Format("{0} {1}", fname, lname));
                 }
             }
             catch (Exception ex)

@@ -1186,7 +1186,7 @@ namespace ServiceCenter_Web.visitorCenter
 
                 if (result != null)
                 {
-                    this.ralName.Text = String.Format("{0} {1}", result.FirstName, result.LastName);
+                    this.ralName.Text = Server.HtmlEncode(String.Format("{0} {1}", result.FirstName, result.LastName));
                     this.ralInstructions.Text = result.Instructions;
                     this.ralComments.Text = result.Comments;
 

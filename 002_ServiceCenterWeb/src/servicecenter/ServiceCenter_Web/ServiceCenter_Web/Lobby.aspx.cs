@@ -665,7 +665,7 @@ namespace ServiceCenter_Web
                             customerName = customerName + " " + customerDS.MiddleName;
                         }
                         customerName = customerName + " " + customerDS.LastName;
-                        custName.Text = customerName;
+                        custName.Text = HttpUtility.HtmlEncode(customerName);
                         internalCustomerNumberWork.Text = (!customerDS.InternalCustomerID.Equals("") ? customerDS.InternalCustomerID : "None");
 
                         LoadCustomer(customerDS.CustomerID, false);
