@@ -443,10 +443,12 @@ namespace ServiceCenter_Web
                 app.PrimaryConnect = dbConnector.GetConnectionString();
 
                 ServiceRequestDS ds = (ServiceRequestDS)ViewState["requestDS"];
+                int completedBy = 0;
                 switch (lstStatus.SelectedIndex)
                 {
                     case 1: //completed
                         ds.Status = RequestStatusType.Completed;
+                        completedBy = Convert.ToInt32(lstUser.SelectedItem.Value);
                         break;
                     case 2: //abandoned
                         ds.Status = RequestStatusType.Abandoned;
@@ -489,7 +491,7 @@ namespace ServiceCenter_Web
                         rtDS.QueueID = ds.QueueID;
                         if (ds.Status == RequestStatusType.Completed)
                         {
-                            rtDS.UserID = Convert.ToInt32(lstUser.SelectedItem.Value);
+                            rtDS.UserID = completedBy;
                         }
                         else
                         {

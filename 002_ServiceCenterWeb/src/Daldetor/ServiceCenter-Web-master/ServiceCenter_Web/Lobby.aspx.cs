@@ -102,6 +102,7 @@ namespace ServiceCenter_Web
                 if (this.ViewState["changeService"] == null)
                 {
                     activeRequest = (ActiveRequest)this.ViewState["activeRequest"];
+                    int servID = Convert.ToInt32(lstAddServiceList.SelectedItem.Value);
 
                     DateTime currTime = GetLocalDateTime();
                     activeRequest.ServiceTicketDS.TimeEnd = currTime;
@@ -116,7 +117,6 @@ namespace ServiceCenter_Web
                     newTicketDS.TimeStart = currTime;
                     newTicketDS.TimeEnd = new DateTime(1900, 1, 1);
 
-                    int servID = Convert.ToInt32(lstAddServiceList.SelectedItem.Value);
                     newTicketDS.ServiceID = servID;
 
                     if (servID > 0)
