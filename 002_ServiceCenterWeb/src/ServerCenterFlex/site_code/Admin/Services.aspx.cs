@@ -375,7 +375,7 @@ namespace ServiceCenter_Web.admin
                     
                     if (!emailList.Text.Equals(""))
                     {
-                        item.EmailList = emailList.Text.Split('\n');
+                        item.EmailList = emailList.Text.Split(new char[] { '\r', '\n' }, StringSplitOptions.RemoveEmptyEntries);
                     }
                     else
                     {
