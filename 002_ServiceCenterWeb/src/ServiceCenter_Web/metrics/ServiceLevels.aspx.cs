@@ -198,7 +198,7 @@ namespace ServiceCenter_Web.metrics
             try
             {
                 string query = @"select L.locationName,
-                            IFNULL(sum( case when RS.ordinal = 0 then TIMESTAMPDIFF(MINUTE, rt.timeSeen,rt.timeOut) else 0 end), 0) as serviceTimeMin,
+                            IFNULL(sum( case when RS.ordinal = 0 AND rt.timeSeen > '1900-01-01' then TIMESTAMPDIFF(MINUTE, rt.timeSeen,rt.timeOut) else 0 end), 0) as serviceTimeMin,
                             IFNULL(sum( case when RS.ordinal = 0 AND (RT.ticketAction = 1 OR (RT.ticketAction = 4 and rt.timeSeen > '1900-01-01')) then TIMESTAMPDIFF(MINUTE, r.timeIn,rt.timeSeen) else 0 end), 0) as waitTimeMin,
                             IFNULL(sum( case when RS.ordinal = 0 AND (rt.ticketAction = 1 or (rt.ticketAction = 4 and rt.timeSeen > '1900-01-01')) and TIMESTAMPDIFF(MINUTE, r.timeIn,rt.timeSeen) between 0 and 10 then 1 else 0 end), 0) as wait0,
                             IFNULL(sum( case when RS.ordinal = 0 AND (rt.ticketAction = 1 or (rt.ticketAction = 4 and rt.timeSeen > '1900-01-01')) and TIMESTAMPDIFF(MINUTE, r.timeIn,rt.timeSeen) between 11 and 15 then 1 else 0 end), 0) as wait11,
