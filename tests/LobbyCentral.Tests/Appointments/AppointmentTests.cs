@@ -52,7 +52,7 @@ namespace LobbyCentral.Tests.Appointments
     }
 
     /// <summary>
-    /// Issue 6: appointments (list, view, new, edit, approve, cancel), the request search and the request detail, through
+    /// Appointments (list, view, new, edit, approve, cancel), the request search and the request detail, through
     /// the real site.
     /// </summary>
     [Collection("Site")]

@@ -13,7 +13,7 @@ using Xunit;
 namespace LobbyCentral.Tests.Site
 {
     /// <summary>
-    /// Issue 9: the administration pages (~/admin/...) and admin/ws/User.asmx, as the seed administrator, through the
+    /// The administration pages (~/admin/...) and admin/ws/User.asmx, as the seed administrator, through the
     /// real site; each test works on records of its own (names ending with its tag).
     /// </summary>
     [Collection("Site")]

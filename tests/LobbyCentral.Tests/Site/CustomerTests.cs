@@ -8,7 +8,7 @@ using Xunit;
 namespace LobbyCentral.Tests.Site
 {
     /// <summary>
-    /// Issue 7: ~/CustomerSearch.aspx, ~/CustomerMerge.aspx and ~/Repair.aspx through the real site, each test as a
+    /// ~/CustomerSearch.aspx, ~/CustomerMerge.aspx and ~/Repair.aspx through the real site, each test as a
     /// user of its own on records of its own (names ending with its tag).
     /// </summary>
     [Collection("Site")]

@@ -11,7 +11,7 @@ using Xunit;
 namespace LobbyCentral.Tests.Site
 {
     /// <summary>
-    /// Issue 11: the admin pages of the kiosks, card capture and QMonitor, and the QMonitor ad loader, through the real
+    /// The admin pages of the kiosks, card capture and QMonitor, and the QMonitor ad loader, through the real
     /// site as the seed administrator.
     /// </summary>
     [Collection("Site")]

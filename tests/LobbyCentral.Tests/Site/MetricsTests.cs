@@ -9,7 +9,7 @@ using Xunit;
 namespace LobbyCentral.Tests.Site
 {
     /// <summary>
-    /// Issue 12: ~/metrics/Default.aspx and its six controls, on requests written as the lobby writes them, at a
+    /// ~/metrics/Default.aspx and its six controls, on requests written as the lobby writes them, at a
     /// location of each test's own (the metrics user's default location).
     /// </summary>
     [Collection("Site")]

@@ -13,7 +13,7 @@ using Xunit;
 namespace LobbyCentral.Tests.Site
 {
     /// <summary>
-    /// Issue 13: the Excel report generator, the report manager (upload, list, view, download, delete), the automatic
+    /// The Excel report generator, the report manager (upload, list, view, download, delete), the automatic
     /// reports of ReportBot.ashx and the customer import, through the real site; each test with a user, location and
     /// queue of its own (an administrator with the report permissions).
     /// </summary>

@@ -6,7 +6,7 @@ using Xunit;
 namespace LobbyCentral.Tests.Site
 {
     /// <summary>
-    /// Issue 3: the site starts (licence check, NotReady), login and logout, lost password and preferences, the
+    /// The site starts (licence check, NotReady), login and logout, lost password and preferences, the
     /// server-time and check-in handlers. Through the real site on 127.0.0.1.
     /// </summary>
     [Collection("Site")]

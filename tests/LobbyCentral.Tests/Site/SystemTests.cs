@@ -13,7 +13,7 @@ using Xunit;
 namespace LobbyCentral.Tests.Site
 {
     /// <summary>
-    /// Issue 10: system options, e-mail subjects, integrations, system logs, scheduled report mails and restricted
+    /// System options, e-mail subjects, integrations, system logs, scheduled report mails and restricted
     /// individuals, through the real site as an administrator of each test's own. The system settings row is put back
     /// as it was after each test.
     /// </summary>
