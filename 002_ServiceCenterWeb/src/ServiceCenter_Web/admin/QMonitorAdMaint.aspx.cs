@@ -291,9 +291,9 @@ namespace ServiceCenter_Web.admin {
                 var items = lookupTable.GetItems(16);
                 var defaultView = items.Tables[0].DefaultView;
                 foreach (DataRowView dataRowView in defaultView) {
-                    var text = dataRowView["itemValue"].ToString();
+                    var itemValue = dataRowView["itemValue"].ToString();
                     if (dataRowView["itemName"].ToString() == "adRotation")
-                        SetDropDownListSelection(text, adRotation);
+                        SetDropDownListSelection(itemValue, adRotation);
                 }
             }
             catch (Exception ex) {
@@ -375,23 +375,23 @@ namespace ServiceCenter_Web.admin {
             try {
                 try {
                     if (Session["imageData"] != null && Session["filename"] != null) {
-                        var bytes = (byte[]) Session["imageData"];
-                        var text = Session["filename"].ToString();
+                        var imageData = (byte[]) Session["imageData"];
+                        var fileName = Session["filename"].ToString();
                         var fsqmonitorDSAd = new FSQMonitorDSAd();
                         fsqmonitorDSAd.PrimaryConnect = dbConnector.GetConnectionString();
-                        var num = 0;
+                        var adSetID = 0;
                         if (adSets.SelectedIndex == 1) {
-                            num = fsqmonitorDSAd.WriteAdSet(0, adSetName.Text.Trim());
+                            adSetID = fsqmonitorDSAd.WriteAdSet(0, adSetName.Text.Trim());
                             LoadAdSets();
                             UpdatePanel1.Update();
                         }
                         else
-                            num = Convert.ToInt32(adSets.SelectedItem.Value);
+                            adSetID = Convert.ToInt32(adSets.SelectedItem.Value);
 
-                        var text2 = string.Format("{0}\\{1}", systemData.QMonitorAdFolder, text);
-                        var text3 = fsqmonitorDSAd.UploadAdImage(bytes, text2);
-                        if (!string.IsNullOrEmpty(text3)) {
-                            fsqmonitorDSAd.WriteAd(0, num, text3, desc.Text.Trim());
+                        var path = string.Format("{0}\\{1}", systemData.QMonitorAdFolder, fileName);
+                        var savedFile = fsqmonitorDSAd.UploadAdImage(imageData, path);
+                        if (!string.IsNullOrEmpty(savedFile)) {
+                            fsqmonitorDSAd.WriteAd(0, adSetID, savedFile, desc.Text.Trim());
                             ShowDialogBox("File Saved", "Ad file has been saved");
                             LoadAds(0);
                             Session.Remove("imageData");
@@ -484,8 +484,8 @@ namespace ServiceCenter_Web.admin {
             try {
                 var fsqmonitorDSAd = new FSQMonitorDSAd();
                 fsqmonitorDSAd.PrimaryConnect = dbConnector.GetConnectionString();
-                var flag = fsqmonitorDSAd.DeleteAd(adID);
-                if (flag) {
+                var removed = fsqmonitorDSAd.DeleteAd(adID);
+                if (removed) {
                     ShowActionMessage("Ad file has been removed.  QMonitor DS restart required for this change to take effect.");
                     LoadAds(0);
                     UpdatePanel1.Update();

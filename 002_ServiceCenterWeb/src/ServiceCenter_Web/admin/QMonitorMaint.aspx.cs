@@ -50,9 +50,8 @@ namespace ServiceCenter_Web.admin {
                 var items = lookupTable.GetItems(16);
                 var defaultView = items.Tables[0].DefaultView;
                 foreach (DataRowView dataRowView in defaultView) {
-                    var text = dataRowView["itemValue"].ToString();
-                    var text2 = dataRowView["extDesc"].ToString();
-                    if (dataRowView["itemName"].ToString() == "reportToMsg") reportToMsg.Text = text2;
+                    var extDesc = dataRowView["extDesc"].ToString();
+                    if (dataRowView["itemName"].ToString() == "reportToMsg") reportToMsg.Text = extDesc;
                 }
             }
             catch (Exception ex) {
