@@ -641,6 +641,8 @@ namespace ServiceCenter_Web
                 bool isValid = true;
                 string[] value = lstQueue.SelectedItem.Value.Split(new Char[] { '|' });
                 int resourceID = Convert.ToInt32(value[0]);
+                int service = Convert.ToInt32(lstService.SelectedItem.Value);
+                int requestedUserID = Convert.ToInt32(requestedUser.SelectedItem.Value);
 
                 if(isValid)
                 {
@@ -656,7 +658,6 @@ namespace ServiceCenter_Web
                     if (customerID > 0)
                     {
                         string serviceDescription = "";
-                        int service = Convert.ToInt32(lstService.SelectedItem.Value);
                         if (service == -1)
                         {
                             serviceDescription = otherService.Text;
@@ -666,7 +667,7 @@ namespace ServiceCenter_Web
                             serviceDescription = "";
                         }
 
-                        ServiceRequestDS srds = CreateRequest(resourceID, Convert.ToInt32(lstService.SelectedItem.Value), serviceDescription, notes.Text, Convert.ToInt32(requestedUser.SelectedItem.Value), customerID, 0);
+                        ServiceRequestDS srds = CreateRequest(resourceID, Convert.ToInt32(lstService.SelectedItem.Value), serviceDescription, notes.Text, requestedUserID, customerID, 0);
                         int requestID = srds.RequestID;
 
                         if (requestID > 0)
