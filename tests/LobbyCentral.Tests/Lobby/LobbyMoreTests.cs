@@ -280,7 +280,7 @@ namespace LobbyCentral.Tests.Lobby
             c.PostBack("cmdSubmit", F("firstName", "Sue", "lastName", "Sms" + a.Tag, "lstService", a.ServiceC.ToString(),
                 "ctl00$MainContent$sendSMS", "on", "mobileNumber", "555-123-4567", "mobileProvider", carrier));
             NoError(c);
-            Assert.Contains($"has checked into Loans {a.Tag}", Wait(() => site.Mails().FirstOrDefault(m => m.Contains($"To: mate{a.Tag}@example.com"))));
+            Assert.NotNull(Wait(() => site.Mails().FirstOrDefault(m => m.Contains($"To: mate{a.Tag}@example.com") && m.Contains($"has checked into Loans {a.Tag}"))));
 
             Take(c, "Sue Sms" + a.Tag);
             string sent = Path.Combine(site.WebRoot, "App_Data/twilio/sent.txt");

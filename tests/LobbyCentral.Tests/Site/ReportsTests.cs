@@ -66,7 +66,7 @@ namespace LobbyCentral.Tests.Site
         {
             string[] mails = new string[0];
             for (int i = 0; i < 60 && mails.Length < count; i++, Thread.Sleep(250))
-                mails = site.Mails().Where(m => m.Contains("To: " + to)).ToArray();
+                mails = site.Mails().Where(m => m.Contains("To: " + to) && m.TrimEnd().EndsWith("--")).ToArray();
             Assert.Equal(count, mails.Length);
             return mails.Select(m => Encoding.UTF8.GetString(Convert.FromBase64String(Regex.Replace(
                 Regex.Match(m, "content-disposition: attachment[^\n]*\r?\n\r?\n([A-Za-z0-9+/=\r\n]+)", RegexOptions.IgnoreCase).Groups[1].Value, "\\s", "")))).ToArray();

@@ -66,11 +66,12 @@ namespace LobbyCentral.Tests.Site
 
         static DataRow SystemData() => Db.Query("SELECT * FROM tblSystemData").Rows[0];
 
-        static string Mail(SiteHost host, string text)
+        // the mail holding the text that also holds the given end, so a pickup file still being written is waited for
+        static string Mail(SiteHost host, string text, string holding = "")
         {
             for (int i = 0; i < 50; i++)
             {
-                string mail = host.Mails().Select(Decode).FirstOrDefault(m => m.Contains(text));
+                string mail = host.Mails().Select(Decode).FirstOrDefault(m => m.Contains(text) && m.Contains(holding));
                 if (mail != null) return mail;
                 Thread.Sleep(200);
             }
@@ -214,7 +215,7 @@ namespace LobbyCentral.Tests.Site
                 c.PostBack(null, F("__EVENTTARGET", P + "lstLogs", "__EVENTARGUMENT", "mailLog$" + row));
                 c.PostBack("sendLog", F("email", $"ops{n}@acme.example", "senderName", "Sam"));
                 Assert.Contains("Log file was sent", c.Html);
-                string mail = Mail(site, $"To: ops{n}@acme.example");
+                string mail = Mail(site, $"To: ops{n}@acme.example", "filename=lobbycentral.log");
                 Assert.Contains("Subject: LobbyCentral log file", mail);
                 Assert.Contains("filename=lobbycentral.log", mail);
             });
@@ -246,7 +247,7 @@ namespace LobbyCentral.Tests.Site
                     Assert.Contains($"cfo{n}@bank.example</textarea>", c.Html);
 
                     c.Get("/tasks/TaskProcessor.ashx");
-                    string mail = Mail(site, $"To: boss{n}@bank.example, teller{n}@bank.example");
+                    string mail = Mail(site, $"To: boss{n}@bank.example, teller{n}@bank.example", $"<td>Teller {n}</td>");
                     Assert.NotNull(mail);
                     string day = y.ToString("M/d/yyyy", CultureInfo.InvariantCulture);
                     Assert.Contains("Subject: Service Activity " + day, mail);
