@@ -110,6 +110,9 @@ namespace LobbyCentral.Tests.Site
                 c.PostBack("deleteLanguage");
                 Assert.Contains("Language set has been deleted", c.Html);
                 Assert.Equal(0L, Convert.ToInt64(Db.Scalar($"SELECT COUNT(*) FROM tblLUT WHERE lutID = {id} OR (lutTableID = {(int)LUTTableID.SYSTEM_SETTINGS} AND itemTypeID = {id})")));
+                c.PostBack("saveChanges", F("kioskHeader", "Welcome " + name));
+                Assert.Equal(0L, Convert.ToInt64(Db.Scalar($"SELECT COUNT(*) FROM tblLUT WHERE lutTableID = {(int)LUTTableID.TABLET_LANG_SET} AND itemName = 'Default'")));
+                Assert.Equal("Welcome " + name, Lut((int)LUTTableID.SYSTEM_SETTINGS, "header", "extDesc"));
             }
         }
 

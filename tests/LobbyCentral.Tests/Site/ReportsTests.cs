@@ -168,6 +168,11 @@ namespace LobbyCentral.Tests.Site
                 Assert.EndsWith("/reports/reportManager/ViewReport.aspx", c.Location.AbsolutePath);
                 Assert.Equal(name, c.Text("reportTitle"));
                 Assert.Contains("Parameter @locationID =", c.Html);
+                string outside = Path.Combine(site.WebRoot, "reports/reportManager", $"R{s.N}.mrt");
+                File.WriteAllText(outside, mrt);
+                c.Get("/reports/reportManager/ViewReport.aspx?id=" + Uri.EscapeDataString(outside));
+                File.Delete(outside);
+                Assert.Contains("This report is no longer available", c.Html);
 
                 c.PostBack(null, F("__EVENTTARGET", P + "lstReports", "__EVENTARGUMENT", "cmdDownload$" + row()));
                 Assert.EndsWith("/handlers/Download.ashx", c.Location.AbsolutePath);

@@ -473,14 +473,13 @@ namespace ServiceCenter_Web.admin
                     if (systemData.DeleteLUTItem(lutitemid))
                     {
                         systemData.DeleteByItemTypeID(lutitemid, LUTTableID.SYSTEM_SETTINGS);
+                        ViewState["languageDS"] = null;
                         ShowDialogBox("Language Deleted", "Language set has been deleted.  Kiosks will need to be restarted.");
                         LoadLanguages();
                         LoadLanguage(0);
                         UpdatePanelLanguage.Update();
 
                     }
-
-                    ViewState["languageDS"] = null;
                 }
                 else
                 {

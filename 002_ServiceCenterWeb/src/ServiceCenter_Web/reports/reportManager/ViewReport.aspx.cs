@@ -28,8 +28,9 @@ namespace ServiceCenter_Web.reports.reportManager
             try
             {
                 string fileName = Server.UrlDecode(Request.QueryString["id"]);
+                string filesPath = Path.GetFullPath(Server.MapPath("~/reports/reportManager/files")) + Path.DirectorySeparatorChar;
 
-                if (File.Exists(fileName))
+                if (File.Exists(fileName) && Path.GetFullPath(fileName).StartsWith(filesPath))
                 {
                     StiReport stirep = null;
 
